@@ -1,0 +1,9 @@
+using System;
+
+namespace RalveVex.SharedDTO
+{
+	public interface IIdObject
+	{
+		Guid Id { get; }
+	}
+}

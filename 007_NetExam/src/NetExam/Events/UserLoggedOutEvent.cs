@@ -1,0 +1,9 @@
+using Dorleria.Toolkit.Patterns.EventAggregator;
+
+
+namespace NetExam.Events
+{
+    class UserLoggedOutEvent : Notification
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Dorleria.Toolkit.Patterns.EventAggregator;
+
+
+namespace NetExam.Events
+{
+    class UserLoginFailedEvent : CompositEvent<string>
+    { }
+}

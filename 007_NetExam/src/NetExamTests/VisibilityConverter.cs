@@ -1,0 +1,6 @@
+namespace IA_Testing.Converters
+{
+    class VisibilityConverter
+    {
+    }
+}

@@ -1,0 +1,13 @@
+namespace Dorleria.NetExam.ViewModels
+{
+    using Catel.MVVM;
+
+    public class InspectorPageViewModel : ViewModelBase
+    {
+        #region Свойства
+
+        public override string Title => "InspectorPage view model.";
+
+        #endregion
+    }
+}

@@ -1,0 +1,72 @@
+using System.Linq;
+using System.Windows.Controls;
+using Dorleria.NetExam.DB.Entities;
+using Dorleria.NetExam.Service;
+using Dorleria.Toolkit.WPF.Localization;
+
+namespace Dorleria.NetExam.Controls.Instructor.Groups
+{
+    /// <summary>
+    /// Interaction logic for GroupControl.xaml
+    /// </summary>
+    public partial class GroupControl
+    {
+
+        public GroupControl()
+        {
+            InitializeComponent();
+
+            _groupService = Catel.IoC.ServiceLocator.Default.ResolveType<IGroupService>();
+
+            txListGroup.Text = LocalizationService.Instance.GetValueOrDefault("GroupControl.ListGroup", "Список групп");
+            txListStudents.Text = LocalizationService.Instance.GetValueOrDefault("GroupControl.ListStudents", "Список курсантов"); 
+
+            Current = this;
+
+            try
+            {
+                ReloadGroups();
+            }
+            catch { }
+        }
+
+
+        static GroupControl()
+        {
+            Current = null;
+        }
+
+        public static GroupControl Current { get; private set; }
+
+        public void ReloadGroups()
+        {
+            var cur = lvGroups.SelectedItem as Group;
+
+            lvGroups.ItemsSource = _groupService.GetGroups();
+
+            if (cur != null) lvGroups.SelectedItem = cur;
+
+            ReloadSudents();
+        }
+
+        internal void ReloadSudents()
+        {
+            var gr = (lvGroups.SelectedItem as Group);
+
+            if (gr != null)
+            { 
+                lvStudents.ItemsSource = gr.Students.Where(s => !s.IsArchive).OrderBy(s => s.Name.ToUpper());
+            }
+            else
+            {
+                lvStudents.ItemsSource = null;
+            }
+        }
+
+        private readonly IGroupService _groupService;
+        private void lvGroups_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ReloadSudents();
+        }
+    }
+}

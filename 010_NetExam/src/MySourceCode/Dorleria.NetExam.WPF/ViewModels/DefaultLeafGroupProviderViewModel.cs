@@ -1,0 +1,10 @@
+namespace Dorleria.NetExam.ViewModels
+{
+    public class DefaultLeafGroupProviderViewModel: EditorLeafGroupProviderViewModelBase
+    {
+        public DefaultLeafGroupProviderViewModel()
+            : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,57 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Entity;
+
+using Catel.Data;
+using Catel.IoC;
+using Dorleria.NetExam.DB.Entities;
+using Dorleria.NetExam.DB.Migrations;
+
+using Exception = System.Exception;
+using Object = System.Object;
+using Configuration = System.Configuration.Configuration;
+using Dorleria.NetExam.Common.Extensions;
+using System.Data.SqlServerCe;
+using Dorleria.Toolkit.Logger;
+using Dorleria.NetExam.Common.Exceptions;
+using Catel.Services;
+using Dorleria.NetExam.Common;
+
+namespace Dorleria.NetExam.DB
+{
+    public interface INetExamDbContext : IDisposable
+    {
+        IDbSet<Answer> Answers { get; set; }
+        IDbSet<ExamArchiveEntry> ExamArchive { get; set; }
+        IDbSet<Exam> Exams { get; set; }
+        IDbSet<ExamStudent> ExamStudents { get; set; }
+        IDbSet<ExamStudentArchive> ExamStudentsArchive { get; set; }
+        IDbSet<Group> Groups { get; set; }
+        IDbSet<Image> Images { get; set; }
+        IDbSet<Instructor> Instructors { get; set; }
+        IDbSet<InstructorsToGroupsLink> InstructorsToGroupsLinks { get; set; }
+        IDbSet<Question> Questions { get; set; }
+        IDbSet<QuestionCategory> QuestionCategories { get; set; }
+        IDbSet<School> Schools { get; set; }
+        IDbSet<Student> Students { get; set; }
+        IDbSet<StudentCategory> StudentCategories { get; set; }
+        IDbSet<TestResult> TestResults { get; set; }
+        IDbSet<Ticket> Tickets { get; set; }
+        IDbSet<TicketCategory> TicketCategories { get; set; }
+        IDbSet<StudentToExam> StudentToExams { get; set; }
+        IDbSet<StudentToExamArchive> StudentToExamsArchive { get; set; }
+
+        Boolean AutoDetectChangesEnabled { get; set; }
+
+        void ReloadEntity<TEntity>(TEntity entity)
+            where TEntity : class;
+
+        void DetectChanges();
+
+        int SaveChanges();
+
+        void DetachEntity(IEnumerable<Object> entity);
+
+        Int32 ExecuteNonQuery(String sql);
+    }
+}

@@ -1,0 +1,13 @@
+namespace Dorleria.NetExam.Models
+{
+    public class DesignTimeStudentControlModel : StudentControlModel
+    {
+        #region Constructors and Destructors
+
+        public DesignTimeStudentControlModel()
+        {
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,7 @@
+namespace NetExam
+{
+    public enum ProductEdition
+    {
+        Dopog,       
+    }
+}

@@ -1,0 +1,41 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.ServiceModel;
+using Catel.IoC;
+using Dorleria.NetExam.Common;
+using Dorleria.NetExam.DB;
+using Dorleria.NetExam.DB.Entities;
+using SharedNetExam.WCF;
+using Exam = Dorleria.NetExam.DB.Entities.Exam;
+using Dorleria.NetExam.Common.Settings;
+
+namespace Dorleria.NetExam.Service
+{
+    public interface IExamService
+    {
+        void AddExam(Exam exam);
+
+        IEnumerable<Exam> GetExamsByUserId(Guid userId);
+
+        bool ExamIsCorrect(Exam exam, Student student, int testingNum = 1);
+
+        bool ExamIsCorrect(IList<ExamStudent> examStudents, Exam exam);
+        ExamArchiveEntry GetExamArchive(Exam exam, Student student);
+
+        DateTime GetLastExamDate(Student curStudent, out bool examResult, out Exam exam);
+        IEnumerable<Exam> GetNotEmptyExams();
+
+        IEnumerable<Exam> GetExamsByInstructorStudentMetodik(Guid instructorId, Guid studentId, int metodik);
+        bool HasExamsByMetodik(int metodik);
+
+        void SaveChanges();
+
+        bool SaveTest(Student stud, TimeSpan timeout, TimeSpan bonusTimeout, Exam exam, TicketContract ticket, List<QuestionContract> bonusTicket);
+        void RemoveStudentToExamsByStudentId(Guid studentId);
+
+        IEnumerable<Guid> GetStudentIdsByInstructorAndGroup(Guid instructorId, Guid currentGroupId);
+
+        bool ExistsExamByInstructorAndStudent(Guid studentId, Guid instructorId);
+    }
+}

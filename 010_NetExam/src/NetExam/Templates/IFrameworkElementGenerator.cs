@@ -1,0 +1,9 @@
+using System.Windows;
+
+namespace Dorleria.NetExam.Templates
+{
+    internal interface IFrameworkElementGenerator
+    {
+        FrameworkElement GetFrameworkElement();
+    }
+}

@@ -1,0 +1,6 @@
+namespace Dorleria.NetExam.ViewModels;
+
+public class DisignTimeStudentDistributionViewModel
+{
+    public DisignTimeStudentDistributionViewModel() { }
+}

@@ -1,0 +1,10 @@
+namespace Dorleria.NetExam.Controls.Tests
+{
+	public partial class GimsTestView
+	{
+		public GimsTestView()
+		{
+			InitializeComponent();
+		}
+	}
+}

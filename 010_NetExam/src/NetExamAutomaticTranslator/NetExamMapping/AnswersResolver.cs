@@ -1,0 +1,27 @@
+using System.Linq;
+using AutoMapper;
+using RalveVex.SharedDTO;
+using SharedNetExam.WCF;
+
+namespace Dorleria.NetExam
+{
+    public class AnswersResolver : IValueResolver
+    {
+        public ResolutionResult Resolve(ResolutionResult source)
+        {
+            var question = source.Value as Question;
+            Catel.Argument.IsNotNull(() => question);
+            if (question == null) return null;
+            var questionAnswers = question.Answers.ToList();
+            var answers = questionAnswers.Select(a => new AnswerContract
+            {
+                AnswerText = a,
+                IsCorrect = question.CorrectAnswer == questionAnswers.IndexOf(a) + 1,
+                QuestionID = question.StableId,
+                Num = questionAnswers.IndexOf(a) + 1
+            });
+
+            return source.New(answers);
+        }
+    }
+}

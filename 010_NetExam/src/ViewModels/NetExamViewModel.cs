@@ -1,0 +1,8 @@
+namespace Dorleria.NetExam.ViewModels
+{
+	public enum ETestTypes
+	{
+		Methods,
+		InnerExam
+	}
+}

@@ -1,0 +1,25 @@
+using Dorleria.EF.Common;
+using Dorleria.NetExam.Infrastructure.Entities;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Dorleria.NetExam.Infrastructure.Shared.Configurations
+{
+    internal class DbVersionConfiguration : EntityTableConfirugation<DbVersion>
+    {
+        public DbVersionConfiguration(string schemaName = null)
+            : base("DBVERSION")
+        {
+            HasKey(x => x.Id);
+            RegisterColumn(x => x.Id, "Id")
+               .IsRequired()
+               .HasDatabaseGeneratedOption(DatabaseGeneratedOption.Identity);
+            RegisterColumn(x => x.Version, "DbVersion")
+              .IsRequired();
+            RegisterColumn(x => x.ContentVersion, "ContentVersion")
+                .IsRequired()
+                .HasMaxLength(10);
+            RegisterColumn(x => x.UpdateTime, "UpdateTime")
+               .IsOptional();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System.ComponentModel;
+using System.Data.Common;
+using Dorleria.NetExam.DB.DataSet.Tables;
+using Dorleria.NetExam.DB.DataSet.Tables.Rows;
+
+namespace Dorleria.NetExam.DB.DataSet.Dorleria.NetExam.DB;
+
+[DataObject(true)]
+public class ExamTableAdapter :
+    TableAdapterBase<ExamDataTable, ExamRow>
+{
+    public ExamTableAdapter(string connectionString): base("Exam", connectionString) {
+    }
+}

@@ -1,0 +1,15 @@
+using System.ComponentModel;
+using System.Data.Common;
+using Dorleria.NetExam.DB.DataSet.Tables;
+using Dorleria.NetExam.DB.DataSet.Tables.Rows;
+
+namespace Dorleria.NetExam.DB.DataSet.Dorleria.NetExam.DB;
+
+[DataObject(true)]
+public class SchoolTableAdapter :
+    TableAdapterBase<SchoolDataTable, SchoolRow>
+{
+    public SchoolTableAdapter(
+                string connectionString): base("School", connectionString) {
+    }
+}

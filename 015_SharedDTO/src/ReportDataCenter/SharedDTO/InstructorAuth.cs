@@ -1,0 +1,9 @@
+namespace ReportsWebServer.SharedDTO
+{
+    public class InstructorAuth
+    {
+        public string Login;
+        
+        public string Password;
+    }
+}

@@ -1,0 +1,8 @@
+namespace ReportsWebServer.SharedDTO.Legacy.V1
+{
+    public class TrainerAuth
+    {
+        public string Login;
+        public string Password;
+    }
+}

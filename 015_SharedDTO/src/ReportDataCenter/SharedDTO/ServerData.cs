@@ -1,0 +1,6 @@
+namespace ReportsWebServer.SharedDTO
+{
+    public class ServerData : InstructorData
+    {
+    }
+}

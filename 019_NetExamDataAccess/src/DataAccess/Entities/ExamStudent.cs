@@ -1,0 +1,39 @@
+namespace Dorleria.NetExam.DB.Entities
+{
+    using System;
+
+    public class ExamStudent
+    {
+        #region Public Properties
+
+        public Guid Id { get; set; }
+
+        public Guid ExamId { get; set; }
+
+        public int TestingNum { get; set; }
+
+        public Guid StudentId { get; set; }
+
+        public Guid QuestionId { get; set; }
+
+        public bool IsBonus { get; set; }
+
+        public bool IsCorrect { get; set; }
+
+        public string AnswerNumber { get; set; }
+
+        public Guid? ExamQuestionId { get; set; }
+
+        public int AcceptedErrorsCount { get; set; }
+
+        public virtual Exam Exam { get; set; }
+
+        public virtual ExamQuestion ExamQuestion { get; set; }
+
+        public virtual Question Question { get; set; }
+
+        public virtual Student Student { get; set; }
+
+        #endregion
+    }
+}

@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using Dorleria.Utilities.DataAccessKit.LiteDb;
+using RalveVex.SharedDTO;
+using System.Linq.Expressions;
+using System.Threading.Tasks;
+using Dorleria.Utilities.Catalogizer.Data.Catalog;
+using Dorleria.Utilities.Catalogizer.LiteDB.Converters;
+using Dorleria.Utilities.Catalogizer.LiteDB.Repositories.LiteDbCatalogRepositoryBase;
+using Dorleria.Utilities.DataAccessKit.LiteDb.Extensions;
+using LiteDB.Async;
+
+namespace Dorleria.Utilities.Catalogizer.LiteDB.Repositories
+{
+    public class LiteDbLeafGroupRepository : LiteDbCatalogRepositoryBase<CatalogLeafGroup, LeafGroup>
+    {
+        private readonly ILiteDatabaseProvider m_databaseProvider;
+        private readonly IDataConverter<CatalogLeafGroup, LeafGroup> m_dataConverter;
+
+        public LiteDbLeafGroupRepository(ILiteDatabaseProvider databaseProvider, IDataConverter<CatalogLeafGroup, LeafGroup> dataConverter)
+            : base(databaseProvider, dataConverter)
+        {
+            m_databaseProvider = databaseProvider;
+            m_dataConverter = dataConverter;
+        }
+
+        public override async Task<IReadOnlyList<CatalogLeafGroup>> GetListAsync(string search = null)
+        {
+            Guid? possibleGuid = null;
+            if (Guid.TryParse(search, out var parsedGuid))
+                possibleGuid = parsedGuid;
+
+            return (await m_databaseProvider
+                .GetDatabase()
+                .GetCollection<LeafGroup>()
+                .Query()
+                .WhereIf(!string.IsNullOrEmpty(search),
+                    it => it.Name.Contains(search) || possibleGuid != null && (it.Id == possibleGuid || it.StableId == possibleGuid))
+                .ToListAsync()
+                .ConfigureAwait(false)).ConvertAll(m_dataConverter.ToCatalogModel);
+        }
+
+        public override async Task<CatalogLeafGroup> GetByStableIdAsync(Guid id)
+        {
+            var entity = await m_databaseProvider
+                .GetDatabase()
+                .GetCollection<LeafGroup>()
+                .Query()
+                .Where(group => group.StableId == id && group.ReplacedById == null)
+                .FirstOrDefaultAsync()
+                .ConfigureAwait(false);
+
+            return entity == null ? null : m_dataConverter.ToCatalogModel(entity);
+        }
+
+        protected override ILiteQueryableAsync<LeafGroup> ProcessSearch(ILiteQueryableAsync<LeafGroup> collection, string search)
+        {
+            Guid? possibleGuid = null;
+            if (Guid.TryParse(search, out var parsedGuid))
+                possibleGuid = parsedGuid;
+
+            return collection.WhereIf(!string.IsNullOrEmpty(search),
+                it => it.Name.Contains(search) || possibleGuid != null && (it.Id == possibleGuid || it.StableId == possibleGuid));
+        }
+    }
+} 

@@ -1,0 +1,20 @@
+using System.Diagnostics.CodeAnalysis;
+
+namespace Dorleria.Utilities.Catalogizer.Data.Catalog;
+
+[SuppressMessage("Maintainability", "CA1515:Consider making public types internal",
+    Justification = "There is no valid reason to make this type internal")]
+public record CatalogLeafGroup : VersioningObjectBase<CatalogLeafGroup>
+{
+    public string Name { get; set; }
+
+    public string Description { get; set; }
+
+    public List<Guid> QuestionList { get; set; }
+
+    public CatalogLeafGroup()
+    {
+        Name = string.Empty;
+        Description = string.Empty;
+    }
+}
