@@ -53,6 +53,14 @@ namespace Dorleria.NetExam.DB
 
         public IDbSet<TestTypesToTicketCategoriesLink> TestTypesToTicketCategoriesLinks { get; set; }
 
+        public IDbSet<ExamStudentArchive> ExamStudentsArchive { get; set; }
+
+        public IDbSet<StudentToExam> StudentToExams { get; set; }
+
+        public IDbSet<StudentToExamArchive> StudentToExamsArchive { get; set; }
+
+        public bool AutoDetectChangesEnabled { get => Configuration.AutoDetectChangesEnabled; set => Configuration.AutoDetectChangesEnabled = value; }
+
         #endregion
 
         #region Constructors and Destructors
@@ -107,6 +115,9 @@ namespace Dorleria.NetExam.DB
             modelBuilder.Configurations.Add(new TicketCategoryConfiguration(string.Empty));
             modelBuilder.Configurations.Add(new TestTypeConfiguration(string.Empty));
             modelBuilder.Configurations.Add(new TestTypeToTicketCategoryLinkConfiguration(string.Empty));
+            modelBuilder.Configurations.Add(new ExamStudentArchiveConfiguration(string.Empty));
+            modelBuilder.Configurations.Add(new StudentToExamsConfiguration(string.Empty));
+            modelBuilder.Configurations.Add(new StudentToExamsArchiveConfiguration(string.Empty));
 
             SqlDatabaseCreator.CreateIfNotExistDatabase(Database.Connection, modelBuilder.Build(Database.Connection));
         }
@@ -154,6 +165,15 @@ namespace Dorleria.NetExam.DB
             var reference = this.Entry(entity).Collection(propertySelector);
             reference.Load();
         }
+
+        public void DetectChanges() => ChangeTracker.DetectChanges();
+
+        public void DetachEntity(IEnumerable<object> entityList)
+        {
+            foreach (var entity in new List<object>(entityList)) ((IObjectContextAdapter)this).ObjectContext.Detach(entity);
+        }
+
+        public int ExecuteNonQuery(string sql) => Database.ExecuteSqlCommand(sql);
 
         #endregion
     }

@@ -17,6 +17,8 @@ namespace Dorleria.NetExam.DB.Entities
 
         public virtual ICollection<ExamArchiveEntry> ExamArchiveEntries { get; set; }
 
+        public virtual ICollection<TestResult> TestResults { get; set; }
+
         public override string ToString()
         {
             return Name;

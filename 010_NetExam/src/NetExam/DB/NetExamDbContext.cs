@@ -2,20 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 
-using Catel.Data;
-using Catel.IoC;
 using Dorleria.NetExam.DB.Entities;
-using Dorleria.NetExam.DB.Migrations;
 
 using Exception = System.Exception;
 using Object = System.Object;
-using Configuration = System.Configuration.Configuration;
-using Dorleria.NetExam.Common.Extensions;
-using System.Data.SqlServerCe;
-using Dorleria.Toolkit.Logger;
-using Dorleria.NetExam.Common.Exceptions;
-using Catel.Services;
-using Dorleria.NetExam.Common;
 
 namespace Dorleria.NetExam.DB
 {

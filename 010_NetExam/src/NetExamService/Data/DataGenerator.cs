@@ -25,7 +25,7 @@ namespace Dorleria.NetExam.Service
                     exam.Id = Guid.NewGuid();
                     exam.Metodik = 1;
                     exam.ErrorCount = 2;
-                    exam.TimeLimit = 20;
+                    exam.TimeLimitInMinutes = 20;
                     exam.IsRandomAnswersTicket = false;
                 });
         }

@@ -2,6 +2,7 @@ namespace Dorleria.NetExam.DB.Entities
 {
     using System;
     using System.Collections.Generic;
+    using System.ComponentModel.DataAnnotations.Schema;
 
     public class Question
     {
@@ -28,6 +29,9 @@ namespace Dorleria.NetExam.DB.Entities
         public bool IsArchive { get; set; }
 
         public Guid? LinkToId { get; set; }
+
+        [NotMapped]
+        public Guid PrivateId { get; set; }
 
         public virtual ICollection<Answer> Answers { get; set; }
 

@@ -5,7 +5,7 @@ namespace Dorleria.Utilities.Catalogizer.Data.Functions;
 public static class VersionObjectsFunctions
 {
     public static IReadOnlyList<TData> GetVersionedElementsList<TCatalogData, TData>(
-        IEnumerable<TCatalogData> groupsList,
+        this IEnumerable<TCatalogData> groupsList,
         Func<TCatalogData, TData> converter) where TCatalogData : VersioningObjectBase<TCatalogData>
         where TData : VersioningObjectBase<TData>
     {

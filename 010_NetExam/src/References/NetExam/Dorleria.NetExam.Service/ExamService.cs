@@ -238,7 +238,7 @@ namespace Dorleria.NetExam.Service
 				SchoolName = (_schoolService.GetSchool().Return(x => x.Name, null)) ?? "",
 				ExamId = exam.Return(x => x.Id, default(Guid)),
 				Exam = exam,
-				ElapsedTime = (System.TimeSpan.FromMinutes((double)exam.TimeLimit) - timeout).RoundTimeSpan(),
+				ElapsedTime = (System.TimeSpan.FromMinutes((double)exam.TimeLimitInMinutes) - timeout).RoundTimeSpan(),
 				ElapsedBonusTime = ((bonusCount == 0 && bonusTimeout != null)) ? null : (System.TimeSpan.FromMinutes((double)bonusCount) - bonusTimeout).RoundTimeSpan(),
 				AttemptNumber = GetExamCount(stud.Return(x => x.Id, default(Guid)), exam.Return(x => x.Id, default(Guid))),
 				ExamResult = ExamIsCorrect(exam, stud, testingNum)

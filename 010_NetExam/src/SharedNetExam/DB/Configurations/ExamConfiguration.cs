@@ -1,8 +1,6 @@
 using	Dorleria.NetExam.DB.Entities;
 using	System.Data.Entity;
 using	System.Data.Entity.ModelConfiguration;
-using Dorleria.NetExam.Service;
-using Dorleria.NetExam.Common;
 
 namespace	Dorleria.NetExam.DB.Configurations
 {
@@ -36,7 +34,7 @@ namespace	Dorleria.NetExam.DB.Configurations
 			Property(x => x.ErrorCount)
 				.HasColumnName("errorCount")
 				.IsOptional();
-			Property(x => x.TimeLimit)
+			Property(x => x.TimeLimitInMinutes)
 				.HasColumnName("timeLimit")
 				.IsRequired();
 			Property(x => x.IsRandomAnswersTicket)

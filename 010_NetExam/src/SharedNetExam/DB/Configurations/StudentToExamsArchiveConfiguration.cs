@@ -1,8 +1,6 @@
 using	Dorleria.NetExam.DB.Entities;
 using	System.Data.Entity;
 using	System.Data.Entity.ModelConfiguration;
-using Dorleria.NetExam.Service;
-using Dorleria.NetExam.Common;
 
 namespace	Dorleria.NetExam.DB.Configurations
 {

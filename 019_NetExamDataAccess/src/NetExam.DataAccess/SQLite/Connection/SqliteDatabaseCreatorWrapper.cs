@@ -16,6 +16,8 @@ namespace Dorleria.NetExam.DB
 
             var spattedQueies = query.Split(new[] { "\r\n" }, System.StringSplitOptions.None);
 
+            if (connection.State != System.Data.ConnectionState.Open) connection.Open();
+
             foreach (var tableCreationQuery in spattedQueies.Where(it => !string.IsNullOrWhiteSpace(it)))
             {
                 try

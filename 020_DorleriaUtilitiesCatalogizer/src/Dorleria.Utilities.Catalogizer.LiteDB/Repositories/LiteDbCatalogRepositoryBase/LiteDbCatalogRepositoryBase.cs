@@ -139,11 +139,11 @@ public abstract class LiteDbCatalogRepositoryBase<
 
 		var dataMap = results.AsValueEnumerable()
 			.Select(m_dataConverter.ToCatalogModel)
-			.ToDictionary(x => x.StableId);
+			.ToLookup(x => x.StableId);
 
 		return stableIdList.AsValueEnumerable()
-			.Where(dataMap.ContainsKey)
-			.Select(id => dataMap[id])
+			.Where(dataMap.Contains)
+			.SelectMany(id => dataMap[id])
 			.ToList();
 	}
 

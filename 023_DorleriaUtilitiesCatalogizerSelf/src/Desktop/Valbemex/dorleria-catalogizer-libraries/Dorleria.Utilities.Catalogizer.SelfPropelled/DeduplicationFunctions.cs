@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Dorleria.Utilities.Catalogizer.Data.Aggregate;
 using Dorleria.Utilities.Catalogizer.Data.Catalog;
 using Dorleria.Utilities.Catalogizer.SelfPropelled.Models;
+using Delegates = Dorleria.Utilities.Catalogizer.SelfPropelled.Catalogizer.MultiDatabaseReadOnlyCatalogizer.Delegates;
 
 using ZLinq;
 

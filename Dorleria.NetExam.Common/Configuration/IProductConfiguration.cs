@@ -1,0 +1,21 @@
+// Own code (missing in the first commit): what differs between the products (driving school, GIMS).
+namespace Dorleria.NetExam.Common
+{
+    public interface IProductConfiguration
+    {
+        /// <summary>The number of client workstations the licence allows.</summary>
+        int MaxConnections { get; }
+
+        /// <summary>Whether a new user's type (instructor, inspector) can be chosen.</summary>
+        bool IsUserTypeSelectable { get; }
+
+        int MaxQuestionCountInTest { get; }
+    }
+
+    /// <summary>The server version the clients are told.</summary>
+    public enum EServerVersion
+    {
+        Default,
+        Weltetor
+    }
+}
