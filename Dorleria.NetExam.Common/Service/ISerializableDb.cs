@@ -1,0 +1,16 @@
+using System.IO;
+
+namespace Dorleria.NetExam.Service
+{
+    /// <summary>
+    /// База данных, которую BackupService сохраняет в архив (под именем FileName) и восстанавливает из него.
+    /// </summary>
+    public interface ISerializableDb
+    {
+        string FileName { get; }
+
+        Stream Serialize();
+
+        void Deserialize(Stream stream);
+    }
+}

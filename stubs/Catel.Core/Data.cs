@@ -1,0 +1,186 @@
+// Stand-in for Catel.Core's Catel.Data: ObservableObject/ModelBase with registered properties (PropertyData),
+// GetValue/SetValue with change notification and change callbacks, and field/business-rule validation.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Reflection;
+using System.Runtime.Serialization;
+
+namespace Catel.Data
+{
+    public class AdvancedPropertyChangedEventArgs : PropertyChangedEventArgs
+    {
+        public AdvancedPropertyChangedEventArgs(object originalSender, string propertyName, object oldValue, object newValue)
+            : base(propertyName)
+        {
+            OriginalSender = originalSender; OldValue = oldValue; NewValue = newValue;
+        }
+
+        public object OriginalSender { get; }
+        public object OldValue { get; }
+        public object NewValue { get; }
+    }
+
+    public class PropertyData
+    {
+        internal PropertyData(string name, Type type, Func<object> createDefaultValue, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler)
+        {
+            Name = name; Type = type; CreateDefaultValue = createDefaultValue; PropertyChangedEventHandler = propertyChangedEventHandler;
+        }
+
+        public string Name { get; }
+        public Type Type { get; }
+        internal Func<object> CreateDefaultValue { get; }
+        internal EventHandler<AdvancedPropertyChangedEventArgs> PropertyChangedEventHandler { get; }
+    }
+
+    [Serializable]
+    public class ObservableObject : INotifyPropertyChanged
+    {
+        [field: NonSerialized]
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void RaisePropertyChanged<TProperty>(Expression<Func<TProperty>> propertyExpression)
+            => RaisePropertyChanged(((MemberExpression)propertyExpression.Body).Member.Name);
+
+        protected void RaisePropertyChanged(string propertyName) => RaisePropertyChanged(propertyName, null, null);
+
+        internal virtual void RaisePropertyChanged(string propertyName, object oldValue, object newValue)
+            => OnPropertyChanged(new AdvancedPropertyChangedEventArgs(this, propertyName, oldValue, newValue));
+
+        protected virtual void OnPropertyChanged(AdvancedPropertyChangedEventArgs e) => PropertyChanged?.Invoke(this, e);
+    }
+
+    [Serializable]
+    public class ModelBase : ObservableObject
+    {
+        private static readonly Dictionary<Type, Dictionary<string, PropertyData>> s_properties = new Dictionary<Type, Dictionary<string, PropertyData>>();
+        private readonly Dictionary<string, PropertyData> _properties;
+        private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+        private ValidationContext _validationContext = new ValidationContext(new List<IValidationResult>());
+
+        protected ModelBase()
+        {
+            _properties = GetProperties(GetType());
+            foreach (var property in _properties.Values)
+                _values[property.Name] = property.CreateDefaultValue?.Invoke() ?? (property.Type.IsValueType ? Activator.CreateInstance(property.Type) : null);
+        }
+
+        protected ModelBase(SerializationInfo info, StreamingContext context) : this()
+        {
+        }
+
+        protected bool SuspendValidation { get; set; }
+
+        protected static PropertyData RegisterProperty(string name, Type type, object defaultValue = null, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null)
+            => new PropertyData(name, type, defaultValue == null ? null : () => defaultValue, propertyChangedEventHandler);
+
+        protected static PropertyData RegisterProperty(string name, Type type, Func<object> createDefaultValue, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null)
+            => new PropertyData(name, type, createDefaultValue, propertyChangedEventHandler);
+
+        protected TValue GetValue<TValue>(PropertyData property) => GetValue<TValue>(property.Name);
+
+        protected TValue GetValue<TValue>(string propertyName) => _values[propertyName] is TValue value ? value : default;
+
+        protected void SetValue(PropertyData property, object value) => SetValue(property.Name, value);
+
+        protected void SetValue(string propertyName, object value)
+        {
+            var oldValue = _values[propertyName];
+            if (Equals(oldValue, value)) return;
+            _values[propertyName] = value;
+            _properties[propertyName].PropertyChangedEventHandler?.Invoke(this, new AdvancedPropertyChangedEventArgs(this, propertyName, oldValue, value));
+            RaisePropertyChanged(propertyName, oldValue, value);
+        }
+
+        internal override void RaisePropertyChanged(string propertyName, object oldValue, object newValue)
+        {
+            if (oldValue == null && newValue == null && _values.TryGetValue(propertyName, out var current)) oldValue = newValue = current;
+            base.RaisePropertyChanged(propertyName, oldValue, newValue);
+        }
+
+        /// <summary>Runs the field and business-rule validation (skipped while validation is suspended, unless forced).</summary>
+        public void Validate(bool force = false)
+        {
+            if (SuspendValidation && !force) return;
+            var fields = new List<IFieldValidationResult>();
+            var rules = new List<IBusinessRuleValidationResult>();
+            ValidateFields(fields);
+            ValidateBusinessRules(rules);
+            _validationContext = new ValidationContext(fields.Cast<IValidationResult>().Concat(rules).ToList());
+        }
+
+        public IValidationContext GetValidationContext() => _validationContext;
+
+        protected virtual void ValidateFields(List<IFieldValidationResult> validationResults) { }
+
+        protected virtual void ValidateBusinessRules(List<IBusinessRuleValidationResult> validationResults) { }
+
+        private static Dictionary<string, PropertyData> GetProperties(Type type)
+        {
+            lock (s_properties)
+            {
+                if (s_properties.TryGetValue(type, out var properties)) return properties;
+                properties = new Dictionary<string, PropertyData>();
+                for (var t = type; t != null; t = t.BaseType)
+                    foreach (var field in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (field.FieldType == typeof(PropertyData) && field.GetValue(null) is PropertyData data && !properties.ContainsKey(data.Name))
+                            properties[data.Name] = data;
+                return s_properties[type] = properties;
+            }
+        }
+    }
+
+    public interface IValidationResult
+    {
+        string Message { get; }
+    }
+
+    public interface IFieldValidationResult : IValidationResult
+    {
+        string PropertyName { get; }
+    }
+
+    public interface IBusinessRuleValidationResult : IValidationResult { }
+
+    public class FieldValidationResult : IFieldValidationResult
+    {
+        private FieldValidationResult(string propertyName, string message)
+        {
+            PropertyName = propertyName; Message = message;
+        }
+
+        public string PropertyName { get; }
+        public string Message { get; }
+
+        public static FieldValidationResult CreateError(PropertyData property, string message) => new FieldValidationResult(property.Name, message);
+    }
+
+    public class BusinessRuleValidationResult : IBusinessRuleValidationResult
+    {
+        private BusinessRuleValidationResult(string message) => Message = message;
+
+        public string Message { get; }
+
+        public static BusinessRuleValidationResult CreateError(string message) => new BusinessRuleValidationResult(message);
+    }
+
+    public interface IValidationContext
+    {
+        bool HasErrors { get; }
+        List<IValidationResult> GetErrors();
+    }
+
+    internal class ValidationContext : IValidationContext
+    {
+        private readonly List<IValidationResult> _errors;
+
+        public ValidationContext(List<IValidationResult> errors) => _errors = errors;
+
+        public bool HasErrors => _errors.Count > 0;
+
+        public List<IValidationResult> GetErrors() => _errors.ToList();
+    }
+}
