@@ -1,4 +1,4 @@
-namespace NetExam.Forms
+namespace Dorleria.NetExam.Common
 {
     /// <summary>
     /// Тип окна сообщения
@@ -16,6 +16,11 @@ namespace NetExam.Forms
         /// <summary>
         /// Информационное с отображением процесса выполнения
         /// </summary>
-        Progress
+        Progress,
+        Warning,
+        OkCancel,
+        Info = Informaton, Information = Informaton, OK = Informaton, Ok = Informaton, OkOnly = Informaton, MsgOk = Informaton,
+        YesNo = Question, MsgYesNo = Question, MsgWarning = Warning, OKCancel = OkCancel, NoOk = OkCancel,
+        Wait = Progress, Waiting = Progress, ProgressBar = Progress
     }
 }
