@@ -9,5 +9,8 @@ namespace Dorleria.NetExam.Common
         bool? Show(string msg, string title = "", MsgWindowType type = MsgWindowType.Informaton);
 
         bool? Show(object owner, string msg, string title = "", MsgWindowType type = MsgWindowType.Informaton);
+
+        /// <summary>Закрывает окно ожидания (MsgWindowType.Wait).</summary>
+        void Close();
     }
 }

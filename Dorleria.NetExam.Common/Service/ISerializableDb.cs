@@ -9,6 +9,9 @@ namespace Dorleria.NetExam.Service
     {
         string FileName { get; }
 
+        /// <summary>Имена записей архива, которые восстанавливаются в эту базу.</summary>
+        string[] AcceptableNames { get; }
+
         Stream Serialize();
 
         void Deserialize(Stream stream);

@@ -80,6 +80,9 @@ namespace Catel.Data
         protected static PropertyData RegisterProperty(string name, Type type, Func<object> createDefaultValue, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null)
             => new PropertyData(name, type, createDefaultValue, propertyChangedEventHandler);
 
+        protected static PropertyData RegisterProperty<TValue>(string name, Type type, TValue defaultValue, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null)
+            => RegisterProperty(name, type, (object)defaultValue, propertyChangedEventHandler);
+
         protected TValue GetValue<TValue>(PropertyData property) => GetValue<TValue>(property.Name);
 
         protected TValue GetValue<TValue>(string propertyName) => _values[propertyName] is TValue value ? value : default;
@@ -100,6 +103,12 @@ namespace Catel.Data
             if (oldValue == null && newValue == null && _values.TryGetValue(propertyName, out var current)) oldValue = newValue = current;
             base.RaisePropertyChanged(propertyName, oldValue, newValue);
         }
+
+        /// <summary>Models are equal when they are of one type and their registered properties hold equal values.</summary>
+        public override bool Equals(object obj) =>
+            obj is ModelBase other && other.GetType() == GetType() && _values.All(p => Equals(p.Value, other._values[p.Key]));
+
+        public override int GetHashCode() => GetType().GetHashCode();
 
         /// <summary>Runs the field and business-rule validation (skipped while validation is suspended, unless forced).</summary>
         public void Validate(bool force = false)

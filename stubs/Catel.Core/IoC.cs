@@ -74,7 +74,11 @@ namespace Catel.IoC
             lock (_registrations)
             {
                 if (!_registrations.TryGetValue(serviceType, out var registration))
+                {
+                    // as Catel (CanResolveNonAbstractTypesWithoutRegistration): a class that is not registered is constructed
+                    if (serviceType.IsClass && !serviceType.IsAbstract) return TypeFactory.CreateInstance(serviceType);
                     throw new InvalidOperationException($"The type '{serviceType.FullName}' is not registered");
+                }
                 if (registration.Instance != null) return registration.Instance;
                 var instance = registration.Create != null
                     ? registration.Create(registration)

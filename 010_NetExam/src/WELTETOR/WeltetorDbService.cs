@@ -5,12 +5,12 @@ using System.Linq;
 using Catel.Collections;
 using Dorleria.NetExam.Common;
 using LiteDB;
-using NetExam.DataAccess;
-using NetExam.DataAccess.DB.Entities;
+using Dorleria.NetExam.DB.Entities;
 using NLog;
 using RalveVex.SharedDTO;
 using RalveVex.SharedDTO.Versioning;
-using Question = NetExam.DataAccess.DB.Entities.Question;
+using Question = Dorleria.NetExam.DB.Entities.Question;
+using Group = RalveVex.SharedDTO.Group;
 
 namespace Dorleria.NetExam.Service
 {
@@ -27,18 +27,18 @@ namespace Dorleria.NetExam.Service
         ///<summary>
         /// Базовая часть пути к базе данных по умолчанию (без имени файла).
         ///</summary>
-        private static readonly string FullDatabaseDir     = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Northwind Software", "NetExam_WELTETOR", "Сервер");
+        public static string FullDatabaseDir     = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Northwind Software", "NetExam_WELTETOR", "Сервер");
         public const string DEFAULT_WELTETOR_DB_NAME = "weltetor.db";
 
         #region Fields
 
         protected LiteDatabase _database;
 
-        protected LiteCollection<Group> _groups;
-        protected LiteCollection<ImageInfo> _images;
-        protected LiteCollection<LeafGroup> _leafGroup;
-        protected LiteCollection<RalveVex.SharedDTO.Question> _questions;
-        protected LiteCollection<DbVersionInfo> _versions;
+        protected ILiteCollection<Group> _groups;
+        protected ILiteCollection<ImageInfo> _images;
+        protected ILiteCollection<LeafGroup> _leafGroup;
+        protected ILiteCollection<RalveVex.SharedDTO.Question> _questions;
+        protected ILiteCollection<DbVersionInfo> _versions;
 
         /// <summary>
         /// Имя базы данных
@@ -85,7 +85,6 @@ namespace Dorleria.NetExam.Service
             try
             {
                 _database = OpenDatabase(strDbName);
-                _database.Log.Logging += s => LogManager.GetCurrentClassLogger().Trace(s);
 
                 _groups   = _database.GetCollection<Group>(AttributeUtil.GetCollectionName(typeof(Group)));
                 _leafGroup = _database.GetCollection<LeafGroup>(AttributeUtil.GetCollectionName(typeof(LeafGroup)));
@@ -98,21 +97,21 @@ namespace Dorleria.NetExam.Service
                 _groups.EnsureIndex(x => x.Name);
                 _groups.EnsureIndex(x => x.StableId);
                 //Индексы на массивы не работают из-за бага https://github.com/mbdavid/LiteDB/issues/373
-                _groups.EnsureIndex(x => x.ChildGroups, "$.ChildGroups[*]");
-                _groups.EnsureIndex(x => x.ChildLeafGroups, "$.ChildLeafGroups[*]");
+                _groups.EnsureIndex("ChildGroups", "$.ChildGroups[*]");
+                _groups.EnsureIndex("ChildLeafGroups", "$.ChildLeafGroups[*]");
 
                 _questions.EnsureIndex(x => x.Id, true);
                 _questions.EnsureIndex(x => x.StableId);
 
                 _leafGroup.EnsureIndex(x => x.Id, true);
                 //Индексы на массивы не работают из-за бага https://github.com/mbdavid/LiteDB/issues/373
-                _leafGroup.EnsureIndex(x => x.QuestionList, "$.QuestionList[*]");
+                _leafGroup.EnsureIndex("QuestionList", "$.QuestionList[*]");
                 _leafGroup.EnsureIndex(x => x.StableId);
 
                 _images.EnsureIndex(x => x.Id, true);
                 _images.EnsureIndex(x => x.StableId);
 
-                _versions.EnsureIndex(x => x.VersionNumber, "MAX($.VersionNumber)");
+                _versions.EnsureIndex(x => x.VersionNumber);
 
                 IsOpen = true;
             }
@@ -135,15 +134,15 @@ namespace Dorleria.NetExam.Service
             LiteDatabase OpenWithPassword()
             {
                 //Открываем
-                database = new LiteDatabase(DefaultConfiguration.GetOfficialBaseConnectionString(Path.Combine(FullDatabaseDir, strDbName))
-                                           ,(BsonMapper) null, null);
+                database = new LiteDatabase(new ConnectionString(DefaultConfiguration.GetOfficialBaseConnectionString(Path.Combine(FullDatabaseDir, strDbName))) { Connection = ConnectionType.Shared }
+                                           );
                 return database;
             }
 
             LiteDatabase OpenWithoutPassword()
             {
-                database = new LiteDatabase(DefaultConfiguration.GetOfficialBaseConnectionString(Path.Combine(FullDatabaseDir, strDbName), null)
-                                           ,(BsonMapper) null, null);
+                database = new LiteDatabase(new ConnectionString(DefaultConfiguration.GetOfficialBaseConnectionString(Path.Combine(FullDatabaseDir, strDbName), null)) { Connection = ConnectionType.Shared }
+                                           );
                 return database;
             }
 
@@ -153,7 +152,7 @@ namespace Dorleria.NetExam.Service
                 {
                     database = OpenWithPassword();
                     //определяем список таблиц (запрос на который ругается, если пароль не подходит
-                    database.Engine.GetCollectionNames();
+                    database.GetCollectionNames();
                     //в базе есть пароль
                     _hasPassword = true;
                 }
@@ -178,17 +177,17 @@ namespace Dorleria.NetExam.Service
             _database.Dispose();
         }
 
-        public LiteCollection<Group> Groups => _groups;
+        public ILiteCollection<Group> Groups => _groups;
 
-        public LiteCollection<ImageInfo> Images => _images;
-        public LiteCollection<LeafGroup> LeafGroup => _leafGroup;
-        public LiteCollection<RalveVex.SharedDTO.Question> Questions => _questions;
+        public ILiteCollection<ImageInfo> Images => _images;
+        public ILiteCollection<LeafGroup> LeafGroup => _leafGroup;
+        public ILiteCollection<RalveVex.SharedDTO.Question> Questions => _questions;
         /// <summary>
         /// Таблица с записями о версиях базы данных
         /// </summary>
-        public LiteCollection<DbVersionInfo> Versions => _versions;
+        public ILiteCollection<DbVersionInfo> Versions => _versions;
 
-        public LiteStorage FileStorage => _database.FileStorage;
+        public ILiteStorage<string> FileStorage => _database.FileStorage;
 
         #endregion
 
@@ -227,7 +226,7 @@ namespace Dorleria.NetExam.Service
 
         public int GetDBVersionNumber()
         {
-            return _versions.Max(v => v.VersionNumber).AsInt32;
+            return _versions.Max(v => v.VersionNumber);
         }
 
         public DbVersionInfo GetDbVersion()
@@ -466,7 +465,7 @@ namespace Dorleria.NetExam.Service
         /// </summary>
         private Question QuestionToQuestionDB(RalveVex.SharedDTO.Question s)
         {
-            var group = _leafGroup.FindOne(Query.And(Query.In("QuestionList", new BsonValue(s.StableId)), Query.EQ("ReplacedById", null)));
+            var group = _leafGroup.FindOne(Query.And(Query.EQ("QuestionList[*] ANY", new BsonValue(s.StableId)), Query.EQ("ReplacedById", null)));
             return new Question
                    {
                        Id               = s.StableId, //Должны работать по StableId

@@ -3,11 +3,9 @@ namespace Dorleria.NetExam.ViewModels
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using System.Windows;
 
     using Catel.Data;
     using Catel.MVVM;
-    using Catel.Windows;
 
     using Common;
 
@@ -199,7 +197,6 @@ namespace Dorleria.NetExam.ViewModels
                     this.RaisePropertyChanged(() => error2.PropertyName);
 
                 _msgWindowService.Show(
-                    Application.Current.GetActiveWindow(),
                     error.Message,
                     string.Empty,
                     MsgWindowType.MsgOk);

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Dorleria.NetExam.Models.TestSettingsBase;
+using static Dorleria.NetExam.Models.TestSettingsBase;
 using Dorleria.Toolkit.Localization;
 using SharedNetExam;
 

@@ -1,5 +1,4 @@
 using Dorleria.NetExam.DB.Entities;
-using Dorleria.NetExam.DB.ViewModels;
 
 using Dorleria.Toolkit.Extensions;
 
@@ -101,5 +100,9 @@ namespace Dorleria.NetExam.Service
                 });
             group.IsArchive = true;
         }
+
+        public IEnumerable<Group> Groups => GetGroups() ?? Enumerable.Empty<Group>();
+
+        public void DeleteGroup(Group group) => ArchiveGroup(group);
     }
 }

@@ -22,13 +22,18 @@ namespace Dorleria.NetExam.Service
 
         private readonly IUserDbService _userDbService;
 
+        protected virtual string RegisterKey { get; } = $@"Software\Dorleria Development\{CommonConfiguration.ServerRegKey}\Version";
+        public virtual string DefaultPicBig { get; } = "pack://application:,,,/Pics/" + CommonConfiguration.ThemeStyleName + "/default_pic_big.png";
+        public virtual string AuthorizationPic { get; } = "pack://application:,,,/Pics/authorisation.png";
+        public virtual string LogoPic { get; } = "pack://application:,,,/Pics/logo.png";
+
         public ImageService(IOfficialDbService officialDbService, IUserDbService userDbService)
         {
             _officialDbService = officialDbService;
             _userDbService = userDbService;
             try
             {
-                string fullSubKey = $@"Software\Dorleria Development\{CommonConfiguration.ServerRegKey}\Version";
+                string fullSubKey = RegisterKey;
 
                 s_logger.Info("Read HasBigPictures key {0}", fullSubKey);
 

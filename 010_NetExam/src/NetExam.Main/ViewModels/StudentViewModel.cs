@@ -9,7 +9,6 @@ using Catel.Collections;
 using Catel.MVVM;
 using Catel.Data;
 using Dorleria.Toolkit.Localization;
-using Dorleria.Toolkit.WPF.Extensions;
 using NLog;
 
 namespace Dorleria.NetExam.ViewModels
@@ -358,7 +357,7 @@ namespace Dorleria.NetExam.ViewModels
 				{
 					RaisePropertyChanged(() => fieldValidationResult.PropertyName);
 				}
-				_msgWindowService.Show(System.Windows.Application.Current.GetActiveWindow(),error.Message, "", MsgWindowType.Warning);
+				_msgWindowService.Show(error.Message, "", MsgWindowType.Warning);
 				return;
 			}
 			UpdateExplicitViewModelToModelMappings();
@@ -455,7 +454,7 @@ namespace Dorleria.NetExam.ViewModels
 			List<StudentModel> allStudents;
 			try
 			{
-				_msgWindowService.Show(App.Current.MainWindow,
+				_msgWindowService.Show(
 				                       _localizationService.GetValueOrDefault("StudentContainer.PleaseWait", "Пожалуйста, подождите..."),
 				                       _localizationService.GetValueOrDefault("StudentContainer.ShowReport", "Отображаю тест..."),
 				                       MsgWindowType.Waiting);

@@ -22,7 +22,7 @@ namespace Dorleria.NetExam.Service {
 
     public const string DbName = "usertickets.db";
     protected LiteDatabase m_database;
-    protected LiteCollection<GimsUserTicket> m_userTickets;
+    protected ILiteCollection<GimsUserTicket> m_userTickets;
     protected bool? m_hasPassword;
     protected string m_strDbName;
     public bool IsOpen { get; set; }
@@ -52,12 +52,11 @@ namespace Dorleria.NetExam.Service {
           return;
         }
         m_database = OpenDatabase(strDbName);
-        m_database.Log.Logging += (s) => NLog.LogManager.GetCurrentClassLogger().Trace(s);
 
         m_userTickets = m_database.GetCollection<GimsUserTicket>(AttributeUtil.GetCollectionName(typeof(GimsUserTicket)));
         m_userTickets.EnsureIndex(x => x.Id, true);
         m_userTickets.EnsureIndex(x => x.SubsectionId);
-        m_userTickets.EnsureIndex(x => x.SubsectionIdList);
+        m_userTickets.EnsureIndex("SubsectionIdList", "$.SubsectionIdList[*]");
         IsOpen = true;
 
       } catch (Exception e) {
@@ -80,7 +79,7 @@ namespace Dorleria.NetExam.Service {
       if (!m_hasPassword.HasValue) {
         try {
           database = OpenWithPassword();
-          database.Engine.GetCollectionNames();
+          database.GetCollectionNames();
           m_hasPassword = true;
         } catch (Exception e) {
           m_logger.Warn(e);
@@ -104,7 +103,7 @@ namespace Dorleria.NetExam.Service {
     }
 
     public IEnumerable<GimsUserTicket> GetTicketsBySubsectionIdList(IEnumerable<Guid> subsectionStableIdList) {
-      var ticketNames = m_userTickets.Find(Query.Or(Query.In("SubsectionIdList", subsectionStableIdList.Select(q => new BsonValue(q))), Query.Contains("SubsectionIdList", subsectionStableIdList.ToString())));
+      var ticketNames = m_userTickets.Find(Query.Or(Query.In("SubsectionIdList[*] ANY", subsectionStableIdList.Select(q => new BsonValue(q))), Query.Contains("SubsectionIdList", subsectionStableIdList.ToString())));
       return ticketNames;
     }
 
@@ -136,7 +135,13 @@ namespace Dorleria.NetExam.Service {
       CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, userTicket));
     }
 
-    static Guid s_currentUserId = UserPrincipal.Current.Guid != null ? (Guid)UserPrincipal.Current.Guid : Guid.Empty;
+    static Guid s_currentUserId = CurrentUserId();
+
+    // UserPrincipal (System.DirectoryServices.AccountManagement) is there on Windows only: elsewhere the id stays empty.
+    static Guid CurrentUserId() { try { return ReadCurrentUserId(); } catch (Exception) { return Guid.Empty; } }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    static Guid ReadCurrentUserId() => UserPrincipal.Current.Guid != null ? (Guid)UserPrincipal.Current.Guid : Guid.Empty;
 
     public GimsUserTicket NewUserTicket() {
       return new GimsUserTicket {
@@ -169,6 +174,8 @@ namespace Dorleria.NetExam.Service {
       {
         stream.CopyTo(f);
       }
+      // LiteDB 5 keeps its write-ahead log beside the file: the old log would replay over the restored data.
+      File.Delete(Path.Combine(m_serviceSettings.FullSettingsDir, Path.GetFileNameWithoutExtension(m_strDbName) + "-log" + Path.GetExtension(m_strDbName)));
     }
     #endregion
 

@@ -8,7 +8,6 @@ using Dorleria.NetExam.DB;
 using Dorleria.NetExam.DB.Entities;
 using SharedNetExam.WCF;
 using Exam = Dorleria.NetExam.DB.Entities.Exam;
-using Dorleria.NetExam.Common.Settings;
 
 namespace Dorleria.NetExam.Service
 {
@@ -37,5 +36,7 @@ namespace Dorleria.NetExam.Service
         IEnumerable<Guid> GetStudentIdsByInstructorAndGroup(Guid instructorId, Guid currentGroupId);
 
         bool ExistsExamByInstructorAndStudent(Guid studentId, Guid instructorId);
+
+        bool HasExamArchive(Guid studentId);
     }
 }

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Catel.IoC;
 using Dorleria.NetExam.DB;
 using Dorleria.NetExam.DB.Entities;
-using Dorleria.NetExam.DB.Repositories;
-using Dorleria.NetExam.Properties;
 using Dorleria.NetExam.Common;
 
 namespace Dorleria.NetExam.Service
@@ -21,6 +19,8 @@ namespace Dorleria.NetExam.Service
         void SaveChanges();
         void SetCurrentGroup(Group group);
         void ArchiveGroup(Group group);
+        IEnumerable<Group> Groups { get; }
+        void DeleteGroup(Group group);
     }
 
     public delegate void GroupChangedEventHandler(object sender, Group g);

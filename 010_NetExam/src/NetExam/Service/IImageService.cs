@@ -9,5 +9,6 @@ namespace Dorleria.NetExam.Service
     {
         IEnumerable<ImageContract> GetImagesByIds(Guid[] imageHash, bool? imageSize = null);
         IEnumerable<ImageContract> GetImagesByIds(Guid[] imageIds, INetExamDbContext context);
+        string LogoPic { get; }
     }
 }

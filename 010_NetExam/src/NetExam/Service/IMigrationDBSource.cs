@@ -6,12 +6,12 @@ namespace Dorleria.NetExam.Service
 {
     public interface IMigrationDBSource
     {
-        LiteCollection<Group> Groups { get; }
-        LiteCollection<ImageInfo> Images { get; }
-        LiteCollection<LeafGroup> LeafGroup { get; }
-        LiteCollection<Question> Questions { get; }
-        LiteCollection<DbVersionInfo> Versions { get; }
-        LiteStorage FileStorage { get; }
+        ILiteCollection<Group> Groups { get; }
+        ILiteCollection<ImageInfo> Images { get; }
+        ILiteCollection<LeafGroup> LeafGroup { get; }
+        ILiteCollection<Question> Questions { get; }
+        ILiteCollection<DbVersionInfo> Versions { get; }
+        ILiteStorage<string> FileStorage { get; }
         bool IsOpen { get; }
         int GetDBVersionNumber();
         DbVersionInfo GetDbVersion();

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Dorleria.NetExam.DB;
 using Dorleria.NetExam.DB.Entities;
 using RalveVex.SharedDTO.Versioning;
-using SharedNetExam.WCF;
 
 namespace Dorleria.NetExam.Service
 {
@@ -31,5 +30,13 @@ namespace Dorleria.NetExam.Service
         IEnumerable<Ticket> GetTicketsByIds(IEnumerable<Guid> ticketsId);
         IEnumerable<Ticket> GetTicketsByTicketCategoryId(Guid ticketCategoryId);
         void SetUseBigPictures(bool useBigPictures);
+        string DBName { get; }
+        RalveVex.SharedDTO.DBInfo GetDBinfo();
+        RalveVex.SharedDTO.Group GetGroupByName(string name);
+        IEnumerable<RalveVex.SharedDTO.Group> GetGroupsByIdList(List<Guid> ids);
+        IEnumerable<RalveVex.SharedDTO.Group> GetOutdatedGroups();
+        IEnumerable<RalveVex.SharedDTO.LeafGroup> GetLeafGroupByIds(List<Guid> ids);
+        RalveVex.SharedDTO.Question GetQuestionDBById(Guid id);
+        IEnumerable<RalveVex.SharedDTO.Question> GetQuestionsDBByIds(IEnumerable<Guid> questionsIds);
     }
 }

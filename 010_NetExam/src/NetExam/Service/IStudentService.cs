@@ -23,5 +23,13 @@ namespace Dorleria.NetExam.Service
         void ArchiveStudent(Student student);
 
         void SaveChanges();
+
+        IEnumerable<Student> GetActiveStudentsByGroupId(Guid groupId);
+
+        bool FindStudentDublicateByStudent(Student student);
+
+        void AddStudent(Student student);
+
+        event EventHandler<System.Collections.Specialized.NotifyCollectionChangedEventArgs> CollectionChanged;
     }
 }

@@ -11,7 +11,7 @@ namespace Dorleria.NetExam.Service
     /// В приложении (его клиентской и серверной части) есть обработчики событий, 
     /// которые пытаются при возникновени ошибок какие-то данные сохранить в БД.
     /// </summary>
-    public interface IUserDbService
+    public interface IUserDbService : ISerializableDb
     {
         event EventHandler<NotifyCollectionChangedEventArgs> TicketCollectionChanged;
         
@@ -73,6 +73,7 @@ namespace Dorleria.NetExam.Service
         IQueryable<TicketCategory> SelectTicketCategories(INetExamDbContext context = null);
         IQueryable<Ticket> SelectTickets(INetExamDbContext context = null);
         void Connect();
+        string DBName { get; }
         TicketCategory GetTicketCategoryByTicketId(Guid ticketId);
         void SqlArchiveStudentToExams(Guid studentId);
         void SqlArchiveExamStudents(Guid studentId);

@@ -25,7 +25,7 @@ namespace Dorleria.NetExam.Models
         {
             var model = sender as GroupControlModel;
             if (model == null) return;
-            var entityGroup = Mapper.Map<GroupModel, global::NetExam.DataAccess.DB.Entities.Group>(model.SelectedGroup);
+            var entityGroup = Mapper.Map<GroupModel, Dorleria.NetExam.DB.Entities.Group>(model.SelectedGroup);
             model._groupService.SetCurrentGroup(entityGroup);
         });
 
@@ -50,7 +50,7 @@ namespace Dorleria.NetExam.Models
             using (GroupCollection.SuspendChangeNotifications())
             {
                 GroupCollection.ReplaceRange(
-                    _groupService.Groups.Select(Mapper.Map<global::NetExam.DataAccess.DB.Entities.Group, GroupModel>));
+                    _groupService.Groups.Select(Mapper.Map<Dorleria.NetExam.DB.Entities.Group, GroupModel>));
             }
         }
 
@@ -81,7 +81,7 @@ namespace Dorleria.NetExam.Models
 
         public void AddGroup(GroupModel groupModel)
         {
-            var groupEntity = Mapper.Map<GroupModel, global::NetExam.DataAccess.DB.Entities.Group>(groupModel);
+            var groupEntity = Mapper.Map<GroupModel, Dorleria.NetExam.DB.Entities.Group>(groupModel);
             _groupService.AddGroup(groupEntity);
             SaveChanges();
         }

@@ -4,7 +4,7 @@ namespace Dorleria.NetExam.Models
 
     using Catel.Collections;
     using Catel.Data;
-    using global::NetExam.DataAccess.DB.Entities;
+    using Dorleria.NetExam.DB.Entities;
     using NetExam;
     using NetExam.Annotations;
     using NetExamService;

@@ -143,6 +143,7 @@ namespace Dorleria.NetExam.Service
             _examStudentService.RemoveExamStudentsByStudentId(student.Id);
             _userDbService.RemoveStudent(student.Id);
         }
+            CollectionChanged?.Invoke(this, new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Remove, student));
         }
         
         /// <summary>
@@ -152,5 +153,17 @@ namespace Dorleria.NetExam.Service
         {
             _userDbService.SaveChanges();
         }
+
+        public IEnumerable<Student> GetActiveStudentsByGroupId(Guid groupId) => GetActiveStudents().Where(s => s.GroupId == groupId);
+
+        public bool FindStudentDublicateByStudent(Student student) => FindStudentDuplicateByStudent(student);
+
+        public void AddStudent(Student student)
+        {
+            _userDbService.AddStudent(student);
+            CollectionChanged?.Invoke(this, new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Add, student));
+        }
+
+        public event EventHandler<System.Collections.Specialized.NotifyCollectionChangedEventArgs> CollectionChanged;
     }
 }

@@ -184,8 +184,8 @@ namespace Dorleria.NetExam.Service
                     if (ticketCategory == null)
                     {
                         LocalizableString message = LocalizableString.Create(
-                            "Для категории с id:{0} не найдено ни одного билета",
-                            "Datbase.NoTicketsForCategory");
+                            "Datbase.NoTicketsForCategory",
+                            "Для категории с id:{0} не найдено ни одного билета");
 
                         message.SetFormatArguments(category);
 

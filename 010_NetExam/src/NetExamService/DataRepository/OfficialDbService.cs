@@ -15,15 +15,15 @@ using System.IO;
 
 namespace Dorleria.NetExam.Service
 {
-	public class OfficialDbService : IOfficialDbService
+	public partial class OfficialDbService : IOfficialDbService
 	{
 		public const string DEFAULT_OFFICIAL_DB_NAME = "officialDb.db";
 		protected LiteDatabase _database;
-		protected LiteCollection<Group> _groups;
-		protected LiteCollection<ImageInfo> _images;
-		protected LiteCollection<LeafGroup> _leafGroup;
-		protected LiteCollection<Question> _questions;
-		protected LiteCollection<DbVersionInfo> _versions;
+		protected ILiteCollection<Group> _groups;
+		protected ILiteCollection<ImageInfo> _images;
+		protected ILiteCollection<LeafGroup> _leafGroup;
+		protected ILiteCollection<Question> _questions;
+		protected ILiteCollection<DbVersionInfo> _versions;
 		protected string _strDbName;
 
 		public static string FullDatabaseDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Contoso Labs",
@@ -56,8 +56,7 @@ namespace Dorleria.NetExam.Service
 			try
 			{
 				var baseConnectonString = Common.DefaultConfiguration.GetOfficialBaseConnectionString(Path.Combine(FullDatabaseDir, strDbName));
-				_database = new LiteDatabase(baseConnectonString);
-				_database.Log.Logging += s => s_logger.Info(s);
+				_database = new LiteDatabase(new ConnectionString(baseConnectonString) { Connection = ConnectionType.Shared });
 				_groups = _database.GetCollection<Group>(AttributeUtil.GetCollectionName(typeof(Group)));
 				_leafGroup = _database.GetCollection<LeafGroup>(AttributeUtil.GetCollectionName(typeof(LeafGroup)));
 				_questions = _database.GetCollection<Question>(AttributeUtil.GetCollectionName(typeof(Question)));
@@ -66,20 +65,20 @@ namespace Dorleria.NetExam.Service
 				_groups.EnsureIndex(x => x.Id, true);
 				_groups.EnsureIndex(x => x.Name);
 				_groups.EnsureIndex(x => x.StableId);
-				_groups.EnsureIndex(x => x.ChildGroups, "$.ChildGroups[*]");
-				_groups.EnsureIndex(x => x.ChildLeafGroups, "$.ChildLeafGroups[*]");
+				_groups.EnsureIndex("ChildGroups", "$.ChildGroups[*]");
+				_groups.EnsureIndex("ChildLeafGroups", "$.ChildLeafGroups[*]");
 
 				_questions.EnsureIndex(x => x.Id, true);
 				_questions.EnsureIndex(x => x.StableId);
 
 				_leafGroup.EnsureIndex(x => x.Id, true);
-				_leafGroup.EnsureIndex(x => x.QuestionList, "$.QuestionList[*]");
+				_leafGroup.EnsureIndex("QuestionList", "$.QuestionList[*]");
 				_leafGroup.EnsureIndex(x => x.StableId);
 
 				_images.EnsureIndex(x => x.Id, true);
 				_images.EnsureIndex(x => x.StableId);
 
-				_versions.EnsureIndex(x => x.VersionNumber, "MAX($.VersionNumber)");
+				_versions.EnsureIndex(x => x.VersionNumber);
 
 				var docIds = _groups.FindOne(f => f.Name == "Теоретический экзамен в ГИБДД. Сетевая версия.").ChildGroups
 						.Select(s => new BsonValue(s)).ToArray();
@@ -136,32 +135,32 @@ namespace Dorleria.NetExam.Service
 			_database.Dispose();
 		}
 
-		public LiteCollection<Group> Groups
+		public ILiteCollection<Group> Groups
 		{
 			get { return _groups; }
 		}
 
-		public LiteCollection<ImageInfo> Images
+		public ILiteCollection<ImageInfo> Images
 		{
 			get { return _images; }
 		}
 
-		public LiteCollection<LeafGroup> LeafGroup
+		public ILiteCollection<LeafGroup> LeafGroup
 		{
 			get { return _leafGroup; }
 		}
 
-		public LiteCollection<Question> Questions
+		public ILiteCollection<Question> Questions
 		{
 			get { return _questions; }
 		}
 
-		public LiteCollection<DbVersionInfo> Versions
+		public ILiteCollection<DbVersionInfo> Versions
 		{
 			get { return _versions; }
 		}
 
-		public LiteStorage FileStorage
+		public ILiteStorage<string> FileStorage
 		{
 			get { return _database.FileStorage; }
 		}
@@ -221,7 +220,7 @@ namespace Dorleria.NetExam.Service
 		/// <returns></returns>
 		public int GetDBVersionNumber()
 		{
-			var result = _versions.Max(v => v.VersionNumber).AsInt32;
+			var result = _versions.Max(v => v.VersionNumber);
 			return result;
 		}
 
@@ -373,7 +372,7 @@ namespace Dorleria.NetExam.Service
 		{
 			s_logger.Trace("OfficialDbService.GetQuestionCategoryByQuestionId({0})", questionId);
 
-			var leaf = _leafGroup.Find(Query.In("QuestionList", new BsonValue(questionId))).ToList().SingleOrDefault(s => _themsLeafGroups.Any(t => t.StableId == s.StableId));
+			var leaf = _leafGroup.Find(Query.EQ("QuestionList[*] ANY", new BsonValue(questionId))).ToList().SingleOrDefault(s => _themsLeafGroups.Any(t => t.StableId == s.StableId));
 			if (leaf == null) return null;
 			return new DBQuestionCategory
 			{
@@ -472,7 +471,7 @@ namespace Dorleria.NetExam.Service
 						Query.In(
 							"StableId",
 							questionIds),
-						Query.EQ("ReplacedById", BsonValue.Null)))
+						Query.EQ("ReplacedById", BsonValue.Null))).ToList()
 					.Select(
 						s =>
 							QuestionToQuestionDB(s, GetQuestionCategoryByQuestionId(s.StableId).Id, ticketId)
@@ -516,7 +515,7 @@ namespace Dorleria.NetExam.Service
 		{
 			s_logger.Trace("OfficialDbService.GetTicketByQuestionId({0})", questionId);
 
-			var leaves = _leafGroup.Find(Query.In("QuestionList", new BsonValue(questionId))).ToList();
+			var leaves = _leafGroup.Find(Query.EQ("QuestionList[*] ANY", new BsonValue(questionId))).ToList();
 			var ticketsIds = _ticketGroups.SelectMany(s => s.ChildLeafGroups).ToList();
 
 			var ticketLeaf = leaves.FirstOrDefault(f => ticketsIds.Contains(f.StableId));
@@ -626,8 +625,7 @@ namespace Dorleria.NetExam.Service
 		{
 			using (var ms = new MemoryStream())
 			{
-				var baseConnectonString = Common.DefaultConfiguration.GetOfficialBaseConnectionString(Path.Combine(FullDatabaseDir, _strDbName));
-				using (var localDb = new LiteDatabase(baseConnectonString))
+				var localDb = _database;
 				{
 					name = "$" + name.Replace(@"\", "/");
 					if (localDb.FileStorage.Exists(name))

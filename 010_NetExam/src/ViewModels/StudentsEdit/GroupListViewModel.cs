@@ -35,7 +35,7 @@ namespace Dorleria.NetExam.ViewModels
 
         public static readonly PropertyData SelectedGroupProperty = RegisterProperty("SelectedGroup", typeof(GroupViewModel), null, (sender, args) =>
         {
-            if (sender is not GroupListViewModel viewModel)
+            if (sender is not GroupListViewModel { SelectedGroup: not null } viewModel)
             {
                 return;
             }

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Catel;
-using Dorleria.NetExam.DbService;
-using Dorleria.RalveVex.Services;
 using Dorleria.Toolkit.Extensions;
 using RalveVex.SharedDTO;
 using RalveVex.SharedDTO.Versioning;

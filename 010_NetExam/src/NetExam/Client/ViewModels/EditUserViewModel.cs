@@ -2,15 +2,12 @@ namespace Dorleria.NetExam.ViewModels
 {
     using System.Collections.Generic;
     using System.Linq;
-    using System.Windows;
-    using System.Windows.Controls;
 
-    using global::NetExam.DataAccess.DB.Entities;
+    using Dorleria.NetExam.DB.Entities;
 
     using Catel.Data;
     using Catel.IoC;
     using Catel.MVVM;
-    using Catel.Windows;
 
     using Dorleria.NetExam.Common;
     using Dorleria.NetExam.Service;
@@ -26,7 +23,7 @@ namespace Dorleria.NetExam.ViewModels
 
         private readonly IInstructorService _instructorService;
         private readonly IMsgWindowService _msgWindowService;
-        private Command<PasswordBox> _createUserCommand;
+        private Command<object> _createUserCommand;
 
         #endregion Fields
 
@@ -309,11 +306,11 @@ namespace Dorleria.NetExam.ViewModels
 
         #region Команды
 
-        public Command<PasswordBox> CreateUserCommand
+        public Command<object> CreateUserCommand
         {
             get
             {
-                return _createUserCommand ?? (_createUserCommand = new Command<PasswordBox>(CreateUser, null));
+                return _createUserCommand ?? (_createUserCommand = new Command<object>(CreateUser, null));
             }
         }
         protected override void ValidateFields(List<IFieldValidationResult> validationResults)
@@ -392,7 +389,6 @@ namespace Dorleria.NetExam.ViewModels
                 }
 
                 _msgWindowService.Show(
-                    Application.Current.GetActiveWindow(),
                     error.Message,
                     string.Empty,
                     MsgWindowType.Ok);

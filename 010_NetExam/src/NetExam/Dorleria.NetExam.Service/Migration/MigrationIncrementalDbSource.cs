@@ -25,8 +25,7 @@ namespace Dorleria.NetExam.Service
 			if (IO.File.Exists(IO.Path.Combine(FullDatabaseDir, _strDbName)))
 				try
 				{
-					_database = new LiteDatabase(DefaultConfiguration.GetOfficialBaseConnectionString(IO.Path.Combine(FullDatabaseDir, _strDbName)));
-					_database.Log.Logging += s => s_logger.Info(s);
+					_database = new LiteDatabase(new ConnectionString(DefaultConfiguration.GetOfficialBaseConnectionString(IO.Path.Combine(FullDatabaseDir, _strDbName))) { Connection = ConnectionType.Shared });
 					_groups = _database.GetCollection<Group>(AttributeUtil.GetCollectionName(typeof(Group)));
 					_leafGroup = _database.GetCollection<LeafGroup>(AttributeUtil.GetCollectionName(typeof(LeafGroup)));
 					_questions = _database.GetCollection<Question>(AttributeUtil.GetCollectionName(typeof(Question)));

@@ -1,6 +1,6 @@
 using Catel.Data;
 using Catel.MVVM;
-using NetExam.DataAccess.DB.Entities;
+using Dorleria.NetExam.DB.Entities;
 
 namespace Dorleria.NetExam.ViewModels
 {

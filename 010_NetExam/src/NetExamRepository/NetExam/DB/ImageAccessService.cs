@@ -4,7 +4,6 @@ using System.Linq;
 using Dorleria.NetExam.Common;
 using Dorleria.NetExam.Service;
 using Dorleria.NetExam.Settings;
-using NetExamService;
 using SharedNetExam.WCF;
 
 namespace Dorleria.NetExam.DB

@@ -185,6 +185,8 @@ namespace Dorleria.NetExam.Service
 			return _userDbService.SelectStudentToExams().Any(ste => ste.Exam.InstructorId == instructorId && ste.StudentId == studentId);
 		}
 
+		public bool HasExamArchive(Guid studentId) => _userDbService.SelectExamArchive().Any(e => e.StudentId == studentId);
+
 		public DateTime GetLastExamDate(Guid studentId, out bool examResult, out Exam exam)
 		{
 			examResult = false;

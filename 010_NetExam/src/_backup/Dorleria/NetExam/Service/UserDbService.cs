@@ -6,6 +6,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using Dorleria.NetExam.DB;
 using Dorleria.NetExam.DB.Entities;
+using Database = Dorleria.NetExam.DB.Database;
 using NLog;
 
 namespace Dorleria.NetExam.Service
@@ -382,7 +383,7 @@ namespace Dorleria.NetExam.Service
                                               @"SELECT[Extent1].[id] AS [id],[Extent1].[exams_id] AS [exams_id],[Extent1].[student_id] AS [student_id]" +
                                               @"FROM  [StudentsToExamsLinks] AS [Extent1]" +
                                               @"INNER JOIN [Students] AS [Extent2] ON [Extent1].[student_id] = [Extent2].[id]"+
-                                              String.Format(@"WHERE '{0}' = [Extent2].[id]",studentId));
+                                              String.Format(@"WHERE X'{0}' = [Extent2].[id]", BitConverter.ToString(studentId.ToByteArray()).Replace("-", "")));
 
             Database.DbEntity.ExecuteNonQuery(@"DELETE FROM [StudentsToExamsLinks]" +
                                               @"WHERE EXISTS (" +
@@ -406,7 +407,7 @@ namespace Dorleria.NetExam.Service
                                               @"     [Extent1].[answerNumber] AS [answerNumber]" +
                                               @"     FROM  [ExamStudents] AS [Extent1]" +
                                               @"    INNER JOIN [Students] AS [Extent2] ON [Extent1].[student_id] = [Extent2].[id]" +
-                                              String.Format(@"    WHERE '{0}' = [Extent2].[id]", studentId));
+                                              String.Format(@"    WHERE X'{0}' = [Extent2].[id]", BitConverter.ToString(studentId.ToByteArray()).Replace("-", "")));
 
             Database.DbEntity.ExecuteNonQuery(@"DELETE FROM [ExamStudents]" +
                                               @"WHERE EXISTS (" +
@@ -416,5 +417,21 @@ namespace Dorleria.NetExam.Service
         }
 
         #endregion
+
+        public string DBName => "database.sqlite3";
+
+        public string FileName => DBName;
+
+        public string[] AcceptableNames => new[] { DBName };
+
+        public System.IO.Stream Serialize() =>
+            new System.IO.FileStream(Settings.ServiceSettings.Current.DBPath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
+
+        public void Deserialize(System.IO.Stream stream)
+        {
+            Database.DbEntity?.Dispose();
+            using (var file = new System.IO.FileStream(Settings.ServiceSettings.Current.DBPath, System.IO.FileMode.Create)) stream.CopyTo(file);
+            Connect();
+        }
     }
 }

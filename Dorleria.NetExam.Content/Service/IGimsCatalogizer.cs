@@ -1,0 +1,28 @@
+// Own code (missing in the first commit): the GIMS content tree (sections → subsections → theme packs → themes) as
+// the GIMS view models and test generators call it; GimsCatalogizer implements it.
+using System;
+using System.Collections.Generic;
+using RalveVex.SharedDTO;
+
+namespace Dorleria.NetExam.Service
+{
+    public interface IGimsCatalogizer
+    {
+        Group GetSection(string name);
+        IEnumerable<Group> GetSections();
+        Group GetSectionByThemeId(Guid themeId);
+        Group GetSectionBySubsectionId(Guid subsectionId);
+        IEnumerable<Group> GetSubsections(Guid sectionId);
+        IEnumerable<Group> GetSubsectionsByQuestionIdList(IList<Guid> questionIdList);
+        Group GetSubsectionsByQuestionId(Guid questionId);
+        Group GetSubsectionById(Guid subsectionId);
+        IEnumerable<Guid?> GetSubsectionIdsByName(string subsectionName);
+        Group GetSubsectionByThemeId(Guid themeId);
+        IEnumerable<Group> GetThemePacks(Guid id);
+        IEnumerable<LeafGroup> GetThemes(Guid id);
+        IEnumerable<LeafGroup> GetThemes(IEnumerable<Guid> idList);
+        LeafGroup GetThemeById(Guid themeId);
+        IEnumerable<Question> GetQuestionsByIdList(IEnumerable<Guid> ids);
+        IEnumerable<Question> GetQuestionsByThemeIdList(List<Guid> themeIds);
+    }
+}

@@ -1,0 +1,69 @@
+using Dorleria.NetExam;
+using Dorleria.NetExam.Service;
+using LiteDB;
+using RalveVex.SharedDTO;
+using Xunit;
+
+namespace NetExam.Content.Tests;
+
+/// <summary>Job 21: the content update from officialDb.inc (MigrationLiteDBService over the two migration sources).</summary>
+public sealed class ContentUpdateTests : IDisposable
+{
+    private readonly ContentFolder m_folder = new();
+    private const string Db = "officialDb.db";
+    private const string Inc = "officialDb.inc";
+
+    /// <summary>officialDb.db of version 1; officialDb.inc of the given version: the same content plus a question in the ticket.</summary>
+    private (LeafGroup Ticket, RalveVex.SharedDTO.Question NewQuestion) Write(int incVersion)
+    {
+        LeafGroup ticket;
+        using (var file = m_folder.Open(Db))
+            ticket = ContentFolder.WriteGibdd(file).Ticket;
+        m_folder.SetVersion(Db, 1);
+        File.Copy(m_folder.PathOf(Db), m_folder.PathOf(Inc));
+        RalveVex.SharedDTO.Question question;
+        using (var file = m_folder.Open(Inc))
+        {
+            question = file.Questions("Новый вопрос", 1)[0];
+            var newTicket = file.Add(new LeafGroup { Name = ticket.Name, Description = ticket.Description, QuestionList = [.. ticket.QuestionList, question.StableId] }, ticket.StableId);
+            ticket.ReplacedById = newTicket.Id;
+            file.Update(ticket);
+        }
+        m_folder.SetVersion(Inc, incVersion);
+        return (ticket, question);
+    }
+
+    private static MigrationLiteDBService Migration() => new(new MigrationOfficialDbSource(), new MigrationIncrementalDbSource());
+
+    [Fact]
+    public void NewerUpdateRaisesTheVersionAndBringsItsQuestions()
+    {
+        var (ticket, question) = Write(2);
+        var migration = Migration();
+        Assert.True(migration.HasIncrementalDB);
+        Assert.Equal((1, 2), (migration.CurrentDbVersion, migration.LastAvailableVersion));
+        migration.Migrate();
+        migration.Close();
+
+        IOfficialDbService db = new OfficialDbService();
+        Assert.Equal(2, db.GetDBVersionNumber());
+        Assert.Equal(question.Text, db.GetQuestionDBById(question.StableId).Text);
+        Assert.Contains(question.StableId, Assert.Single(db.GetLeafGroupByIds([ticket.StableId])).QuestionList);
+    }
+
+    [Fact]
+    public void OlderUpdateChangesNothing()
+    {
+        var (ticket, question) = Write(0);
+        var migration = Migration();
+        migration.Migrate();
+        migration.Close();
+
+        IOfficialDbService db = new OfficialDbService();
+        Assert.Equal(1, db.GetDBVersionNumber());
+        Assert.Null(db.GetQuestionDBById(question.StableId));
+        Assert.Equal(20, Assert.Single(db.GetLeafGroupByIds([ticket.StableId])).QuestionList.Count);
+    }
+
+    public void Dispose() => m_folder.Dispose();
+}
