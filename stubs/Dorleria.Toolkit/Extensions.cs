@@ -1,8 +1,11 @@
 // Stand-in for Dorleria.Toolkit.Extensions: null-safe helpers (Do, Return, IfIsOfType, SafeTrim) and
-// sequence helpers (Wrap, ForEach, Shuffle, GetRandomItem).
+// sequence helpers (Wrap, ForEach, Shuffle, GetRandomItem), Property.Equals (is a PropertyChanged about this property),
+// Task.ContinueWith on the result.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
+using System.Linq.Expressions;
 
 namespace Dorleria.Toolkit.Extensions
 {
@@ -26,6 +29,16 @@ namespace Dorleria.Toolkit.Extensions
         }
 
         public static string SafeTrim(this string value) => value?.Trim();
+    }
+
+    public static class Property
+    {
+        /// <summary>True when the event names the property the expression reads (a boxing conversion is looked through).</summary>
+        public static bool Equals<T>(PropertyChangedEventArgs e, Expression<Func<T, object>> property)
+        {
+            var body = property.Body is UnaryExpression unary ? unary.Operand : property.Body;
+            return e.PropertyName == ((MemberExpression)body).Member.Name;
+        }
     }
 
     public static class EnumerableExtensions
@@ -62,5 +75,15 @@ namespace Dorleria.Toolkit.Extensions
 
         /// <summary>A random item among the first <paramref name="count"/> items of the list.</summary>
         public static T GetRandomItem<T>(this IList<T> list, int count) => list[Random.Next(Math.Min(count, list.Count))];
+    }
+}
+
+namespace Dorleria.Toolkit.Extensions
+{
+    public static class TaskExtensions
+    {
+        /// <summary>Continues with the result of the task (its exception, if any, comes out of Result).</summary>
+        public static System.Threading.Tasks.Task<TNew> ContinueWith<T, TNew>(this System.Threading.Tasks.Task<T> task, Func<T, TNew> continuation) =>
+            task.ContinueWith(t => continuation(t.Result));
     }
 }

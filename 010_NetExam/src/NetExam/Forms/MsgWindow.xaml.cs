@@ -1,8 +1,7 @@
-using Common;
 using System.Windows;
 using System.Windows.Input;
 
-namespace NetExam.Forms
+namespace Dorleria.NetExam.Common
 {
     /// <summary>
     /// Логика взаимодействия для MsgWindow.xaml
@@ -32,9 +31,11 @@ namespace NetExam.Forms
             switch (MsgType)
             {
                 case MsgWindowType.Question:
+                case MsgWindowType.OkCancel:
                     msg.btn_ok.Visibility = Visibility.Hidden;
                     break;
                 case MsgWindowType.Informaton:
+                case MsgWindowType.Warning:
                     msg.btn_yes.Visibility = Visibility.Hidden;
                     msg.btn_no.Visibility = Visibility.Hidden;
                     break;
@@ -88,10 +89,12 @@ namespace NetExam.Forms
             switch (MsgType)
             {
                 case MsgWindowType.Informaton:
+                case MsgWindowType.Warning:
                     msg.btn_yes.Visibility = Visibility.Hidden;
                     msg.btn_no.Visibility = Visibility.Hidden;
                     break;
                 case MsgWindowType.Question:
+                case MsgWindowType.OkCancel:
                     msg.btn_ok.Visibility = Visibility.Hidden;
                     break;
             }            

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using NLog;
 using Dorleria.Toolkit.Extensions;
 using Dorleria.NetExam.Forms;
-using Dorleria.Toolkit.FWLogger;
 using Dorleria.Toolkit.Localization;
 using Application = System.Windows.Application;
 using Dorleria.NetExam.Common;
