@@ -1,5 +1,3 @@
-// Own code (missing in the first commit): the process-wide user-database context that UserDbService (and the
-// seeders) work on. Each new Database opens a fresh context on the user database of the settings.
 using Dorleria.NetExam.Common;
 using Dorleria.NetExam.Settings;
 

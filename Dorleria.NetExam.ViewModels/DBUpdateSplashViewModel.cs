@@ -1,6 +1,3 @@
-// Own code (missing in the first commit): the view model of the DB update splash (010 Forms/DBUpdateSplash), from
-// its callers. IsVisible turns true once the task has run for ShowAfter; DialogResult is set when the task ends (true
-// if it ran to completion). Both are raised on the synchronization context (UI thread) that created the view model.
 namespace Dorleria.NetExam.ViewModels
 {
     using System;

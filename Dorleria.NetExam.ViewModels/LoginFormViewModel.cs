@@ -1,6 +1,3 @@
-// Own code (missing in the first commit): the login window's view model. LoginForm binds Users, SelectedUser,
-// Password, TryEnterCommand and CreateUserCommand and calls Authentificate and OnNewUserAdded; the login rules are
-// those of the older LoginForm code-behind, over InstructorService.
 namespace Dorleria.NetExam.ViewModels
 {
     using System;

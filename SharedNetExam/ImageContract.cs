@@ -1,4 +1,3 @@
-// Own code (missing in the first commit): a question picture as the exam service sends it (ImageService fills it).
 using System;
 
 namespace SharedNetExam.WCF

@@ -1,5 +1,3 @@
-// Own code (missing in the first commit): the program's texts by key. No language file is in the repository, so
-// each text is the default that the caller gives with its key.
 namespace Dorleria.NetExam.Common
 {
     public class Language

@@ -1,5 +1,3 @@
-// Own code (missing in the first commit): the texts of the program's messages, by the names the windows and view
-// models of login, users, the admin page, groups and students show them (texts worked out from the names).
 namespace Dorleria.NetExam.Common
 {
     public static class MessageText

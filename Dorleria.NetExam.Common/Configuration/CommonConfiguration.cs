@@ -1,4 +1,3 @@
-// Own code (missing in the first commit): the names the product uses for its theme, title, folders and registry key.
 namespace Dorleria.NetExam.Common
 {
     public static class CommonConfiguration

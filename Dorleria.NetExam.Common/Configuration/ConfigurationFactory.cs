@@ -1,5 +1,3 @@
-// Own code (missing in the first commit): picks the product from the protection key's feature. Without a key it is
-// the driving-school product, whose licence check (ApplicationBootstrapper.HasFeature) then refuses to start.
 using Dorleria.NetExam.Common.Enums;
 
 namespace Dorleria.NetExam.Common

@@ -1,4 +1,3 @@
-// Own code (missing in the first commit): the driving-school product, its licence data and its connection strings.
 using System.Collections.Generic;
 using System.Linq;
 

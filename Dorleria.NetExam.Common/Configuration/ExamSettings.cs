@@ -1,4 +1,3 @@
-// Own code (missing in the first commit): one exam a product offers, read from the embedded exam_settings.json.
 namespace Dorleria.NetExam.Common
 {
     public class ExamSettings

@@ -1,4 +1,3 @@
-// Own code (missing in the first commit): the exams the licensed product offers (throws without a licence).
 using System.Collections.Generic;
 using System.Linq;
 using Dorleria.NetExam.Common.Services.ExamSettingsProvider;

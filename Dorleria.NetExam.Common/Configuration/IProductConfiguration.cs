@@ -1,4 +1,3 @@
-// Own code (missing in the first commit): what differs between the products (driving school, GIMS).
 namespace Dorleria.NetExam.Common
 {
     public interface IProductConfiguration
@@ -10,12 +9,5 @@ namespace Dorleria.NetExam.Common
         bool IsUserTypeSelectable { get; }
 
         int MaxQuestionCountInTest { get; }
-    }
-
-    /// <summary>The server version the clients are told.</summary>
-    public enum EServerVersion
-    {
-        Default,
-        Weltetor
     }
 }

@@ -1,5 +1,3 @@
-// Own code (missing in the first commit): the licence held by the HASP protection key. No key, no licence: every
-// check refuses, and what needs the key throws.
 using System;
 using System.Linq;
 using Dorleria.NetExam.Common.Enums;

@@ -1,4 +1,3 @@
-// Own code (missing in the first commit): the GIMS product (server version Weltetor): users are instructors only.
 namespace Dorleria.NetExam.Common
 {
     public class WeltetorProductConfiguration : IProductConfiguration

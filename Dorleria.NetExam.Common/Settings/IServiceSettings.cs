@@ -1,4 +1,3 @@
-// Own code (missing in the first commit): the server's settings, as the services get them from the container.
 using System;
 
 namespace Dorleria.NetExam.Settings

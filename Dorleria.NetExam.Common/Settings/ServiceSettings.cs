@@ -1,6 +1,3 @@
-// Own code (missing in the first commit): the server's settings, kept as XML (the DataSet "SettingsFile") in
-// NetExamSettings.stts beside the databases under ProgramData, as the older copies keep them
-// (010 NetExam/Settings/ServiceSettings.cs, 007 NetComp/NetExam/Settings/ServiceSettings.cs).
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,8 +1,3 @@
-// Own code (missing in the first commit): the user DB update the bootstrapper calls as IDBUpdateService.Update(connectionString),
-// on SQLite. The first commit's DBUpdateService (NetExam/UIShared/Utils, internal static) is the SQL CE one (SqlCeEngine,
-// DbMigration 1–11, DbLookupDataUpdater, WPF splash): left out. As there, an older database is copied to
-// Backups\<name>.<date>.bak and brought to the current version; on SQLite NetExamDbContext creates the tables it lacks when it
-// builds its model (once per process: the update runs before the user DB is used), and the version is kept in DBVERSION as the SQL CE → SQLite migrator writes it (version 9).
 using System;
 using System.Data.SQLite;
 using System.IO;
@@ -11,11 +6,6 @@ using NLog;
 
 namespace Dorleria.NetExam.DB
 {
-    public interface IDBUpdateService
-    {
-        void Update(string connectionString);
-    }
-
     public class DBUpdateService : IDBUpdateService
     {
         private static readonly ILogger s_logger = LogManager.GetCurrentClassLogger();

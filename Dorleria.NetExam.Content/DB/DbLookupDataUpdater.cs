@@ -1,5 +1,3 @@
-// Own code: the two members of DbLookupDataUpdater (SharedNetExam/DAL/Migrations, SQL CE, left out) that
-// DatabaseCheckService uses: the shipped database that becomes the user DB when there is none (an SQLite file here).
 using System.Configuration;
 using System.IO;
 

@@ -1,5 +1,3 @@
-// Own code (missing in the first commit): the GIMS product's ImageService, which the bootstrapper registers for GIMS;
-// like WeltetorImageService it differs only in the product's pictures.
 using Dorleria.NetExam.Common;
 
 namespace Dorleria.NetExam.Service

@@ -1,4 +1,3 @@
-// Own code (missing in the first commit): backup and restore of the databases to one tar.gz file (BackupService).
 using System.Collections.Generic;
 
 namespace Dorleria.NetExam.Service

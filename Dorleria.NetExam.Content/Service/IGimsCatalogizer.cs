@@ -1,5 +1,3 @@
-// Own code (missing in the first commit): the GIMS content tree (sections → subsections → theme packs → themes) as
-// the GIMS view models and test generators call it; GimsCatalogizer implements it.
 using System;
 using System.Collections.Generic;
 using RalveVex.SharedDTO;

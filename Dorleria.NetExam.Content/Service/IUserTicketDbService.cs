@@ -1,5 +1,3 @@
-// Own code (missing in the first commit): the user tests ("Мои тесты") store as its callers use it; UserTicketDbService
-// implements it over LiteDB usertickets.db.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

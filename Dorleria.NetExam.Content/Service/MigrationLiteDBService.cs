@@ -1,5 +1,3 @@
-// Own code (missing in the first commit: MigrationLiteDBService.cs holds only the interface): brings what the
-// incremental content file (officialDb.inc / gims.inc) holds into the installed content DB, when it is newer.
 using System.Linq;
 using Dorleria.NetExam.Service;
 

@@ -1,5 +1,3 @@
-// Own code (missing in the first commit): the IOfficialDbService members the bootstrapper, DbCatalogizerService and
-// DbQuestionService call, which OfficialDbService lacks; taken from WeltetorDbService (LiteDB 5 API).
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,3 @@
-// Own code (missing in the first commit): the WPF IMsgWindowService the bootstrapper registers. It shows MsgWindow;
-// a Progress (Wait) message opens without blocking and stays until Close().
 using System.Windows;
 
 namespace Dorleria.NetExam.Common

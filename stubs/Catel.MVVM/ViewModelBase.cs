@@ -1,6 +1,4 @@
-// Stand-in for Catel.MVVM's ViewModelBase: a ModelBase whose [Model] properties and [ViewModelToModel]
-// properties are kept in step (model -> view model always; view model -> model at once, or, in Explicit
-// mode, on UpdateExplicitViewModelToModelMappings), plus save / cancel / close.
+// Stand-in for Catel.MVVM 4 (not served), without WPF: ViewModelBase.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -11,45 +9,6 @@ using Catel.Data;
 
 namespace Catel.MVVM
 {
-    [AttributeUsage(AttributeTargets.Property)]
-    public class ModelAttribute : Attribute
-    {
-    }
-
-    public enum ViewModelToModelMode { TwoWay, OneWay, OneWayToSource, Explicit }
-
-    [AttributeUsage(AttributeTargets.Property)]
-    public class ViewModelToModelAttribute : Attribute
-    {
-        public ViewModelToModelAttribute(string model, string property = "")
-        {
-            Model = model; Property = property;
-        }
-
-        public string Model { get; }
-        public string Property { get; }
-        public ViewModelToModelMode Mode { get; set; } = ViewModelToModelMode.TwoWay;
-    }
-
-    public interface IViewModel : INotifyPropertyChanged
-    {
-        string Title { get; }
-        Task<bool> SaveViewModelAsync();
-        Task<bool> CancelViewModelAsync();
-        Task CloseViewModelAsync(bool? result);
-    }
-
-    public class ViewModelClosedEventArgs : EventArgs
-    {
-        public ViewModelClosedEventArgs(IViewModel viewModel, bool? result)
-        {
-            ViewModel = viewModel; Result = result;
-        }
-
-        public IViewModel ViewModel { get; }
-        public bool? Result { get; }
-    }
-
     public abstract class ViewModelBase : ModelBase, IViewModel
     {
         private sealed class Mapping
@@ -183,16 +142,6 @@ namespace Catel.MVVM
             var model = GetValue<object>(mapping.Model);
             var property = model?.GetType().GetProperty(mapping.ModelProperty);
             if (property != null && property.CanWrite) property.SetValue(model, value);
-        }
-    }
-
-    public static class ViewModelExtensions
-    {
-        public static async Task<bool> SaveAndCloseViewModelAsync(this IViewModel viewModel)
-        {
-            var saved = await viewModel.SaveViewModelAsync();
-            if (saved) await viewModel.CloseViewModelAsync(true);
-            return saved;
         }
     }
 }

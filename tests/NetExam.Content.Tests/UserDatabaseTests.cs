@@ -40,7 +40,11 @@ public sealed class UserDatabaseTests : IDisposable, IMsgWindowService, ILocaliz
     {
         var connectionString = DefaultConfiguration.GetConnectionString(m_folder.Settings.DBPath);
         using (var connection = new SQLiteConnection(connectionString))
+        {
             connection.Open();
+            new SQLiteCommand("CREATE TABLE DBVERSION (Id INTEGER PRIMARY KEY, DbVersion INT NOT NULL, ContentVersion NVARCHAR(10) NOT NULL, UpdateTime DATETIME);" +
+                "INSERT INTO DBVERSION (DbVersion, ContentVersion) VALUES (8, '')", connection).ExecuteNonQuery();
+        }
         var update = new DBUpdateService(this);
         update.Update(connectionString);
         update.Update(connectionString);

@@ -1,5 +1,4 @@
 using System.Data.Entity;
-using System.Data.SQLite;
 using Dorleria.NetExam.DB;
 using Dorleria.NetExam.DB.Entities;
 using Xunit;
@@ -24,31 +23,6 @@ public class UserDatabaseTests(TempDatabase db) : IClassFixture<TempDatabase>
         var user = new Instructor { Id = Guid.NewGuid(), Nick = nick, Password = "secret", UserType = -1 };
         ctx.Instructors.Add(user);
         return user;
-    }
-
-    [Fact]
-    public void ContextCreatesItsSchemaOnFirstUse()
-    {
-        using (var ctx = db.Open()) Assert.Equal(0, ctx.Schools.Count(s => s.Name == "none"));
-
-        using var connection = new SQLiteConnection(db.ConnectionString);
-        connection.Open();
-        using var command = new SQLiteCommand("SELECT name FROM sqlite_master WHERE type = 'table'", connection);
-        var tables = new List<string>();
-        using (var reader = command.ExecuteReader()) while (reader.Read()) tables.Add(reader.GetString(0));
-        Assert.Superset(new HashSet<string> { "Instructors", "Groups", "Students", "Exam", "ExamStudents", "ExamArchive",
-            "ExamStudentsArchive", "StudentsToExamsLinks", "StudentsToExamsLinksArchive", "TestResults", "Tickets", "School" }, new HashSet<string>(tables));
-    }
-
-    [Fact]
-    public void UserIsWrittenAndReadBack()
-    {
-        Guid id;
-        using (var ctx = db.Open()) { id = AddInstructor(ctx, "admin").Id; ctx.SaveChanges(); }
-
-        using var read = db.Open();
-        var user = read.Instructors.Single(i => i.Id == id);
-        Assert.Equal(("admin", "secret", -1), (user.Nick, user.Password, user.UserType));
     }
 
     [Fact]

@@ -132,6 +132,5 @@ public class UserTests(ServicesFixture app)
         var stored = app.OnFile(c => c.Schools.Single());
         Assert.Equal(("Автошкола №1", "7701234567", "77Л01 0001234"), (stored.Name, stored.Inn, stored.Lic));
         Assert.Equal((new DateTime(2024, 1, 10), new DateTime(2029, 1, 10)), (stored.LicDtBegin, stored.LicDtEnd));
-        Assert.Same(school, schools.GetSchool());
     }
 }

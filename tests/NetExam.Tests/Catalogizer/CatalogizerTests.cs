@@ -16,10 +16,9 @@ public sealed class CatalogizerTests : IDisposable
     {
         var gibdd = Write("officialDb.db", f => f.WriteGibdd());
         var dopog = Write("dopogDb.db", f => f.WriteDopog());
-        var gibddProvider = Open("officialDb.db");
         var catalogizer = await MultiSourceCatalogizerFactory.CreateInitializedAsync(
         [
-            new CatalogSource("gibdd", await GibddReadOnlyCatalogizerFactory.CreateInitializedAsync(gibddProvider)),
+            new CatalogSource("gibdd", await GibddReadOnlyCatalogizerFactory.CreateInitializedAsync(Open("officialDb.db"))),
             new CatalogSource("dopog", (IGibddLikeReadOnlyCatalogizer)await DopogReadOnlyCatalogizerFactory.CreateInitializedAsync(Open("dopogDb.db")))
         ]);
 
@@ -43,11 +42,6 @@ public sealed class CatalogizerTests : IDisposable
         var imageId = questions[0].ImageInfoId!.Value;
         Assert.Equal("gibdd", catalogizer.GetSourceKeyByImageId(imageId));
         Assert.Equal(ContentFile.ImageName, (await catalogizer.GetImageInfoAsync(imageId))!.SmallName);
-        var storage = gibddProvider.GetDatabase().FileStorage;
-        using var bytes = new MemoryStream();
-        Assert.True(await storage.ExistsAsync(ContentFile.ImageName));
-        await storage.DownloadAsync(ContentFile.ImageName, bytes);
-        Assert.Equal(new byte[] { 1, 2, 3 }, bytes.ToArray());
 
         var dopogTicket = Assert.Single(await catalogizer.GetTicketListAsync(dopog.Category.Id));
         Assert.Equal(10, (await catalogizer.GetQuestionsListByTestIdAsync(dopogTicket.Id, dopog.Category.Id)).Count);

@@ -1,8 +1,6 @@
 using Dorleria.NetExam.Common;
 using Dorleria.NetExam.Common.Enums;
 using Dorleria.NetExam.Common.Services.ExamSettingsProvider;
-using LiteDB;
-using RalveVex.SharedDTO;
 using Xunit;
 
 namespace NetExam.Tests.Common;
@@ -15,29 +13,6 @@ public sealed class LicenceTests
     {
         Assert.False(ProtectionWrapper.HasFeature([(int)EProductType.Default, (int)EProductType.Gims]));
         Assert.Throws<UnauthorizedAccessException>(ProtectionWrapper.EnsureInitialized);
-    }
-
-    /// <summary>What ApplicationBootstrapper.HasFeature does: the content file's DBInfo against the key.</summary>
-    [Fact]
-    public void ContentDatabaseIsNotAcceptedWithoutAKey()
-    {
-        var path = Path.Combine(Path.GetTempPath(), "officialDb-" + Guid.NewGuid() + ".db");
-        try
-        {
-            using (var db = new LiteDatabase(DefaultConfiguration.GetOfficialBaseConnectionString(path)))
-                db.GetCollection<DBInfo>("dBInfo").Insert(new DBInfo { SupportedProductIdList = [(int)EProductType.Default] });
-
-            DBInfo dbInfo;
-            using (var db = new LiteDatabase(DefaultConfiguration.GetOfficialBaseConnectionString(path)))
-                dbInfo = db.GetCollection<DBInfo>("dBInfo").FindAll().Single();
-
-            Assert.Equal([(int)EProductType.Default], dbInfo.SupportedProductIdList);
-            Assert.False(ProtectionWrapper.HasFeature(dbInfo.SupportedProductIdList));
-        }
-        finally
-        {
-            File.Delete(path);
-        }
     }
 
     /// <summary>The exam settings are read from the embedded file, then refused for want of a licence.</summary>

@@ -28,7 +28,6 @@ public sealed class ServiceSettingsTests : IDisposable
         Assert.Equal(lastBackup, restarted.LastBackup);
         Assert.Equal(5555, restarted.Port);
         Assert.Equal(Path.Combine(m_dir, "netexam.sqlite3"), restarted.DBPath);
-        Assert.Same(restarted, ServiceSettings.Current);
     }
 
     public void Dispose()

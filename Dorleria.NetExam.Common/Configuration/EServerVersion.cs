@@ -1,0 +1,9 @@
+namespace Dorleria.NetExam.Common
+{
+    /// <summary>The server version the clients are told.</summary>
+    public enum EServerVersion
+    {
+        Default,
+        Weltetor
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dorleria.NetExam.DB
+{
+    public interface IDBUpdateService
+    {
+        void Update(string connectionString);
+    }
+}

@@ -1,0 +1,6 @@
+namespace Dorleria.NetExam.Service
+{
+    public interface IMigrationIncrementalDBSource : IMigrationDBSource
+    {
+    }
+}

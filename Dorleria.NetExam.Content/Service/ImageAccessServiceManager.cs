@@ -1,0 +1,7 @@
+namespace Dorleria.NetExam.DB
+{
+    public static class ImageAccessServiceManager
+    {
+        public static IImageAccessService ImageAccessService { get; set; }
+    }
+}

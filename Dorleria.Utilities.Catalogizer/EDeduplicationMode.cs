@@ -1,0 +1,9 @@
+namespace Dorleria.Utilities.Catalogizer.SelfPropelled.Models
+{
+    public enum EDeduplicationMode
+    {
+        None,
+        Silent,
+        Strict
+    }
+}

@@ -1,0 +1,9 @@
+namespace Dorleria.Utilities.Catalogizer.SelfPropelled.Services.ImageLoaderService
+{
+    public enum EImageSize
+    {
+        Large,
+        Small,
+        Preview
+    }
+}

@@ -1,0 +1,6 @@
+namespace Dorleria.Utilities.Catalogizer.Dopog.Catalogizer
+{
+    public interface IDopogReadOnlyCatalogizer
+    {
+    }
+}

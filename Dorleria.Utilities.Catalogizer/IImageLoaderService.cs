@@ -1,0 +1,6 @@
+namespace Dorleria.Utilities.Catalogizer.SelfPropelled.Services.ImageLoaderService
+{
+    public interface IImageLoaderService
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Dorleria.Utilities.Catalogizer.SelfPropelled.Catalogizer.SingleDatabaseReadOnlyCatalogizer
+{
+    public interface ISelfPropelledSingleDatabaseReadOnlyCatalogizer
+    {
+    }
+}

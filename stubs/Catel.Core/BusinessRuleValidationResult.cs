@@ -1,0 +1,13 @@
+// Stand-in for Catel.Core 4 (not served): BusinessRuleValidationResult.
+
+namespace Catel.Data
+{
+    public class BusinessRuleValidationResult : IBusinessRuleValidationResult
+    {
+        private BusinessRuleValidationResult(string message) => Message = message;
+
+        public string Message { get; }
+
+        public static BusinessRuleValidationResult CreateError(string message) => new BusinessRuleValidationResult(message);
+    }
+}
