@@ -1,5 +1,9 @@
-// Own code (missing in the first commit): the process-wide user-database context that UserDbService (and the
-// seeders) work on. Each new Database opens a fresh context on the user database of the settings.
+// The process-wide user-database context that UserDbService (and the seeders) work on: one context on the user
+// database of the settings, kept while the program runs, so that the entities the services hold stay tracked.
+using System.Data.Entity;
+using System.Data.Entity.Core.Objects;
+using System.Data.Entity.Infrastructure;
+using System.Linq;
 using Dorleria.NetExam.Common;
 using Dorleria.NetExam.Settings;
 
@@ -7,12 +11,26 @@ namespace Dorleria.NetExam.DB
 {
     public class Database
     {
+        private static string s_connectionString;
+
         public Database()
         {
+            var connectionString = DefaultConfiguration.GetConnectionString(ServiceSettings.Current.DBPath);
+            if (DbEntity != null && connectionString == s_connectionString)
+                return;
             DbEntity?.Dispose();
-            DbEntity = new NetExamDbContext(DefaultConfiguration.GetConnectionString(ServiceSettings.Current.DBPath));
+            DbEntity = new NetExamDbContext(s_connectionString = connectionString);
         }
 
         public static INetExamDbContext DbEntity { get; private set; }
+
+        /// <summary>After the file was replaced (restore): the tracked entities take the values of the file; those it lacks are dropped.</summary>
+        public static void Reload()
+        {
+            var context = ((IObjectContextAdapter)DbEntity).ObjectContext;
+            var entities = context.ObjectStateManager.GetObjectStateEntries(EntityState.Modified | EntityState.Unchanged | EntityState.Deleted)
+                .Where(e => e.Entity != null).Select(e => e.Entity).ToList();
+            context.Refresh(RefreshMode.StoreWins, entities);
+        }
     }
 }

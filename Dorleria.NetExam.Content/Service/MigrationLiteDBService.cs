@@ -1,6 +1,7 @@
-// Own code (missing in the first commit: MigrationLiteDBService.cs holds only the interface): brings what the
-// incremental content file (officialDb.inc / gims.inc) holds into the installed content DB, when it is newer.
+// Brings what the incremental content file (officialDb.inc / gims.inc) holds into the installed content DB, when it
+// is newer.
 using System.Linq;
+using LiteDB;
 using Dorleria.NetExam.Service;
 
 namespace Dorleria.NetExam
@@ -29,6 +30,8 @@ namespace Dorleria.NetExam
             // Versioned documents keep their ids: a new version is a new document, a replaced one comes with its ReplacedById.
             _officialDb.Groups.Upsert(_incrementalDb.Groups.FindAll());
             _officialDb.LeafGroup.Upsert(_incrementalDb.LeafGroup.FindAll());
+            // Tickets and themes are found by the questions they hold (OfficialDbService): only their current versions stay.
+            _officialDb.LeafGroup.DeleteMany(Query.Not("ReplacedById", BsonValue.Null));
             _officialDb.Questions.Upsert(_incrementalDb.Questions.FindAll());
             _officialDb.Images.Upsert(_incrementalDb.Images.FindAll());
             foreach (var file in _incrementalDb.FileStorage.FindAll().ToList())

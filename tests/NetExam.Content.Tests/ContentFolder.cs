@@ -18,7 +18,6 @@ internal sealed class ContentFolder : IDisposable
     {
         Directory.CreateDirectory(Dir);
         OfficialDbService.FullDatabaseDir = Dir;
-        WeltetorDbService.FullDatabaseDir = Dir;
         Settings = new TempSettings(Dir);
     }
 
@@ -45,7 +44,7 @@ internal sealed class ContentFolder : IDisposable
     }
 
     /// <summary>The GIBDD tree OfficialDbService reads: root → «Категории» → pack → «Билеты» → ticket; root → «Темы» → theme.</summary>
-    public static (LeafGroup Ticket, List<DtoQuestion> Questions, ImageInfo Image) WriteGibdd(ContentFile file)
+    public static (LeafGroup Ticket, LeafGroup Theme, List<DtoQuestion> Questions, ImageInfo Image) WriteGibdd(ContentFile file)
     {
         var questions = file.Questions("Вопрос", 20);
         var image = file.Add(new ImageInfo { SmallName = @"img\q1_s.jpg", LargeName = @"img\q1_l.jpg", PreviewName = @"img\q1_p.jpg" });
@@ -60,7 +59,7 @@ internal sealed class ContentFolder : IDisposable
         themes.ChildLeafGroups.Add(theme.StableId);
         file.Update(themes);
         file.Group("Теоретический экзамен в ГИБДД. Сетевая версия.", file.Group("Категории", file.Group(ContentFile.PackName, tickets.StableId).StableId).StableId, themes.StableId);
-        return (ticket, questions, image);
+        return (ticket, theme, questions, image);
     }
 
     public void Dispose()

@@ -13,21 +13,23 @@ public sealed class ContentUpdateTests : IDisposable
     private const string Db = "officialDb.db";
     private const string Inc = "officialDb.inc";
 
-    /// <summary>officialDb.db of version 1; officialDb.inc of the given version: the same content plus a question in the ticket.</summary>
+    /// <summary>officialDb.db of version 1; officialDb.inc of the given version: the same content plus a question in the ticket and its theme.</summary>
     private (LeafGroup Ticket, RalveVex.SharedDTO.Question NewQuestion) Write(int incVersion)
     {
-        LeafGroup ticket;
+        LeafGroup ticket, theme;
         using (var file = m_folder.Open(Db))
-            ticket = ContentFolder.WriteGibdd(file).Ticket;
+            (ticket, theme, _, _) = ContentFolder.WriteGibdd(file);
         m_folder.SetVersion(Db, 1);
         File.Copy(m_folder.PathOf(Db), m_folder.PathOf(Inc));
         RalveVex.SharedDTO.Question question;
         using (var file = m_folder.Open(Inc))
         {
             question = file.Questions("Новый вопрос", 1)[0];
-            var newTicket = file.Add(new LeafGroup { Name = ticket.Name, Description = ticket.Description, QuestionList = [.. ticket.QuestionList, question.StableId] }, ticket.StableId);
-            ticket.ReplacedById = newTicket.Id;
-            file.Update(ticket);
+            foreach (var old in new[] { ticket, theme })
+            {
+                old.ReplacedById = file.Add(new LeafGroup { Name = old.Name, Description = old.Description, QuestionList = [.. old.QuestionList, question.StableId] }, old.StableId).Id;
+                file.Update(old);
+            }
         }
         m_folder.SetVersion(Inc, incVersion);
         return (ticket, question);
@@ -49,6 +51,8 @@ public sealed class ContentUpdateTests : IDisposable
         Assert.Equal(2, db.GetDBVersionNumber());
         Assert.Equal(question.Text, db.GetQuestionDBById(question.StableId).Text);
         Assert.Contains(question.StableId, Assert.Single(db.GetLeafGroupByIds([ticket.StableId])).QuestionList);
+        Assert.Equal(21, db.GetQuestionsByTicketId(ticket.StableId).Count());
+        Assert.Equal(ticket.StableId, db.GetQuestionById(question.StableId).TicketId);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using Dorleria.NetExam.Service;
+using Dorleria.NetExam.Settings;
 using NetExam.Tests.Catalogizer;
 using RalveVex.SharedDTO;
 using Xunit;
@@ -44,6 +45,9 @@ public sealed class OfficialContentTests : IDisposable
     [Fact]
     public void GimsCatalogizerWalksSectionsToThemesAndGivesTheCurrentQuestionVersions()
     {
+        // A GIMS start looks for the content file (DatabaseCheckService) in the folder of its settings.
+        Assert.Equal(new GimsServiceSettings().FullSettingsDir, WeltetorDbService.FullDatabaseDir);
+        WeltetorDbService.FullDatabaseDir = m_folder.Dir;
         Group section;
         LeafGroup theme;
         RalveVex.SharedDTO.Question replaced;

@@ -57,24 +57,35 @@ public sealed class UserDatabaseTests : IDisposable, IMsgWindowService, ILocaliz
     [Trait("Category", "NativeSqlite")]
     public void BackupOfBothDatabasesIsRestored()
     {
-        new DBUpdateService(this).Update(DefaultConfiguration.GetConnectionString(m_folder.Settings.DBPath));
+        var connectionString = DefaultConfiguration.GetConnectionString(m_folder.Settings.DBPath);
+        new DBUpdateService(this).Update(connectionString);
         var userDb = new UserDbService();
         var userTickets = new UserTicketDbService(m_folder.Settings);
         userDb.Connect();
+        var kept = userTickets.NewUserTicket();
+        kept.Name = "Мой тест";
+        userTickets.Save(kept);
+        var school = userDb.GetSchool();
+        school.Name = "Автошкола №1";
+        userDb.SaveChanges();
         var databases = new List<ISerializableDb> { userTickets, userDb };
         var backup = m_folder.PathOf("backup.backup");
         Assert.True(new BackupService().Backup(databases, backup));
-        var userDbBytes = File.ReadAllBytes(m_folder.Settings.DBPath);
-        var userTicketsBytes = File.ReadAllBytes(m_folder.PathOf(UserTicketDbService.DbName));
 
-        File.WriteAllBytes(m_folder.Settings.DBPath, []);
-        userTickets.Connect();
-        userTickets.Save(userTickets.NewUserTicket());
+        // what is saved after the backup is undone by the restore; what is changed after either is saved
+        var later = userTickets.NewUserTicket();
+        later.Name = "Новый тест";
+        userTickets.Save(later);
+        school.Name = "Автошкола №2";
+        userDb.SaveChanges();
         Assert.True(new BackupService().Restore(databases, backup));
-        // The files come back as they were backed up; the user tests' later write-ahead log is dropped.
-        Assert.Equal(userDbBytes, File.ReadAllBytes(m_folder.Settings.DBPath));
-        Assert.Equal(userTicketsBytes, File.ReadAllBytes(m_folder.PathOf(UserTicketDbService.DbName)));
-        Assert.False(File.Exists(m_folder.PathOf("usertickets-log.db")));
+        Assert.Equal(kept.Id, userTickets.GetTicketByName("Мой тест").Id);
+        Assert.Null(userTickets.GetTicketById(later.Id));
+        Assert.Equal("Автошкола №1", school.Name);
+        school.Lic = "77Л01 0001234";
+        userDb.SaveChanges();
+        using (var context = new NetExamDbContext(connectionString))
+            Assert.Equal(("Автошкола №1", "77Л01 0001234"), (context.Schools.Single().Name, context.Schools.Single().Lic));
         Assert.Throws<ArgumentException>(() => new BackupService().Restore(new List<ISerializableDb> { userDb, userTickets }, backup));
     }
 

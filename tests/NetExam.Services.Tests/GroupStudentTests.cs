@@ -45,16 +45,19 @@ public class GroupStudentTests(ServicesFixture app)
         var created = Select(groups, "Группа А-1");
         Assert.Equal(new DateTime(2024, 5, 1), app.OnFile(c => c.Groups.Single(g => g.Id == created.Id).ToDate));
 
+        // after a backup (admin page) the groups loaded before are edited and added to
+        app.BackUpOrRestore(restore: false);
         created.Name = "Группа А-2";
         created.SaveGroupCommand.Execute();
         Assert.Equal("Группа А-2", app.OnFile(c => c.Groups.Single(g => g.Id == created.Id).Name));
-        Assert.Equal(new[] { "Группа А-2" }, groups.GroupViewModelList.Select(g => g.Name));
+        AddGroup(groups, "Группа А-3", new DateTime(2024, 2, 1), new DateTime(2024, 5, 1));
+        Assert.Equal(new[] { "Группа А-2", "Группа А-3" }, groups.GroupViewModelList.Select(g => g.Name));
 
         app.Answer = true;
-        groups.GroupViewModelList.Single().DeleteGroupCommand.Execute();
+        groups.GroupViewModelList.First().DeleteGroupCommand.Execute();
         Assert.Equal(MessageText.GroupDeleteQuestion, app.LastMessage());
         Assert.True(app.OnFile(c => c.Groups.Single(g => g.Id == created.Id).IsArchive));
-        Assert.Empty(groups.GroupViewModelList);
+        Assert.Equal(new[] { "Группа А-3" }, groups.GroupViewModelList.Select(g => g.Name));
     }
 
     [Fact]

@@ -8,6 +8,7 @@ using Dorleria.NetExam.DB.Entities;
 using Dorleria.NetExam.Models;
 using Dorleria.NetExam.Service;
 using Dorleria.NetExam.Settings;
+using Dorleria.NetExam.ViewModels;
 using Dorleria.Toolkit.Localization;
 using Moq;
 using Xunit;
@@ -26,6 +27,7 @@ public sealed class ServicesFixture : IDisposable
     public bool Answer { get; set; } = true;
     public Func<IViewModel, bool?> Dialog { get; set; } = _ => null;
     public IServiceLocator Locator { get; } = ServiceLocator.Default;
+    public string BackupFile => Path.Combine(Folder, "data.backup");
 
     public ServicesFixture()
     {
@@ -43,6 +45,8 @@ public sealed class ServicesFixture : IDisposable
         Locator.RegisterInstance(msg.Object);
         Locator.RegisterInstance(localization.Object);
         Locator.RegisterInstance(visualizer.Object);
+        Locator.RegisterInstance(Mock.Of<ISaveFileService>(f => f.DetermineFile() && f.FileName == BackupFile));
+        Locator.RegisterInstance(Mock.Of<IOpenFileService>(f => f.DetermineFile() && f.FileName == BackupFile));
         Locator.RegisterInstance(Mock.Of<IOfficialDbService>(o => o.DBName == "officialDb.db"));
 
         Locator.RegisterType<IUserDbService, UserDbService>();
@@ -60,6 +64,8 @@ public sealed class ServicesFixture : IDisposable
         Locator.RegisterType<IStudentService, StudentService>();
         Locator.RegisterType<ITestTypeService, TestTypeService>();
         Locator.RegisterType<ILoginService, LoginService>();
+        Locator.RegisterType<IUserTicketDbService, UserTicketDbService>();
+        Locator.RegisterType<IBackupService, BackupService>();
         Locator.RegisterType<GroupModel>();
         Locator.RegisterType<GroupControlModel>();
         Locator.RegisterType<StudentModel>();
@@ -88,6 +94,15 @@ public sealed class ServicesFixture : IDisposable
     }
 
     public string LastMessage() => Messages.LastOrDefault();
+
+    /// <summary>The admin page's backup or restore (AdminPageViewModel) to or from BackupFile, run to its end.</summary>
+    public void BackUpOrRestore(bool restore)
+    {
+        var admin = Create<AdminPageViewModel>();
+        admin.LongRunningOpEvent += (action, _) => Assert.True(action());
+        Answer = true;
+        (restore ? admin.RestoreCommand : admin.BackupCommand).Execute();
+    }
 
     /// <summary>Logs the given user in, as the login window does.</summary>
     public void LogIn(Instructor user) =>

@@ -31,6 +31,21 @@ public class UserTests(ServicesFixture app)
         Assert.Equal(AuthState.Ok, state);
         Assert.Equal(UserTypesEnum.Admin, app.Resolve<IInstructorService>().GetCurrentUserType());
         Assert.Equal(1, app.OnFile(c => c.Instructors.Count(i => i.UserType == (int)UserTypesEnum.Admin)));
+
+        // the admin page: after a backup the admin's own password change (UserNewPassword) is saved; after a restore
+        // the admin has the backed-up password again, and what is changed then is saved
+        var instructors = app.Resolve<IInstructorService>();
+        var admin = instructors.GetCurrentUser();
+        app.BackUpOrRestore(restore: false);
+        admin.Password = "new-admin";
+        instructors.SaveChanges();
+        Assert.Equal("new-admin", app.OnFile(c => c.Instructors.Single(i => i.Id == admin.Id).Password));
+        app.BackUpOrRestore(restore: true);
+        Assert.Equal("admin", admin.Password);
+        admin.JobTitle = "Директор";
+        instructors.SaveChanges();
+        var stored = app.OnFile(c => c.Instructors.Single(i => i.Id == admin.Id));
+        Assert.Equal(("admin", "Директор"), (stored.Password, stored.JobTitle));
     }
 
     [Fact]

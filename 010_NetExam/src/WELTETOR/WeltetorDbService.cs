@@ -27,7 +27,7 @@ namespace Dorleria.NetExam.Service
         ///<summary>
         /// Базовая часть пути к базе данных по умолчанию (без имени файла).
         ///</summary>
-        public static string FullDatabaseDir     = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Northwind Software", "NetExam_WELTETOR", "Сервер");
+        public static string FullDatabaseDir     = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Example Vendor", "NetExam_GIMS", "Сервер");
         public const string DEFAULT_WELTETOR_DB_NAME = "weltetor.db";
 
         #region Fields

@@ -1,3 +1,5 @@
+using System.Reflection;
+using System.Runtime.Serialization;
 using Dorleria.NetExam.Common;
 using Dorleria.NetExam.Common.Enums;
 using Dorleria.NetExam.Common.Services.ExamSettingsProvider;
@@ -46,5 +48,11 @@ public sealed class LicenceTests
     {
         var e = Assert.Throws<UnauthorizedAccessException>(() => new ExamSettingsProvider());
         Assert.IsType<UnauthorizedAccessException>(e.InnerException);
+
+        // with a key, the provider takes the entry of the key's product from the file
+        var provider = FormatterServices.GetUninitializedObject(typeof(ExamSettingsProvider));
+        var settings = (Dictionary<EProductType, List<ExamSettings>>)typeof(ExamSettingsProvider)
+            .GetMethod("LoadFromResource", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(provider, null);
+        Assert.All(Enum.GetValues(typeof(EProductType)).Cast<EProductType>(), product => Assert.NotEmpty(settings[product]));
     }
 }

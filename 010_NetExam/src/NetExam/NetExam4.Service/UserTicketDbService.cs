@@ -161,7 +161,9 @@ namespace Dorleria.NetExam.Service {
       m_database.Dispose();
       m_database = null;
 
-      return new FileStream(Path.Combine(m_serviceSettings.FullSettingsDir, m_strDbName), FileMode.Open, FileAccess.Read);
+      var stream = new MemoryStream(File.ReadAllBytes(Path.Combine(m_serviceSettings.FullSettingsDir, m_strDbName)));
+      Connect(m_strDbName);
+      return stream;
     }
 
 
@@ -176,6 +178,7 @@ namespace Dorleria.NetExam.Service {
       }
       // LiteDB 5 keeps its write-ahead log beside the file: the old log would replay over the restored data.
       File.Delete(Path.Combine(m_serviceSettings.FullSettingsDir, Path.GetFileNameWithoutExtension(m_strDbName) + "-log" + Path.GetExtension(m_strDbName)));
+      Connect(m_strDbName);
     }
     #endregion
 

@@ -22,6 +22,7 @@ namespace Dorleria.NetExam.Service
         public void Connect()
         {
             _database = new Database();
+            Database.DbEntity.Tickets.Local.CollectionChanged -= TicketOnCollectionChanged;
             Database.DbEntity.Tickets.Local.CollectionChanged += TicketOnCollectionChanged;
         }
 
@@ -429,9 +430,9 @@ namespace Dorleria.NetExam.Service
 
         public void Deserialize(System.IO.Stream stream)
         {
-            Database.DbEntity?.Dispose();
             using (var file = new System.IO.FileStream(Settings.ServiceSettings.Current.DBPath, System.IO.FileMode.Create)) stream.CopyTo(file);
             Connect();
+            Database.Reload();
         }
     }
 }
