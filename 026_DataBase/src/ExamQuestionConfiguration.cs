@@ -1,4 +1,6 @@
-namespace Dorleria.NetExam.Infrastructure.SqlCE.Configurations
+using Dorleria.EF.Common;
+
+namespace Dorleria.NetExam.Infrastructure.Shared.Configurations
 {
 	using Entities;
 

@@ -1,6 +1,4 @@
 using Dorleria.EF.Common;
-using NetExam.Evaluation.Entities;
-using NetExam.Models.IsSif;
 using NetExam.Theory.Entities;
 
 namespace NetExam.Theory.Configuration

@@ -1,5 +1,4 @@
 using Dorleria.EF.Common;
-using NetExam.Evaluation.Entities;
 using NetExam.Theory.Entities;
 
 namespace NetExam.Theory.Configuration

@@ -61,7 +61,7 @@ namespace SSCEToSQLiteMigrator
             ";Persist Security Info=True; Max Buffer Size=1024; Temp File Max Size=1024; Max Database Size=2048";
 
         private static string SqLiteConnectionString =>
-            "Data Source=" + _sqlitePath + ";Password=" + GetPassword();
+            "Data Source=" + _sqlitePath;
 
         private static string BranchesConnectionString =>
             "metadata=res://*/DB.DatabaseModel.csdl|res://*/DB.DatabaseModel.ssdl|res://*/DB.DatabaseModel.msl;provider=System.Data.SqlServerCe.4.0;provider connection string=\"" +
@@ -82,7 +82,7 @@ namespace SSCEToSQLiteMigrator
                     Console.WriteLine("Нельзя одновременно указывать флаги --silent и --not-close");
                     return 1;
                 }
-                if (isSilent)
+                if (isSilent && Environment.OSVersion.Platform == PlatformID.Win32NT)
                     FreeConsole();
 
                 SqlDatabaseCreator.Current = new SQLiteDatabaseCreator();

@@ -15,7 +15,7 @@ namespace Dorleria.NetExam.Infrastructure.Entities
 
         public Guid Id { get; set; }
         public string Name { get; set; }
-        public Guid CategoryId { get; set; }
+        public Guid TestTypeId { get; set; }
         public bool IsReadOnly { get; set; }
         public Guid? InstructorsId { get; set; }
         public int? TestKind { get; set; }
@@ -26,7 +26,7 @@ namespace Dorleria.NetExam.Infrastructure.Entities
         public virtual ICollection<ExamQuestion> ExamQuestions { get; set; }
 
         public virtual Instructor Instructor { get; set; }
-        public virtual TicketCategory TicketCategory { get; set; }
+        public virtual TestType TestType { get; set; }
 
     }
 }

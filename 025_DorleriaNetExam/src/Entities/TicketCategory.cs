@@ -12,17 +12,13 @@ namespace Dorleria.NetExam.Infrastructure.Entities
         public bool IsArchive { get; set; }
 
         public virtual ICollection<Ticket> Tickets { get; set; }
-        public virtual ICollection<TicketCategoriesPermit> TicketCategoriesPermits { get; set; }
         public virtual ICollection<Group> Groups { get; set; }
-        public virtual ICollection<TicketQuestion> TicketQuestions { get; set; }
         public virtual ICollection<ExamQuestion> ExamQuestions { get; set; }
 
         public TicketCategory()
         {
             Tickets = new List<Ticket>();
-            TicketCategoriesPermits = new List<TicketCategoriesPermit>();
             Groups = new List<Group>();
-            TicketQuestions = new List<TicketQuestion>();
             ExamQuestions = new List<ExamQuestion>();
         }
     }

@@ -1,6 +1,7 @@
+using Dorleria.EF.Common;
 using Dorleria.NetExam.Infrastructure.Entities;
 
-namespace Dorleria.NetExam.Infrastructure.SqlCE.Configurations
+namespace Dorleria.NetExam.Infrastructure.Shared.Configurations
 {
     class QuestionConfiguration : EntityTableConfirugation<Question>, IDbSchemaProvider
     {
