@@ -1,3 +1,5 @@
+using System;
+using System.Data.Entity;
 using System.Data.Objects;
 
 namespace NetExam.DB
@@ -7,6 +9,13 @@ namespace NetExam.DB
     /// </summary>
     public class databaseEntities : ObjectContext
     {
+        static databaseEntities()
+        {
+            // Mono's System.Data.Entity lacks the schemas it checks the model files against; Entity Framework 6 carries them.
+            AppDomain.CurrentDomain.ResourceResolve += (sender, e) =>
+                e.Name.StartsWith("System.Data.Resources.") ? typeof(DbContext).Assembly : null;
+        }
+
         public databaseEntities(string connectionString)
             : base(connectionString, "databaseEntities")
         {

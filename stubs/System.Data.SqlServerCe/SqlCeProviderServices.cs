@@ -20,7 +20,7 @@ namespace System.Data.SqlServerCe
 
         protected override string GetDbProviderManifestToken(DbConnection connection) => "4.0";
 
-        protected override DbProviderManifest GetDbProviderManifest(string manifestToken) => Sqlite.GetProviderManifest("ISO8601");
+        protected override DbProviderManifest GetDbProviderManifest(string manifestToken) => Sqlite.GetProviderManifest("DateTimeFormat=ISO8601;BinaryGUID=True");
 
         protected override DbCommandDefinition CreateDbCommandDefinition(DbProviderManifest providerManifest, DbCommandTree commandTree)
         {
