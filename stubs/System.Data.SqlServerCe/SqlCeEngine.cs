@@ -1,15 +1,10 @@
 // Stand-in for SQL Server Compact 4.0's SqlCeEngine (Windows-only, not served): creates, checks and mends the
 // database file, which here is an SQLite file in the one format the stand-in writes.
+using System.Data.SQLite;
+using System.IO;
+
 namespace System.Data.SqlServerCe
 {
-    using System.Data.SQLite;
-    using System.IO;
-
-    public enum RepairOption
-    {
-        RecoverAllPossibleRows
-    }
-
     public sealed class SqlCeEngine : IDisposable
     {
         public SqlCeEngine()
