@@ -1,5 +1,18 @@
 namespace SharedNetExam.Legacy
 {
-    /// <summary>How a test is run (TestSettingsBase.TestProcedure); its values are set by the exam side.</summary>
-    public enum ETestProcedures { }
+    /// <summary>How a test is run (TestSettingsBase.TestProcedure); stored as Exam.Metodik.</summary>
+    public enum ETestProcedures
+    {
+        Training,
+        InternalTest,
+        Method,
+        Exam,
+        TopicTest,
+        TestByUserTests,
+        TestByTickets,
+        TestByTicketsWithoutManualCheck,
+        InnerExamByTestSet,
+        InnerExamByTestSetWithoutManualCheck,
+        UserSelectedThemeTicketQuestions
+    }
 }

@@ -6,10 +6,15 @@ namespace Catel.MVVM
 {
     public class TaskCommand : Command
     {
-        /// <summary>Execute starts the task and returns without waiting for it.</summary>
+        private readonly Func<Task> _execute;
+
+        /// <summary>Execute starts the task and returns without waiting for it; ExecuteAsync waits for it.</summary>
         public TaskCommand(Func<Task> execute, Func<bool> canExecute = null, object tag = null)
             : base(() => execute(), canExecute, tag)
         {
+            _execute = execute;
         }
+
+        public Task ExecuteAsync() => CanExecute() ? _execute() : Task.FromResult(0);
     }
 }

@@ -9,8 +9,9 @@ using Catel.Data;
 
 namespace Catel.MVVM
 {
-    public abstract class ViewModelBase : ModelBase, IViewModel
+    public abstract class ViewModelBase : ModelBase, IRelationalViewModel
     {
+        private readonly List<IViewModel> _children = new List<IViewModel>();
         private sealed class Mapping
         {
             public string ViewModelProperty, Model, ModelProperty;
@@ -46,6 +47,18 @@ namespace Catel.MVVM
         public virtual string Title { get; protected set; }
 
         public event AsyncEventHandler<ViewModelClosedEventArgs> ClosedAsync;
+
+        public IViewModel ParentViewModel { get; private set; }
+
+        void IRelationalViewModel.SetParentViewModel(IViewModel parentViewModel) => ParentViewModel = parentViewModel;
+
+        void IRelationalViewModel.RegisterChildViewModel(IViewModel childViewModel)
+        {
+            _children.Add(childViewModel);
+            (childViewModel as IRelationalViewModel)?.SetParentViewModel(this);
+        }
+
+        void IRelationalViewModel.UnregisterChildViewModel(IViewModel childViewModel) => _children.Remove(childViewModel);
 
         /// <summary>Writes the Explicit-mode view-model properties to their models.</summary>
         protected void UpdateExplicitViewModelToModelMappings()

@@ -13,6 +13,9 @@ namespace Dorleria.Toolkit.Extensions
         }
 
         /// <summary>The evaluator's result for a non-null object, else the failure value.</summary>
+        public static TResult With<TInput, TResult>(this TInput obj, Func<TInput, TResult> evaluator) where TInput : class where TResult : class
+            => obj == null ? null : evaluator(obj);
+
         public static TResult Return<TInput, TResult>(this TInput obj, Func<TInput, TResult> evaluator, TResult failureValue) where TInput : class
             => obj != null ? evaluator(obj) : failureValue;
 
