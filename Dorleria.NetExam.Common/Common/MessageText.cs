@@ -21,6 +21,22 @@ namespace Dorleria.NetExam.Common
         public const string UserChangePasswordInfo = "Для пользователя не задан пароль. Задайте новый пароль.";
         public const string UserDelete = "Вы действительно хотите удалить пользователя?";
 
+        public const string LessonNoActiveClient = "Нет подключенных компьютеров.";
+        public const string LessonNoStudentDistrib = "Нет курсантов для распределения.";
+        public const string LessonIsActiveStudent = "Курсанты ещё проходят тестирование. Завершите их тестирование.";
+        public const string LessonStopQuestion = "Завершить сессию?";
+        public const string LessonShutdownQuestion = "Удалить рабочее место?";
+        public const string LessonShutdownPCPrompt = "Выключить компьютер курсанта?";
+        public const string LessonIsNotConnect = "Компьютер курсанта не подключен.";
+        public const string LessonSelectStudent = "Выберите курсанта.";
+        public const string LessonStudentAlreadyExistInLessons = "Этот курсант уже проходит тестирование на другом компьютере.";
+        public const string LessonSelectStudentForEdit = "Выберите курсанта для редактирования.";
+        public const string LessonStopLesson = "Завершить тестирование курсанта?";
+        public const string LessonSelectStudentMaxCountLimit = "Выбрано больше курсантов, чем свободных компьютеров.";
+        public const string LessonStudentDestribNoSelect = "Не выбран ни один курсант.";
+        public const string LessonSelectTest = "Выберите тест.";
+        public const string LessonSelectShipOrRegion = "Выберите тип судна или район плавания.";
+
         public const string GroupInputName = "Введите наименование группы.";
         public const string GroupInputDatesError = "Укажите даты обучения группы: дата начала должна быть раньше даты окончания.";
         public const string GroupAlreadyExist = "Группа с таким наименованием уже существует.";

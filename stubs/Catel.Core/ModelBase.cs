@@ -37,6 +37,14 @@ namespace Catel.Data
         protected static PropertyData RegisterProperty<TValue>(string name, Type type, TValue defaultValue, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null)
             => RegisterProperty(name, type, (object)defaultValue, propertyChangedEventHandler);
 
+        protected static PropertyData RegisterProperty(string name, Type type, object defaultValue, bool includeInSerialization, bool includeInBackup = true, bool setParent = true)
+            => RegisterProperty(name, type, defaultValue, (EventHandler<AdvancedPropertyChangedEventArgs>)null);
+
+        protected static PropertyData RegisterProperty(string name, Type type, object defaultValue, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler, bool includeInSerialization, bool includeInBackup = true, bool setParent = true)
+            => RegisterProperty(name, type, defaultValue, propertyChangedEventHandler);
+
+        public bool IsPropertyRegistered(string name) => _properties.ContainsKey(name);
+
         protected TValue GetValue<TValue>(PropertyData property) => GetValue<TValue>(property.Name);
 
         protected TValue GetValue<TValue>(string propertyName) => _values[propertyName] is TValue value ? value : default;

@@ -4,7 +4,7 @@ using System.Threading;
 
 namespace Catel.Windows.Threading
 {
-    public class Dispatcher
+    internal class Dispatcher
     {
         private readonly object _sync = new object();
 

@@ -1,7 +1,7 @@
-// Stand-in for Catel.MVVM 4 (not served), without WPF: DispatcherHelper, whose dispatcher runs the calls in order, one at a time.
+// Stand-in for Catel.MVVM 4 (not served), without WPF: DispatcherHelper for the non-WPF view models (internal, so that the WPF programs keep the WPF one).
 namespace Catel.Windows.Threading
 {
-    public static class DispatcherHelper
+    internal static class DispatcherHelper
     {
         public static Dispatcher CurrentDispatcher { get; } = new Dispatcher();
     }

@@ -3,9 +3,6 @@ namespace Catel.MVVM
 {
     public interface IRelationalViewModel : IViewModel
     {
-        IViewModel ParentViewModel { get; }
-        void SetParentViewModel(IViewModel parentViewModel);
         void RegisterChildViewModel(IViewModel childViewModel);
-        void UnregisterChildViewModel(IViewModel childViewModel);
     }
 }

@@ -9,9 +9,8 @@ using Catel.Data;
 
 namespace Catel.MVVM
 {
-    public abstract class ViewModelBase : ModelBase, IRelationalViewModel
+    public abstract class ViewModelBase : ModelBase, IViewModel, IRelationalViewModel
     {
-        private readonly List<IViewModel> _children = new List<IViewModel>();
         private sealed class Mapping
         {
             public string ViewModelProperty, Model, ModelProperty;
@@ -21,6 +20,7 @@ namespace Catel.MVVM
         private readonly List<Mapping> _mappings = new List<Mapping>();
         private readonly HashSet<string> _models = new HashSet<string>();
         private readonly Dictionary<string, INotifyPropertyChanged> _subscribedModels = new Dictionary<string, INotifyPropertyChanged>();
+        private readonly List<IViewModel> _childViewModels = new List<IViewModel>();
         private bool _loadingFromModel;
 
         protected ViewModelBase()
@@ -46,19 +46,12 @@ namespace Catel.MVVM
 
         public virtual string Title { get; protected set; }
 
+        /// <summary>Commands re-evaluate CanExecute after each property change.</summary>
+        protected bool InvalidateCommandsOnPropertyChanged { get; set; }
+
+        void IRelationalViewModel.RegisterChildViewModel(IViewModel childViewModel) => _childViewModels.Add(childViewModel);
+
         public event AsyncEventHandler<ViewModelClosedEventArgs> ClosedAsync;
-
-        public IViewModel ParentViewModel { get; private set; }
-
-        void IRelationalViewModel.SetParentViewModel(IViewModel parentViewModel) => ParentViewModel = parentViewModel;
-
-        void IRelationalViewModel.RegisterChildViewModel(IViewModel childViewModel)
-        {
-            _children.Add(childViewModel);
-            (childViewModel as IRelationalViewModel)?.SetParentViewModel(this);
-        }
-
-        void IRelationalViewModel.UnregisterChildViewModel(IViewModel childViewModel) => _children.Remove(childViewModel);
 
         /// <summary>Writes the Explicit-mode view-model properties to their models.</summary>
         protected void UpdateExplicitViewModelToModelMappings()
@@ -84,6 +77,8 @@ namespace Catel.MVVM
         public async Task CloseViewModelAsync(bool? result)
         {
             await OnClosingAsync();
+            foreach (var child in _childViewModels.ToList()) await child.CloseViewModelAsync(result);
+            _childViewModels.Clear();
             var handlers = ClosedAsync?.GetInvocationList() ?? new Delegate[0];
             foreach (AsyncEventHandler<ViewModelClosedEventArgs> handler in handlers)
                 await handler(this, new ViewModelClosedEventArgs(this, result));
@@ -98,6 +93,9 @@ namespace Catel.MVVM
         protected override void OnPropertyChanged(AdvancedPropertyChangedEventArgs e)
         {
             base.OnPropertyChanged(e);
+            if (InvalidateCommandsOnPropertyChanged)
+                foreach (var property in GetType().GetProperties().Where(p => typeof(ICatelCommand).IsAssignableFrom(p.PropertyType)))
+                    (property.GetValue(this) as ICatelCommand)?.RaiseCanExecuteChanged();
             if (_models.Contains(e.PropertyName))
             {
                 OnModelChanged(e.PropertyName);

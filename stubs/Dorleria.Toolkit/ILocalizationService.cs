@@ -5,6 +5,6 @@ namespace Dorleria.Toolkit.Localization
     public interface ILocalizationService
     {
         /// <summary>The text for the resource key in the current language, or the default value.</summary>
-        string GetValueOrDefault(string key, string defaultValue);
+        string GetValueOrDefault(string key, string defaultValue = null);
     }
 }

@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 using Dorleria.NetExam.Service;
 using Dorleria.NetExam.TestGenerator;
 using NLog;
-using NetExam.DataAccess.DB.Entities;
+using DB.Data;
 using SharedNetExam;
 using SharedNetExam.WCF;
 

@@ -7,7 +7,6 @@ using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
-using System.Windows;
 using AutoMapper;
 using bbv.Common.StateMachine;
 using bbv.Common.StateMachine.Extensions;
@@ -17,19 +16,16 @@ using Catel.Collections;
 using Catel.Data;
 using Catel.IoC;
 using Catel.MVVM;
+using Catel.Services;
 using Catel.Windows.Threading;
 using Dorleria.NetExam.Common;
-using Dorleria.NetExam.Forms;
-using Dorleria.NetExam.Localization;
-using Dorleria.NetExam.Logger;
 using Dorleria.NetExam.Models;
 using Dorleria.NetExam.Service;
 using Dorleria.NetExam.TestGenerator;
 using Dorleria.Toolkit.Extensions;
 using Dorleria.Toolkit.Localization;
 using Dorleria.Toolkit.Patterns;
-using Dorleria.Toolkit.WPF.Extensions;
-using NetExam.DataAccess.DB.Entities;
+using Dorleria.NetExam.DB.Entities;
 using NetExamService;
 using NLog;
 using SharedNetExam.Legacy;
@@ -87,7 +83,7 @@ namespace Dorleria.NetExam.ViewModels
         };
 
 
-        public static readonly PropertyData GimsClientTestSettingsViewModelProperty = RegisterProperty("GimsClientTestSettingsViewModel", typeof(GimsClientTestSettingsViewModel), null, (sender, args) =>
+        public static readonly PropertyData GimsClientTestSettingsViewModelProperty = RegisterProperty("GimsClientTestSettingsViewModel", typeof(ClientTestSettingsBaseViewModel), null, (sender, args) =>
            {
                var vm = sender as TestViewModel;
 
@@ -572,7 +568,7 @@ namespace Dorleria.NetExam.ViewModels
         /// <param name="testModel">The test model.</param>
         /// <param name="gimsClientTestSettingsViewModel">The client test settings model.</param>
         public TestViewModel(TestModel testModel,
-            GimsClientTestSettingsViewModel gimsClientTestSettingsViewModel,
+            ClientTestSettingsBaseViewModel gimsClientTestSettingsViewModel,
             StudentControlModel studentControlModel,
             ITestGeneratorFactory testGeneratorFactory,
             TestControlModel testControlModel,
@@ -658,9 +654,9 @@ namespace Dorleria.NetExam.ViewModels
         }
 
 
-        public GimsClientTestSettingsViewModel GimsClientTestSettingsViewModel
+        public ClientTestSettingsBaseViewModel GimsClientTestSettingsViewModel
         {
-            get { return GetValue<GimsClientTestSettingsViewModel>(GimsClientTestSettingsViewModelProperty); }
+            get { return GetValue<ClientTestSettingsBaseViewModel>(GimsClientTestSettingsViewModelProperty); }
             set { SetValue(GimsClientTestSettingsViewModelProperty, value); }
         }
 
@@ -870,7 +866,7 @@ namespace Dorleria.NetExam.ViewModels
 
 
             if (GimsClientTestSettingsViewModel.TestProcedure == ETestProcedures.UserSelectedThemeTicketQuestions)
-                GimsClientTestSettingsViewModel.ProcessUserTicket();
+                (GimsClientTestSettingsViewModel as GimsClientTestSettingsViewModel)?.ProcessUserTicket();
 
             GimsClientTestSettingsViewModel.Validate(true);
             if (GimsClientTestSettingsViewModel.GetValidationContext().HasErrors)
@@ -880,7 +876,7 @@ namespace Dorleria.NetExam.ViewModels
                 if (error is FieldValidationResult)
                     RaisePropertyChanged(() => (error as FieldValidationResult).PropertyName);
 
-                _msgWindowService.Show(System.Windows.Application.Current.GetActiveWindow(), error.Message, type: MsgWindowType.Info);
+                _msgWindowService.Show(error.Message, type: MsgWindowType.Info);
                 return;
             }
 
@@ -908,7 +904,7 @@ namespace Dorleria.NetExam.ViewModels
         {
             if (StudentViewModel != null && StudentViewModel.Student != null)
             {
-                EditStudentForm.EditDialogShow(TypeFactory.Default.CreateInstanceWithParametersAndAutoCompletion<StudentViewModel>(StudentViewModel.Student, StudentViewModel.GroupId));
+                ServiceLocator.Default.ResolveType<IUIVisualizerService>().ShowDialog(TypeFactory.Default.CreateInstanceWithParametersAndAutoCompletion<StudentViewModel>(StudentViewModel.Student, StudentViewModel.GroupId));
             }
             else
             {
@@ -1037,7 +1033,7 @@ namespace Dorleria.NetExam.ViewModels
         void Shutdown()
         {
             Logger.Info("Shutdown(" + Name + ")");
-            if (_testControlModel.IsStarted && MsgWindow.Show(MessageText.LessonShutdownQuestion, type: MsgWindowType.YesNo) == true)
+            if (_testControlModel.IsStarted && _msgWindowService.Show(MessageText.LessonShutdownQuestion, type: MsgWindowType.YesNo) == true)
             {
                 if (ClientViewModel.IsConnected && IsEnabled)
                 {
@@ -1165,7 +1161,7 @@ namespace Dorleria.NetExam.ViewModels
 
         private void _OnClientConnected(NetExamClient client)
         {
-            if (App.Current.IsClosing) //чтобы не пересоздавать объекты при закрытии программы. Т. к. при закрытии мы разрываем соединения с клиентами => ClientViewModel.IsConnected = false => пересоздаются IProgress => вылет Dorleria NetExam при закрытии программы
+            if (ServiceManager.IsClosing) //чтобы не пересоздавать объекты при закрытии программы. Т. к. при закрытии мы разрываем соединения с клиентами => ClientViewModel.IsConnected = false => пересоздаются IProgress => вылет Dorleria NetExam при закрытии программы
                 return;
 
             if (client == null)
@@ -1195,7 +1191,7 @@ namespace Dorleria.NetExam.ViewModels
             if (client == null)
                 return;
 
-            if (App.Current.IsClosing)  //чтобы не пересоздавать объекты при закрытии программы. Т. к. при закрытии мы разрываем соединения с клиентами => ClientViewModel.IsConnected = false => пересоздаются IProgress => вылет Dorleria NetExam при закрытии программы
+            if (ServiceManager.IsClosing)  //чтобы не пересоздавать объекты при закрытии программы. Т. к. при закрытии мы разрываем соединения с клиентами => ClientViewModel.IsConnected = false => пересоздаются IProgress => вылет Dorleria NetExam при закрытии программы
                 return;
 
             if (client.ID == Name)
@@ -1233,7 +1229,7 @@ namespace Dorleria.NetExam.ViewModels
 
                 timer.Interval = 1000;
 
-                System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke(() =>
+                DispatcherHelper.CurrentDispatcher.Invoke(() =>
                 {
                     var testingTimeout = default(TimeSpan);
 
@@ -1298,7 +1294,7 @@ namespace Dorleria.NetExam.ViewModels
 
                 timer.Interval = 1000;
 
-                System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke(() =>
+                DispatcherHelper.CurrentDispatcher.Invoke(() =>
                 {
                     if (BonusTimeOut <= TimeSpan.Zero)
                     {
@@ -1374,13 +1370,7 @@ namespace Dorleria.NetExam.ViewModels
 
                 Task.Factory.StartNew(() => Client.Do(x =>
                 {
-                    var watchdog = new System.Windows.Threading.DispatcherTimer(TimeSpan.FromSeconds(2),
-                                System.Windows.Threading.DispatcherPriority.Input,
-                                new EventHandler(
-                                    (sender, e) =>
-                                    {
-                                        (sender as System.Windows.Threading.DispatcherTimer)?.Stop();
-                                    }), Application.Current.Dispatcher);
+                    var watchdog = new Timer(2000) { AutoReset = false };
 
                     watchdog.Start();
                     try
@@ -1495,7 +1485,7 @@ namespace Dorleria.NetExam.ViewModels
                 {
                     TicketContract ticketContract = null;
 
-                    Application.Current.Dispatcher.Invoke(() =>
+                    DispatcherHelper.CurrentDispatcher.Invoke(() =>
                     {
                         Logger.Debug($"[ExecuteRegistration][cli.BlockFactory] in Dispatcher {TestProcessControlViewModel}");
                         if (TestProcessControlViewModel != null)
@@ -1531,7 +1521,7 @@ namespace Dorleria.NetExam.ViewModels
                 {
                     TicketContract ticketContract = null;
 
-                    Application.Current.Dispatcher.Invoke(() =>
+                    DispatcherHelper.CurrentDispatcher.Invoke(() =>
                     {
                         Logger.Debug($"[ExecuteRegistration][cli.BonusTicketFactory] in Dispatcher {TestProcessControlViewModel}");
                         if (TestProcessControlViewModel != null)
@@ -1658,8 +1648,8 @@ namespace Dorleria.NetExam.ViewModels
             TimeSpan bonusTimeout;
             lock (_syncRoot)
             {
-                examTicketCopy = NetExamClientManager.GetClient(Name).TicketBonus?.Questions;
-                student = Mapper.Map<global::NetExam.DataAccess.DB.Entities.Student>(StudentViewModel.Student);
+                examTicketCopy = NetExamClientManager.GetClient(Name).TicketBonus?.Questions?.ToList();
+                student = Mapper.Map<Student>(StudentViewModel.Student);
 
                 exam = _testControlModel.CurrentExam;
                 bonusTimeout = BonusTimeOut;
@@ -1707,7 +1697,7 @@ namespace Dorleria.NetExam.ViewModels
         {
             Logger.Info("OnRandomTicketRequested (" + Name + ")");
 
-            await Application.Current.Dispatcher.Invoke(async () =>
+            await DispatcherHelper.CurrentDispatcher.Invoke(async () =>
             {
                 Logger.Debug("Came to the OnRandomTicketRequested(Name: " + Name + ")");
                 await ActionStop(true);

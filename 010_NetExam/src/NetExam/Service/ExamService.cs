@@ -6,6 +6,7 @@ using Catel.IoC;
 using Dorleria.NetExam.Common;
 using Dorleria.NetExam.DB;
 using Dorleria.NetExam.DB.Entities;
+using Dorleria.NetExam.TestGenerator;
 using SharedNetExam.WCF;
 using Exam = Dorleria.NetExam.DB.Entities.Exam;
 
@@ -31,6 +32,8 @@ namespace Dorleria.NetExam.Service
         void SaveChanges();
 
         bool SaveTest(Student stud, TimeSpan timeout, TimeSpan bonusTimeout, Exam exam, TicketContract ticket, List<QuestionContract> bonusTicket);
+
+        bool SaveTest(Student stud, TimeSpan timeout, TimeSpan bonusTimeout, Exam exam, List<QuestionContract> ticket, List<QuestionContract> bonusTicket, IList<TestingBlock> testingBlocks, bool testResult);
         void RemoveStudentToExamsByStudentId(Guid studentId);
 
         IEnumerable<Guid> GetStudentIdsByInstructorAndGroup(Guid instructorId, Guid currentGroupId);

@@ -199,5 +199,17 @@ namespace Dorleria.NetExam.ViewModels
             get { return GetValue<bool>(IsShuffleQuestionsProperty); }
             set { SetValue(IsShuffleQuestionsProperty, value); }
         }
+
+        public virtual TestSettingsBase GetTestSettings() => new TestSettingsBase
+        {
+            SelectedTestingType = SelectedTestingType,
+            TestTimeout = TestTimeout,
+            IsQueryForNewTest = IsQueryForNewTest,
+            TestProcedure = TestProcedure,
+            IsShowResults = IsShowResults,
+            IsIgnoreErrors = IsIgnoreErrors,
+            AcceptedErrors = AcceptedErrors,
+            IsShuffleQuestions = IsShuffleQuestions
+        };
     }
 }

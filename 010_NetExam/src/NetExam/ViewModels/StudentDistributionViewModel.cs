@@ -93,7 +93,7 @@ public class StudentDistributionViewModel : ViewModelBase
         }
         else
         {
-            MsgWindow.Show(MessageText.LessonStudentDestribNoSelect, "", MsgWindowType.OK);
+            _msgWindowService.Show(MessageText.LessonStudentDestribNoSelect, "", MsgWindowType.OK);
         }
     }
 

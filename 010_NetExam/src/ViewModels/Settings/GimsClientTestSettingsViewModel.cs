@@ -43,22 +43,22 @@ namespace Dorleria.NetExam.ViewModels
             // Update ship type and region lists
             var section = m_gimsCatalogizer.GetSection("Тип судна");
             var shipTypes = new List<Group>();
-            if (SelectedTestingType?.Type != ETestTypes.ForExam && SelectedTestingType?.Type != ETestTypes.Marathon &&
-                SelectedTestingType?.Type != ETestTypes.All)
+            if (SelectedTestingType?.Type != ETestTypes.FirstLessone && SelectedTestingType?.Type != ETestTypes.Ticket &&
+                SelectedTestingType?.Type != ETestTypes.CustomTest)
                 shipTypes.Add(new Group { Name = "Тип судна не выбран", Description = "Отказаться от выбора", Id = Guid.Empty, StableId = Guid.Empty });
             shipTypes.AddRange(m_gimsCatalogizer.GetSubsections(section.StableId));
             ShipTypes = new FastObservableCollection<Group>(shipTypes);
 
             section = m_gimsCatalogizer.GetSection("Район плавания");
             var shipRegions = new List<Group>();
-            if (SelectedTestingType?.Type != ETestTypes.ForExam && SelectedTestingType?.Type != ETestTypes.Marathon &&
-                SelectedTestingType?.Type != ETestTypes.All)
+            if (SelectedTestingType?.Type != ETestTypes.FirstLessone && SelectedTestingType?.Type != ETestTypes.Ticket &&
+                SelectedTestingType?.Type != ETestTypes.CustomTest)
                 shipRegions.Add(new Group { Name = "Район плавания не выбран", Description = "Отказаться от выбора", Id = Guid.Empty, StableId = Guid.Empty });
             shipRegions.AddRange(m_gimsCatalogizer.GetSubsections(section.StableId));
             ShipRegions = new FastObservableCollection<Group>(shipRegions);
 
             // Update user ticket list
-            if (SelectedTestingType?.Type == ETestTypes.All && IsAllTesting) ProcessUserTicket();
+            if (SelectedTestingType?.Type == ETestTypes.CustomTest && IsAllTesting) ProcessUserTicket();
             UserTicketList = m_userTicketControlModel.UserTicketCollection;
             WeakEventListener<GimsClientTestSettingsViewModel, FastObservableCollection<GimsUserTicket>, EventArgs>.SubscribeToWeakEvent(
                 this, m_userTicketControlModel.UserTicketCollection, "CollectionChanged",
@@ -247,9 +247,9 @@ namespace Dorleria.NetExam.ViewModels
         /// </summary>
         public bool CanStart()
         {
-            if (SelectedTestingType.Type == ETestTypes.ForExam || SelectedTestingType.Type == ETestTypes.Marathon)
+            if (SelectedTestingType.Type == ETestTypes.FirstLessone || SelectedTestingType.Type == ETestTypes.Ticket)
                 return SelectedShipTypes?.Count != 0 || SelectedShipRegions?.Count != 0;
-            if (SelectedTestingType.Type == ETestTypes.All)
+            if (SelectedTestingType.Type == ETestTypes.CustomTest)
                 return SelectedUserTicket != null && SelectedUserTicket.Id != Guid.Empty;
             return SelectedShipRegionTest != null || SelectedShipTypeTest != null || SelectedUserTicket != null;
         }
@@ -280,7 +280,7 @@ namespace Dorleria.NetExam.ViewModels
 
                 // Update ticket list
                 if (e.PropertyName == SelectedShipRegionsProperty.Name ||
-                    e.PropertyName == SelectedShipTypesProperty.Name && SelectedTestingType?.Type == ETestTypes.All)
+                    e.PropertyName == SelectedShipTypesProperty.Name && SelectedTestingType?.Type == ETestTypes.CustomTest)
                 {
                     var subsections = new FastObservableCollection<Group>();
                     if (SelectedShipRegions != null) subsections.AddItems(SelectedShipRegions);
@@ -290,13 +290,13 @@ namespace Dorleria.NetExam.ViewModels
 
                 switch (SelectedTestingType?.Type)
                 {
-                    case ETestTypes.All:
+                    case ETestTypes.CustomTest:
                         SelectedShipTypeTest = SelectedShipRegionTest = null;
                         break;
                 }
 
                 // Update settings properties
-                QuestionsInTest = SelectedTestingType?.Type == ETestTypes.ForExam || SelectedTestingType?.Type == ETestTypes.Marathon
+                QuestionsInTest = SelectedTestingType?.Type == ETestTypes.FirstLessone || SelectedTestingType?.Type == ETestTypes.Ticket
                     ? GimsCalculator.GetQuestionNumberInTest((SelectedShipTypes?.Count ?? 0), (SelectedShipRegions?.Count ?? 0)) ?? 0
                     : (SelectedShipTypeTest?.QuestionList.Count ?? 0) + (SelectedShipRegionTest?.QuestionList.Count ?? 0) +
                       (SelectedUserTicket?.QuestionIdList.Count ?? 0);
@@ -305,7 +305,7 @@ namespace Dorleria.NetExam.ViewModels
                     e.PropertyName == SelectedUserTicketProperty.Name || e.PropertyName == SelectedShipTypesProperty.Name ||
                     e.PropertyName == SelectedShipRegionsProperty.Name)
                 {
-                    AcceptedErrors = SelectedTestingType?.Type == ETestTypes.ForExam || SelectedTestingType?.Type == ETestTypes.Marathon
+                    AcceptedErrors = SelectedTestingType?.Type == ETestTypes.FirstLessone || SelectedTestingType?.Type == ETestTypes.Ticket
                         ? GimsCalculator.GetAcceptedErrorNumberInTest((SelectedShipRegions?.Count ?? 0) + (SelectedShipTypes?.Count ?? 0))
                         : SelectedShipTypeTest == null && SelectedShipRegionTest == null && SelectedUserTicket == null ? (int?)null : 1;
                 }
@@ -316,7 +316,7 @@ namespace Dorleria.NetExam.ViewModels
                     e.PropertyName == SelectedShipRegionsProperty.Name) TestTimeout = null;
                 if (TestTimeout == null && e.PropertyName != TestTimeoutProperty.Name)
                 {
-                    TestTimeout = SelectedTestingType?.Type == ETestTypes.ForExam || SelectedTestingType?.Type == ETestTypes.Marathon
+                    TestTimeout = SelectedTestingType?.Type == ETestTypes.FirstLessone || SelectedTestingType?.Type == ETestTypes.Ticket
                         ? GimsCalculator.GetTimeoutInTest(QuestionsInTest)
                         : SelectedShipTypeTest == null && SelectedShipRegionTest == null && SelectedUserTicket == null ? (int?)null : QuestionsInTest;
                 }
@@ -336,12 +336,12 @@ namespace Dorleria.NetExam.ViewModels
 
         protected override void ValidateBusinessRules(List<IBusinessRuleValidationResult> validationResults)
         {
-            if (SelectedTestingType.Type == ETestTypes.None && SelectedShipRegionTest == null &&
+            if (SelectedTestingType.Type == ETestTypes.ThemeBloks && SelectedShipRegionTest == null &&
                 SelectedShipTypeTest == null && SelectedUserTicket == null)
                 validationResults.Add(BusinessRuleValidationResult.CreateError(MessageText.LessonSelectTest));
 
-            if ((SelectedTestingType.Type == ETestTypes.All || SelectedTestingType.Type == ETestTypes.ForExam ||
-                 SelectedTestingType.Type == ETestTypes.Marathon))
+            if ((SelectedTestingType.Type == ETestTypes.CustomTest || SelectedTestingType.Type == ETestTypes.FirstLessone ||
+                 SelectedTestingType.Type == ETestTypes.Ticket))
                 if (SelectedShipRegions == null || SelectedShipRegions.All(g => g.Id == Guid.Empty))
                     if (SelectedShipTypes == null || SelectedShipTypes.All(g => g.Id == Guid.Empty))
                         validationResults.Add(BusinessRuleValidationResult.CreateError(MessageText.LessonSelectShipOrRegion));
@@ -351,7 +351,7 @@ namespace Dorleria.NetExam.ViewModels
         /// Get client test settings.
         /// </summary>
         /// <returns>client test settings.</returns>
-        public new TestSettingsBase GetTestSettings()
+        public override TestSettingsBase GetTestSettings()
         {
             return Mapper.Map<GimsTestSettings>(this);
         }

@@ -28,7 +28,7 @@ namespace Dorleria.NetExam.ViewModels
             QuestionList = new FastObservableCollection<QuestionViewModel>();
             for (int j = 0; j < 20; j++)
             {
-                QuestionList.Add(new DesignTimeQuestionViewModel() { TestType = ETestTypes.ConcreteThemes });
+                QuestionList.Add(new DesignTimeQuestionViewModel() { TestType = ETestTypes.ThemeBloks });
             }
         }
     }

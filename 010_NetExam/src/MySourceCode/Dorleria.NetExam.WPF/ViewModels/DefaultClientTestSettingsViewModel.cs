@@ -1,3 +1,4 @@
+using AutoMapper;
 using Catel.Data;
 
 namespace Dorleria.NetExam.ViewModels
@@ -6,6 +7,8 @@ namespace Dorleria.NetExam.ViewModels
     {
         public DefaultClientTestSettingsViewModel(TestSettingsBaseViewModel testSettingsBaseViewModel):base(testSettingsBaseViewModel)
         {
+            Mapper.Map(testSettingsBaseViewModel, this);
+            CanStartTest = true;
         }
 
         public override string Title { get { return "DefaultClientTestSettingsViewModel view model."; } }

@@ -64,6 +64,10 @@ namespace Dorleria.NetExam.TestGenerator
             return testingBlocks;
         }
 
+        // Дополнительные вопросы подбираются одинаково для всех тестов ГИМС
+        public TestingBlock GenerateBonusTicket(IList<QuestionContract> questionList, int blockNum) =>
+            new GimsTicketGenerator(_gimsCatalogizer).GenerateBonusTicket(questionList, blockNum);
+
         public string GetTestName(TestSettingsBase testSettings)
         {
             return "GimsThemeGenerator.GetTestName";

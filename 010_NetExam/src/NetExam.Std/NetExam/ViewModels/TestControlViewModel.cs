@@ -14,7 +14,7 @@ using Catel.MVVM;
 using Catel.Services;
 using Catel.Windows.Threading;
 using NLog;
-using NetExam.DataAccess.DB.Entities;
+using Dorleria.NetExam.DB.Entities;
 using Dorleria.NetExam.Common;
 using Dorleria.NetExam.Models;
 using Dorleria.NetExam.Service;
@@ -51,7 +51,7 @@ namespace Dorleria.NetExam.ViewModels
         public static readonly PropertyData ExamSettingsViewModelBaseProperty =
             RegisterProperty(nameof(TestSettingsViewModel), typeof(TestSettingsBaseViewModel));
 
-        public static readonly PropertyData TestTypeProperty = RegisterProperty(nameof(TestType), typeof(ETestTypes), () => ETestTypes.Bilet, (sender, args) => 
+        public static readonly PropertyData TestTypeProperty = RegisterProperty(nameof(TestType), typeof(ETestTypes), () => ETestTypes.Ticket, (sender, args) => 
         {
             var tvm = sender as TestControlViewModel;
             if (tvm == null)
@@ -64,7 +64,7 @@ namespace Dorleria.NetExam.ViewModels
         /// </summary>
         public static readonly PropertyData TestListProperty = RegisterProperty(nameof(TestList),
             typeof(FastObservableCollection<TestViewModel>), () => CatelEnvironment.IsInDesignMode
-                ? (object)new FastObservableCollection<DesignTimeTestViewModel>()
+                ? (object)new FastObservableCollection<TestViewModel>()
                 : new FastObservableCollection<TestViewModel>());
 
         /// <summary>
@@ -121,10 +121,10 @@ namespace Dorleria.NetExam.ViewModels
 
             _typeNames = new Dictionary<ETestTypes, string>()
             {
-                { ETestTypes.Bilet ,     _localizationService.GetValueOrDefault("TestControl.MethodicsTest", "Тестирование по билетам" ) } ,
-                { ETestTypes.Themes ,    _localizationService.GetValueOrDefault("TestControl.ThemesTest", "Тестирование по темам") },
-                { ETestTypes.Custom ,    _localizationService.GetValueOrDefault("TestControl.CustomTest", "Мои тесты") },
-                { ETestTypes.InnerExam , _localizationService.GetValueOrDefault("TestControl.InnerExamTest", "Внутренний зачёт") }
+                { ETestTypes.Ticket ,     _localizationService.GetValueOrDefault("TestControl.MethodicsTest", "Тестирование по билетам" ) } ,
+                { ETestTypes.ThemeBloks ,    _localizationService.GetValueOrDefault("TestControl.ThemesTest", "Тестирование по темам") },
+                { ETestTypes.CustomTest ,    _localizationService.GetValueOrDefault("TestControl.CustomTest", "Мои тесты") },
+                { ETestTypes.FirstLessone , _localizationService.GetValueOrDefault("TestControl.InnerExamTest", "Внутренний зачёт") }
             };
 
             NetExamClientManager.OnClientConnect += NetExamClientManagerOnClientConnect;
@@ -363,7 +363,7 @@ namespace Dorleria.NetExam.ViewModels
                     InstructorId = vm._instructorService.GetCurrentUser().Id,
                     Metodik = (int)vm.TestSettingsViewModel.GetTestProcedure(),
                     Dt = DateTime.Now,
-                    TimeLimit = vm.TestSettingsViewModel.TestTimeout ?? 0,
+                    TimeLimitInMinutes = vm.TestSettingsViewModel.TestTimeout ?? 0,
                     ErrorCount = vm.TestSettingsViewModel.AcceptedErrors
                 };
 
@@ -378,7 +378,7 @@ namespace Dorleria.NetExam.ViewModels
         private void NetExamClientManagerOnClientConnect(NetExamClient client)
         {
             Logger.Debug("NetExamClientManagerOnClientConnect " + client.ID);
-            if (App.Current.IsClosing)
+            if (ServiceManager.IsClosing)
             {
                 return;
             }
@@ -444,7 +444,7 @@ namespace Dorleria.NetExam.ViewModels
         private void NetExamClientManagerOnClientDisconnect(NetExamClient client)
         {
             Logger.Debug("NetExamClientManagerOnClientDisconnect " + client.ID);
-            if (App.Current.IsClosing)
+            if (ServiceManager.IsClosing)
             {
                 return;
             }

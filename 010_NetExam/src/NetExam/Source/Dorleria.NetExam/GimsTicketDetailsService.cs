@@ -38,7 +38,7 @@ namespace Dorleria.NetExam.Service
 			var blockList = new List<GimsBlockContract>();
 			var groupTestList = new List<RalveVex.SharedDTO.Group>();
 
-			if (testSettings.SelectedTestingType.Type == ETestTypes.Gims)
+			if (testSettings.SelectedTestingType.Type == ETestTypes.ThemeBloks)
 			{
 				// Тесты ГИМС по двум разделам
 				groupTestList = new List<RalveVex.SharedDTO.Group>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Dorleria.NetExam.DB.Entities;
+using Dorleria.NetExam.TestGenerator;
 using Dorleria.Toolkit.Extensions;
 using NLog;
 using SharedNetExam.WCF;
@@ -169,6 +170,13 @@ namespace Dorleria.NetExam.Service
 
 			return true;
 		}
+
+		public bool SaveTest(Student stud, TimeSpan timeout, TimeSpan bonusTimeout, Exam exam, List<QuestionContract> ticket, List<QuestionContract> bonusTicket, IList<TestingBlock> testingBlocks, bool testResult)
+		{
+			return SaveTest(stud, timeout, bonusTimeout, exam, new TicketContract { Questions = ticket }, bonusTicket);
+		}
+
+		public static TimeSpan RoundTimeSpan(TimeSpan timeSpan) => timeSpan.RoundTimeSpan();
 
 		public void RemoveStudentToExamsByStudentId(Guid studentId)
 		{

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Windows.Media.Imaging;
 using Dorleria.Toolkit.Localization;
 using Dorleria.Toolkit.WMI;
 using Dorleria.NetExam.Models;
@@ -18,18 +17,18 @@ namespace Dorleria.NetExam.ViewModels
 
         private static readonly ILogger Logger = NLog.LogManager.GetCurrentClassLogger();
         
-        private static readonly IDictionary<ClientStatus, BitmapImage> StatusToStringImage = 
-            new Dictionary<ClientStatus, BitmapImage>()
+        private static readonly IDictionary<ClientStatus, Uri> StatusToStringImage = 
+            new Dictionary<ClientStatus, Uri>()
             { 
-                { ClientStatus.Off, new BitmapImage(new Uri("/NetExam;component/Pics/rmk_off.png", UriKind.Relative)) },     
-                { ClientStatus.RecoveryConnection, new BitmapImage(new Uri("/NetExam;component/Pics/rmk_off.png", UriKind.Relative))},     
-                { ClientStatus.Ready, new BitmapImage(new Uri("/NetExam;component/Pics/rmk_on.png", UriKind.Relative))},    
-                { ClientStatus.WaitIsItYou, new BitmapImage(new Uri("/NetExam;component/Pics/rmk_wait.png", UriKind.Relative))},     
-                { ClientStatus.ViewInfo, new BitmapImage(new Uri("/NetExam;component/Pics/rmk_wait.png", UriKind.Relative))},     
-                { ClientStatus.ProcessingTicket, new BitmapImage(new Uri("/NetExam;component/Pics/rmk_exam.png", UriKind.Relative))},     
-                { ClientStatus.Success, new BitmapImage(new Uri("/NetExam;component/Pics/rmk_right.png", UriKind.Relative))},     
-                { ClientStatus.Fail, new BitmapImage(new Uri("/NetExam;component/Pics/rmk_wrong.png", UriKind.Relative))},
-                { ClientStatus.ProcessingTicketBonus, new BitmapImage(new Uri("/NetExam;component/Pics/rmk_exam.png", UriKind.Relative))}
+                { ClientStatus.Off, new Uri("/NetExam;component/Pics/rmk_off.png", UriKind.Relative) },     
+                { ClientStatus.RecoveryConnection, new Uri("/NetExam;component/Pics/rmk_off.png", UriKind.Relative)},     
+                { ClientStatus.Ready, new Uri("/NetExam;component/Pics/rmk_on.png", UriKind.Relative)},    
+                { ClientStatus.WaitIsItYou, new Uri("/NetExam;component/Pics/rmk_wait.png", UriKind.Relative)},     
+                { ClientStatus.ViewInfo, new Uri("/NetExam;component/Pics/rmk_wait.png", UriKind.Relative)},     
+                { ClientStatus.ProcessingTicket, new Uri("/NetExam;component/Pics/rmk_exam.png", UriKind.Relative)},     
+                { ClientStatus.Success, new Uri("/NetExam;component/Pics/rmk_right.png", UriKind.Relative)},     
+                { ClientStatus.Fail, new Uri("/NetExam;component/Pics/rmk_wrong.png", UriKind.Relative)},
+                { ClientStatus.ProcessingTicketBonus, new Uri("/NetExam;component/Pics/rmk_exam.png", UriKind.Relative)}
             };
 
         #region Properties
@@ -80,10 +79,10 @@ namespace Dorleria.NetExam.ViewModels
             set { SetValue(ClientStatusProperty, value); }
         }
 
-        public static readonly PropertyData StatusImageProperty = RegisterProperty(nameof(StatusImage), typeof(BitmapImage), null, true, true, true);
-        public BitmapImage StatusImage
+        public static readonly PropertyData StatusImageProperty = RegisterProperty(nameof(StatusImage), typeof(Uri), null, true, true, true);
+        public Uri StatusImage
         {
-            get { return GetValue<BitmapImage>(StatusImageProperty); }
+            get { return GetValue<Uri>(StatusImageProperty); }
             set { SetValue(StatusImageProperty, value); }
         }
 

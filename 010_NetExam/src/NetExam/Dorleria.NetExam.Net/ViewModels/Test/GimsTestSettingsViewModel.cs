@@ -2,11 +2,11 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using NLog;
+using Catel;
 using Catel.Collections;
 using Catel.Data;
 using Catel.IoC;
 using Catel.MVVM;
-using Catel.Windows.Input;
 using Dorleria.NetExam.Models;
 using Dorleria.NetExam.Service;
 using SharedNetExam;
@@ -98,8 +98,8 @@ namespace Dorleria.NetExam.ViewModels
 
 				if (e.PropertyName == SelectedShipTypeProperty.Name)
 				{
-					if (SelectedTestingType?.Type != ETestTypes.CheckMultipleTicket
-						&& SelectedTestingType?.Type != ETestTypes.Training)
+					if (SelectedTestingType?.Type != ETestTypes.FirstLessone
+						&& SelectedTestingType?.Type != ETestTypes.Ticket)
 					{
 						OnSelectedShipTypeChanged(e);   
 					}
@@ -110,8 +110,8 @@ namespace Dorleria.NetExam.ViewModels
 
 				if (e.PropertyName == SelectedShipRegionProperty.Name)
 				{
-					if (SelectedTestingType?.Type != ETestTypes.CheckMultipleTicket
-					    && SelectedTestingType?.Type != ETestTypes.Training)
+					if (SelectedTestingType?.Type != ETestTypes.FirstLessone
+					    && SelectedTestingType?.Type != ETestTypes.Ticket)
 					{
 						OnSelectedShipRegionChanged(e);
 					}
@@ -121,7 +121,7 @@ namespace Dorleria.NetExam.ViewModels
 
 
 				if (e.PropertyName == SelectedShipRegionsProperty.Name ||
-					e.PropertyName == SelectedShipTypesProperty.Name && SelectedTestingType?.Type == ETestTypes.CheckUserTicket)
+					e.PropertyName == SelectedShipTypesProperty.Name && SelectedTestingType?.Type == ETestTypes.CustomTest)
 				{
 					OnSelectedValuesChanged(e);
 				}
@@ -155,7 +155,7 @@ namespace Dorleria.NetExam.ViewModels
 
 		private void UpdateQueryForNewTest()
 		{
-			if (SelectedTestingType != null && SelectedTestingType.Type == ETestTypes.CheckMultipleTicket)
+			if (SelectedTestingType != null && SelectedTestingType.Type == ETestTypes.FirstLessone)
 			{
 				IsQueryForNewTestEnabled = false;
 			}
@@ -173,8 +173,8 @@ namespace Dorleria.NetExam.ViewModels
 		private void UpdateQuestionsItTest()
 		{
 			if (IsAllTesting
-				&& (SelectedTestingType?.Type == ETestTypes.CheckMultipleTicket
-			   || SelectedTestingType?.Type == ETestTypes.Training))
+				&& (SelectedTestingType?.Type == ETestTypes.FirstLessone
+			   || SelectedTestingType?.Type == ETestTypes.Ticket))
 			{
 				var shipTypes = SelectedShipTypes?.Count ?? 0;
 
@@ -209,8 +209,8 @@ namespace Dorleria.NetExam.ViewModels
 			}
 
 			if (IsAllTesting
-				&& (SelectedTestingType?.Type == ETestTypes.CheckMultipleTicket
-			   || SelectedTestingType?.Type == ETestTypes.Training))
+				&& (SelectedTestingType?.Type == ETestTypes.FirstLessone
+			   || SelectedTestingType?.Type == ETestTypes.Ticket))
 			{
 				int sectionCount = (SelectedShipRegions?.Count ?? 0) + (SelectedShipTypes?.Count ?? 0);
 
@@ -236,8 +236,8 @@ namespace Dorleria.NetExam.ViewModels
 			}
 
 			if (SelectedTestingType != null &&
-				(SelectedTestingType.Type == ETestTypes.Training
-				|| SelectedTestingType.Type == ETestTypes.CheckMultipleTicket)
+				(SelectedTestingType.Type == ETestTypes.Ticket
+				|| SelectedTestingType.Type == ETestTypes.FirstLessone)
 				&& IsAllTesting)
 			{
 				TestTimeout = GimsCalculator.GetTimeoutInTest(QuestionsInTest);
@@ -260,13 +260,13 @@ namespace Dorleria.NetExam.ViewModels
 				ResolveShipTypesAndRegions();
 			}
 
-			if (SelectedTestingType.Type == ETestTypes.CheckMultipleTicket)
+			if (SelectedTestingType.Type == ETestTypes.FirstLessone)
 			{
 				IsIndividualTesting = true;
 			}
 
-			if (SelectedTestingType?.Type == ETestTypes.CheckMultipleTicket
-			    || SelectedTestingType?.Type == ETestTypes.Training)
+			if (SelectedTestingType?.Type == ETestTypes.FirstLessone
+			    || SelectedTestingType?.Type == ETestTypes.Ticket)
 			{
 				ShipTypesTests = new FastObservableCollection<LeafGroup>();
 				RegionTypesTests = new FastObservableCollection<LeafGroup>();
@@ -277,7 +277,7 @@ namespace Dorleria.NetExam.ViewModels
 				return;
 			}
 
-			if (SelectedTestingType?.Type == ETestTypes.CheckAllAndBalet)
+			if (SelectedTestingType?.Type == ETestTypes.ThemeBloks)
 			{
 				ShipTypesTests = SelectedShipType != null && SelectedShipType.Id != Guid.Empty
 					? new FastObservableCollection<LeafGroup>(
@@ -295,7 +295,7 @@ namespace Dorleria.NetExam.ViewModels
 				return;
 			}
 
-			if (SelectedTestingType?.Type == ETestTypes.CheckUserTicket)
+			if (SelectedTestingType?.Type == ETestTypes.CustomTest)
 			{
 				ShipTypesTests = new FastObservableCollection<LeafGroup>();
 				RegionTypesTests = new FastObservableCollection<LeafGroup>();
@@ -568,8 +568,8 @@ namespace Dorleria.NetExam.ViewModels
             if (SelectedGroup != null)
             {
 	            if (!areTestsSelected && IsAllTesting
-	                                && SelectedTestingType?.Type != ETestTypes.CheckMultipleTicket
-	                                && SelectedTestingType?.Type != ETestTypes.Training)
+	                                && SelectedTestingType?.Type != ETestTypes.FirstLessone
+	                                && SelectedTestingType?.Type != ETestTypes.Ticket)
 	            {
 		            return false;
 	            }
@@ -634,8 +634,8 @@ namespace Dorleria.NetExam.ViewModels
 
 			var section = m_gimsCatalogizer.GetSection("Тип судна");
 			var shipTypes = new List<Group>();
-			if (SelectedTestingType?.Type != ETestTypes.CheckUserTicket
-			    && SelectedTestingType?.Type != ETestTypes.Training)
+			if (SelectedTestingType?.Type != ETestTypes.CustomTest
+			    && SelectedTestingType?.Type != ETestTypes.Ticket)
 			{
 				shipTypes.Add(new Group
 				{
@@ -652,8 +652,8 @@ namespace Dorleria.NetExam.ViewModels
 
 			section = m_gimsCatalogizer.GetSection("Район плавания");
 			var shipRegions = new List<Group>();
-			if (SelectedTestingType?.Type != ETestTypes.CheckUserTicket
-			    && SelectedTestingType?.Type != ETestTypes.Training)
+			if (SelectedTestingType?.Type != ETestTypes.CustomTest
+			    && SelectedTestingType?.Type != ETestTypes.Ticket)
 			{
 				shipRegions.Add(new Group
 				{

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using Dorleria.NetExam.Models;
 using Dorleria.NetExam.Service;
 using SharedNetExam;
@@ -7,5 +9,31 @@ namespace Dorleria.NetExam.TestGenerator
 {
     public class DefaultThemeGenerator : ITestGenerator
     {
+        private readonly IOfficialDbService _officialDbService;
+        private readonly DefaultTicketGenerator _ticketGenerator;
+
+        public DefaultThemeGenerator(IOfficialDbService officialDbService, DefaultTicketGenerator ticketGenerator)
+        {
+            _officialDbService = officialDbService;
+            _ticketGenerator = ticketGenerator;
+        }
+
+        // Тесты по темам: по блоку на каждую тему официального содержания
+        public IList<TestingBlock> GenerateTest(TestSettingsBase testSettings) =>
+            _officialDbService.GetQuestionCategories()
+                .Select((theme, i) => new TestingBlock
+                {
+                    Name = theme.Name,
+                    BlockNum = i,
+                    ThemeId = theme.Id,
+                    QuestionList = DefaultTicketGenerator.Describe(_officialDbService.GetQuestionsByQuestionCategoryId(theme.Id))
+                })
+                .Where(b => b.QuestionList.Any())
+                .ToList();
+
+        public string GetTestName(TestSettingsBase testSettings) => testSettings.SelectedTestingType?.Name;
+
+        public TestingBlock GenerateBonusTicket(IList<QuestionContract> questionList, int blockNum) =>
+            _ticketGenerator.GenerateBonusTicket(questionList, blockNum);
     }
 }

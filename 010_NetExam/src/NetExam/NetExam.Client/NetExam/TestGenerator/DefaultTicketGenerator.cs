@@ -1,5 +1,10 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DB.Data;
 using Dorleria.NetExam.Models;
 using Dorleria.NetExam.Service;
+using Dorleria.NetExam.DB.Entities;
 using SharedNetExam.WCF;
 
 namespace Dorleria.NetExam.TestGenerator
@@ -20,10 +25,63 @@ namespace Dorleria.NetExam.TestGenerator
         /// </summary>
         private readonly ITicketService _ticketService;
 
-        public DefaultTicketGenerator(ITicketService ticketService)
+        private readonly IOfficialDbService _officialDbService;
+
+        private static readonly Random Random = new Random();
+
+        // Дополнительных вопросов на каждую ошибку
+        private const int BONUS_QUESTIONS_PER_ERROR = 5;
+
+        public DefaultTicketGenerator(ITicketService ticketService, IOfficialDbService officialDbService)
         {
             _ticketService = ticketService;
+            _officialDbService = officialDbService;
         }
+
+        // Билет: вопросы случайного официального билета, одним блоком
+        public IList<TestingBlock> GenerateTest(TestSettingsBase testSettings)
+        {
+            var tickets = _officialDbService.GetTickets().ToList();
+            var ticket = tickets[Random.Next(tickets.Count)];
+            return new List<TestingBlock>
+            {
+                new TestingBlock
+                {
+                    Name = ticket.Name,
+                    BlockNum = 0,
+                    QuestionList = Describe(_officialDbService.GetQuestionsByTicketId(ticket.Id).OrderBy(q => q.OriginalNum))
+                }
+            };
+        }
+
+        public string GetTestName(TestSettingsBase testSettings) => testSettings.SelectedTestingType?.Name;
+
+        // Блок дополнительных вопросов: на каждый вопрос с ошибкой - вопросы той же темы из других билетов
+        public TestingBlock GenerateBonusTicket(IList<QuestionContract> questionList, int blockNum)
+        {
+            var used = new HashSet<Guid>(questionList.Select(q => q.ID));
+            var questions = new List<Question>();
+            foreach (var question in questionList)
+            {
+                var theme = _officialDbService.GetQuestionCategoryByQuestionId(question.ID);
+                var candidates = (theme == null ? _officialDbService.GetTickets().SelectMany(t => _officialDbService.GetQuestionsByTicketId(t.Id))
+                                                : _officialDbService.GetQuestionsByQuestionCategoryId(theme.Id))
+                    .Where(q => !used.Contains(q.Id)).OrderBy(q => Random.Next()).Take(BONUS_QUESTIONS_PER_ERROR).ToList();
+                candidates.ForEach(q => used.Add(q.Id));
+                questions.AddRange(candidates);
+            }
+
+            return new TestingBlock
+            {
+                Name = "Дополнительные вопросы",
+                BlockNum = blockNum,
+                BlockType = EBlockType.Bonus,
+                QuestionList = Describe(questions)
+            };
+        }
+
+        internal static IList<QuestionDescriptor> Describe(IEnumerable<Question> questions) =>
+            questions.Select((q, i) => new QuestionDescriptor { QuestionId = q.Id, QuestionNumber = i + 1, Name = (i + 1).ToString() }).ToList();
 
     }
 }

@@ -16,10 +16,10 @@ namespace Dorleria.NetExam.TestGenerator
         private readonly IDictionary<ETestTypes, Type> _testToGeneratorDictionary =
             new Dictionary<ETestTypes, Type>()
             {
-                { ETestTypes.GenerateTest , typeof(GimsTestGenerator) },
-                { ETestTypes.GenerateBilet , typeof(GimsThemeGenerator) },
-                { ETestTypes.GenerateValidation , typeof(GimsTicketGenerator) },
-                { ETestTypes.GenerateTestTicket , typeof(GimsTicketGenerator) }
+                { ETestTypes.CustomTest , typeof(GimsTestGenerator) },
+                { ETestTypes.ThemeBloks , typeof(GimsThemeGenerator) },
+                { ETestTypes.FirstLessone , typeof(GimsTicketGenerator) },
+                { ETestTypes.Ticket , typeof(GimsTicketGenerator) }
             };
 
         public GimsTestGeneratorFactory(IGimsCatalogizer gimsCatalogizer)

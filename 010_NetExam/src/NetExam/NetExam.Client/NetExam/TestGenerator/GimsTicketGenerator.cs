@@ -1,4 +1,5 @@
 using Catel;
+using DB.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;
