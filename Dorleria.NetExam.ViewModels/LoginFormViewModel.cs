@@ -9,7 +9,7 @@ namespace Dorleria.NetExam.ViewModels
 
     using Dorleria.NetExam.DB.Entities;
     using Dorleria.NetExam.Service;
-    using Dorleria.Toolkit.MVVM;
+    using Dorleria.Toolkit.WPF;
 
     public class LoginFormViewModel : ViewModelBase
     {

@@ -6,6 +6,9 @@ namespace Catel.Services
 {
     public interface IUIVisualizerService
     {
+        /// <summary>Registers the window that shows the view model type.</summary>
+        void Register(Type viewModelType, Type windowType, bool throwExceptionIfExists = true);
+
         /// <summary>Shows the view registered for the view model as a modal dialog; returns its dialog result.</summary>
         bool? ShowDialog(IViewModel viewModel, EventHandler<UICompletedEventArgs> completedProc = null);
     }

@@ -1,7 +1,7 @@
 // Stand-in for the maker's Dorleria.Toolkit (not public): ExecutedEventHandler.
 using System;
 
-namespace Dorleria.Toolkit.MVVM
+namespace Dorleria.Toolkit.WPF
 {
     public class ExecutedEventHandler : EventArgs
     {

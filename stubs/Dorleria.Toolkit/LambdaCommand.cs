@@ -2,7 +2,7 @@
 using System;
 using System.Windows.Input;
 
-namespace Dorleria.Toolkit.MVVM
+namespace Dorleria.Toolkit.WPF
 {
     /// <summary>An ICommand that runs its action (if any) and then raises Execute, when CanExecute allows it.</summary>
     public class LambdaCommand : ICommand

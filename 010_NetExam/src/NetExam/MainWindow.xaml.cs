@@ -11,6 +11,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
+using System.Windows.Navigation;
 using Catel.IoC;
 using Catel.Services;
 using Dorleria.NetExam.Common;
@@ -78,12 +79,6 @@ namespace Dorleria.NetExam
 				return;
 			}
 
-			//Обновление sqlce базы данных
-			LiteDBUpdateService liteUpdate = TypeFactory.Default.CreateInstanceWithParametersAndAutoCompletion<LiteDBUpdateService>();
-			liteUpdate?.Update();
-
-			DBUpdateService.Update();
-
 			s_logger.Info("_dbUserService ResolveType");
 			_dbUserService = ServiceLocator.Default.ResolveType<IUserDbService>();
 			_dbUserService.Connect();
@@ -110,13 +105,6 @@ namespace Dorleria.NetExam
 			BtnRestart.Content = LocalizationService.Instance
 				.GetValueOrDefault("MainWindow.Restart", "Сменить пользователя");
 
-			//Если пользователь не авторизовался
-			if (!LoginForm.Authentificate())
-			{
-				Application.Current.Shutdown();
-
-				return;
-			}
 			//создаем фрэйм
 			CreateFrame();
 
@@ -128,23 +116,6 @@ namespace Dorleria.NetExam
 			TbUserO.Text = $"{_instructorService.GetCurrentUser().MidName} ";
 			TbUserNick.Text = $"({_instructorService.GetCurrentUser().Nick})";
 
-			if (ServiceSettings.Current.BackupActive)
-			{
-				if (Directory.Exists(ServiceSettings.Current.BackupPath))
-				{
-					if ((DateTime.Now - ServiceSettings.Current.LastBackup).TotalDays >= ServiceSettings.Current.BackupDays)
-					{
-						Database.Backup(ServiceSettings.Current.BackupPath + "\\" + DateTime.Now.ToString("dd_MM_yyyy_") + "auto_backup.backup");
-
-						ServiceSettings.Current.LastBackup = DateTime.Now;
-						ServiceSettings.Current.SaveSettings();
-					}
-				}
-				else
-				{
-					MsgWindow.Show(MessageText.DBAutoBackupNoPath);
-				}
-			}
 		}
 
 		private void SetupConnectionParameters()
@@ -354,6 +325,12 @@ namespace Dorleria.NetExam
 			MainFrame.Navigate(page);
 		}
 
+		//страница получает модель представления, которую MainWindowViewModel создала для типа пользователя
+		private void MainFrame_Navigated(object sender, NavigationEventArgs e)
+		{
+			(e.Content as FrameworkElement).Do(page => page.DataContext = (DataContext as MainWindowViewModel)?.CurrentViewModel);
+		}
+
 		private void Window_Loaded(object sender, RoutedEventArgs e)
 		{
 			try
@@ -372,7 +349,7 @@ namespace Dorleria.NetExam
 		private void BtnRestart_Click(object sender, RoutedEventArgs e)
 		{
 			//если запущено занятие, то перезагрузка невозможна
-			if (TestControl.Current != null && TestControl.Current.IsStart && TestControl.Current.LessonControlType != Service.Control.LessonControlType.Single)
+			if (TestControl.Current != null && TestControl.Current.IsStart && TestControl.Current.LessonControlType != LessonControlType.Single)
 			{
 				MsgWindow.Show(MessageText.MainWindowNoCloseLessonIsStart);
 
@@ -439,7 +416,7 @@ namespace Dorleria.NetExam
 
 			if ((TestControl.Current != null) && TestControl.Current.IsStart)
 			{
-				if (TestControl.Current.LessonControlType == Service.Control.LessonControlType.Single)
+				if (TestControl.Current.LessonControlType == LessonControlType.Single)
 				{
 					if (!TestControl.Current.EndSession()) //и если занятие не закончили
 						e.Cancel = true; //отменяем закрытие

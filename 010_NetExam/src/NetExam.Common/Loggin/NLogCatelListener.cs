@@ -1,6 +1,7 @@
 using System;
 using Catel.Logging;
 using NLog;
+using LogManager = NLog.LogManager;
 
 namespace Dorleria.NetExam
 {

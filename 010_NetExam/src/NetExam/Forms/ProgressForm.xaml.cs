@@ -2,9 +2,10 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-using Common;
+using Dorleria.NetExam.Common;
+using Application = System.Windows.Application;
 
-namespace NetExam.Forms
+namespace Dorleria.NetExam.Forms
 {
    public partial class ProgressForm : Window
    {

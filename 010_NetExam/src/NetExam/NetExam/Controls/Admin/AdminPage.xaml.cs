@@ -12,6 +12,7 @@ using Dorleria.NetExam.DB.Entities;
 using Dorleria.NetExam.Forms;
 using Dorleria.NetExam.Service;
 using Dorleria.NetExam.Settings;
+using Dorleria.NetExam.ViewModels;
 using Dorleria.Toolkit;
 using Dorleria.Toolkit.Extensions;
 using Dorleria.Toolkit.Localization;
@@ -71,6 +72,7 @@ namespace Dorleria.NetExam.Controls.Admin
             lbClients.ItemsSource = Comps;
 
             UpdateDada();
+            DataContextChanged += (s, e) => (e.NewValue as AdminPageViewModel).Do(vm => vm.LongRunningOpEvent += DoLongRunningOp);
         }
 
         #endregion Public Constructors
@@ -159,32 +161,12 @@ namespace Dorleria.NetExam.Controls.Admin
 
         private void BtnBackup_Click(object sender, RoutedEventArgs e)
         {
-            var fileDialog = new SaveFileDialog()
-            {
-                Filter = Toolkit.WPF.Localization.LocalizationService.Instance.GetValueOrDefault("AdminPage.ArchiveBackup","Архивы данных (*.backup)|*.backup")
-            };
-
-            if (fileDialog.ShowDialog() == true)
-            {
-                DoLongRunningOp(() => Database.Backup(fileDialog.FileName), Toolkit.Localization.LocalizableString.Create("Database.Backuped", @"Данные успешно сохранены!"));
-            }
+            (DataContext as AdminPageViewModel)?.BackupCommand.Execute();
         }
 
         private void BtnRestore_Click(object sender, RoutedEventArgs e)
         {
-            if (MsgWindow.Show(MessageText.DBRestoreQuestion, "", MsgWindowType.NoOk) == true)
-            {
-                var fileDialog = new OpenFileDialog()
-                {
-                    Filter = Toolkit.WPF.Localization.LocalizationService.Instance.GetValueOrDefault("AdminPage.ArchiveBackup","Архивы данных (*.backup)|*.backup"),
-                    Multiselect = false
-                };
-                if (fileDialog.ShowDialog() == true)
-                {
-                    DoLongRunningOp(() => Database.Restore(fileDialog.FileName),
-                        Toolkit.Localization.LocalizableString.Create("Database.Restored", @"Данные успешно восстановлены!"));
-                }
-            }
+            (DataContext as AdminPageViewModel)?.RestoreCommand.Execute();
         }
 
         private void DoLongRunningOp(Func<bool> action, LocalizableString finishText)
