@@ -1,9 +1,9 @@
+using Catel.IoC;
 using Dorleria.NetExam.Common;
 using Dorleria.NetExam.DB.Entities;
 using Dorleria.NetExam.Service;
 using Dorleria.NetExam.Templates;
 using Dorleria.Toolkit.Localization;
-using Dorleria.Toolkit.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,6 +13,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using Dorleria.NetExam.Properties;
+using LocalizationService = Dorleria.Toolkit.WPF.Localization.LocalizationService;
 
 namespace Dorleria.NetExam.Forms
 {

@@ -11,6 +11,7 @@ using Dorleria.NetExam.DB.Entities;
 using Dorleria.NetExam.Service;
 using Dorleria.Toolkit.Localization;
 using Utils = Dorleria.NetExam.Common.Language;
+using LocalizationService = Dorleria.Toolkit.WPF.Localization.LocalizationService;
 
 namespace Dorleria.NetExam.Templates
 {

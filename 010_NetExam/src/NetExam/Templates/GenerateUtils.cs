@@ -12,7 +12,7 @@ namespace Dorleria.NetExam.Templates
 {
     static class GenerateUtils
     {
-		public static string Inc(string str)
+		public static string Inc(this string str)
 		{
 			return string.Join(",", str.Split(',').ToList().Select(s => (int.Parse(s) + 1).ToString(CultureInfo.InvariantCulture)).ToArray());
 		}

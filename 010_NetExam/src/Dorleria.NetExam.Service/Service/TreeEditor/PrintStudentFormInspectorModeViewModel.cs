@@ -10,6 +10,7 @@ using Student = Dorleria.NetExam.DB.Entities.Student;
 using Dorleria.Toolkit.WPF.Localization;
 using System.Data.Entity;
 using Dorleria.NetExam.Common;
+using Dorleria.NetExam.Service;
 
 namespace Dorleria.NetExam.Forms
 {

@@ -1,4 +1,3 @@
-using Common.SharedDTO;
 using Dorleria.NetExam.Common;
 using System;
 using System.Collections.Generic;

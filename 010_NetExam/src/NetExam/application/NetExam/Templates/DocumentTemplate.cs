@@ -1,7 +1,6 @@
 using Dorleria.NetExam.Common;
 using Dorleria.NetExam.DB.Entities;
 using Dorleria.NetExam.Service;
-using Dorleria.Toolkit.Collections;
 using Dorleria.Toolkit.Extensions;
 using System.Linq;
 using System.Windows;

@@ -14,7 +14,7 @@ namespace Dorleria.NetExam.Templates
     /// </summary>
     internal class DocumentExamCardRegulation : DocumentExamCardBase
     {
-        public DocumentExamCardRegulation(ExamArchiveEntry examArchive, double width, double height, bool showAdditionalBlockAlways) : base(examArchive, width, height, showAdditionalBlockAlways)
+        public DocumentExamCardRegulation(ExamArchiveEntry examArchive, double width, double height, bool isUsingTemplateTwo) : base(examArchive, width, height, isUsingTemplateTwo)
         {
         }
 
