@@ -14,6 +14,7 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using Dorleria.NetExam.Properties;
 using LocalizationService = Dorleria.Toolkit.WPF.Localization.LocalizationService;
+using Application = System.Windows.Application;
 
 namespace Dorleria.NetExam.Forms
 {
