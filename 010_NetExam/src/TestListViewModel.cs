@@ -53,10 +53,10 @@ namespace Dorleria.NetExam.ViewModels {
 
       WeakEventListener<TestListViewModel, FastObservableCollection<LeafGroup>, EventArgs>.SubscribeToWeakEvent(this, editorTestPropertiesViewModel.LeafGroupCollection, "CollectionChanged",
         new WeakEventListener<TestListViewModel, FastObservableCollection<LeafGroup>, EventArgs>.OpenInstanceHandler(TopicChangedEvent));
-      WeakEventListener<TestListViewModel, FastObservableCollection<WeltetorUserTicket>, EventArgs>.SubscribeToWeakEvent(this, editorTestPropertiesViewModel.UserTicketCollection, "CollectionChanged",
-        new WeakEventListener<TestListViewModel, FastObservableCollection<WeltetorUserTicket>, EventArgs>.OpenInstanceHandler(TicketChangedEvent));
-      WeakEventListener<TestListViewModel, FastObservableCollection<WeltetorUserTicket>, EventArgs>.SubscribeToWeakEvent(this, editorTestPropertiesViewModel.OutdatedTicketCollection, "CollectionChanged",
-        new WeakEventListener<TestListViewModel, FastObservableCollection<WeltetorUserTicket>, EventArgs>.OpenInstanceHandler(OutdatedTicketChangedEvent));
+      WeakEventListener<TestListViewModel, FastObservableCollection<GimsUserTicket>, EventArgs>.SubscribeToWeakEvent(this, editorTestPropertiesViewModel.UserTicketCollection, "CollectionChanged",
+        new WeakEventListener<TestListViewModel, FastObservableCollection<GimsUserTicket>, EventArgs>.OpenInstanceHandler(TicketChangedEvent));
+      WeakEventListener<TestListViewModel, FastObservableCollection<GimsUserTicket>, EventArgs>.SubscribeToWeakEvent(this, editorTestPropertiesViewModel.OutdatedTicketCollection, "CollectionChanged",
+        new WeakEventListener<TestListViewModel, FastObservableCollection<GimsUserTicket>, EventArgs>.OpenInstanceHandler(OutdatedTicketChangedEvent));
 
       ActiveQuestionList = TypeFactory.Default.CreateInstanceWithParametersAndAutoCompletion<TestQuestionListViewModel>(testListControlModel);
     }

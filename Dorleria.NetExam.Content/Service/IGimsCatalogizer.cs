@@ -8,6 +8,7 @@ namespace Dorleria.NetExam.Service
     {
         Group GetSection(string name);
         IEnumerable<Group> GetSections();
+        IEnumerable<Group> GetOutdatedSections();
         Group GetSectionByThemeId(Guid themeId);
         Group GetSectionBySubsectionId(Guid subsectionId);
         IEnumerable<Group> GetSubsections(Guid sectionId);

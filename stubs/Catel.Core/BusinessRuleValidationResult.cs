@@ -8,6 +8,7 @@ namespace Catel.Data
 
         public string Message { get; }
 
-        public static BusinessRuleValidationResult CreateError(string message) => new BusinessRuleValidationResult(message);
+        public static BusinessRuleValidationResult CreateError(string messageFormat, params object[] args)
+            => new BusinessRuleValidationResult(args.Length == 0 ? messageFormat : string.Format(messageFormat, args));
     }
 }

@@ -28,13 +28,19 @@ namespace Catel.Data
 
         protected bool SuspendValidation { get; set; }
 
-        protected static PropertyData RegisterProperty(string name, Type type, object defaultValue = null, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null)
+        protected static PropertyData RegisterProperty(string name, Type type, object defaultValue = null, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null,
+            bool includeInSerialization = true, bool includeInBackup = true)
             => new PropertyData(name, type, defaultValue == null ? null : () => defaultValue, propertyChangedEventHandler);
 
-        protected static PropertyData RegisterProperty(string name, Type type, Func<object> createDefaultValue, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null)
+        protected static PropertyData RegisterProperty(string name, Type type, Func<object> createDefaultValue, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null,
+            bool includeInSerialization = true, bool includeInBackup = true)
             => new PropertyData(name, type, createDefaultValue, propertyChangedEventHandler);
 
-        protected static PropertyData RegisterProperty<TValue>(string name, Type type, TValue defaultValue, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null)
+        protected static PropertyData RegisterProperty(string name, Type type, Func<object> createDefaultValue, bool includeInSerialization, bool includeInBackup, bool isModelBaseProperty)
+            => new PropertyData(name, type, createDefaultValue, null);
+
+        protected static PropertyData RegisterProperty<TValue>(string name, Type type, TValue defaultValue, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null,
+            bool includeInSerialization = true, bool includeInBackup = true)
             => RegisterProperty(name, type, (object)defaultValue, propertyChangedEventHandler);
 
         protected TValue GetValue<TValue>(PropertyData property) => GetValue<TValue>(property.Name);
@@ -46,15 +52,22 @@ namespace Catel.Data
         protected void SetValue(string propertyName, object value)
         {
             var oldValue = _values[propertyName];
-            if (Equals(oldValue, value)) return;
+            if (Equals(oldValue, value) && !AlwaysInvokeNotifyChanged) return;
             _values[propertyName] = value;
-            _properties[propertyName].PropertyChangedEventHandler?.Invoke(this, new AdvancedPropertyChangedEventArgs(this, propertyName, oldValue, value));
             RaisePropertyChanged(propertyName, oldValue, value);
         }
 
+        /// <summary>Raises the change (and runs the property's registered handler) even when the value set equals the old one.</summary>
+        protected bool AlwaysInvokeNotifyChanged { get; set; }
+
+        public bool IsPropertyRegistered(string name) => _properties.ContainsKey(name);
+
+        /// <summary>A registered property's handler runs on every change raised for it, also when raised by name.</summary>
         internal override void RaisePropertyChanged(string propertyName, object oldValue, object newValue)
         {
             if (oldValue == null && newValue == null && _values.TryGetValue(propertyName, out var current)) oldValue = newValue = current;
+            if (_properties.TryGetValue(propertyName, out var property))
+                property.PropertyChangedEventHandler?.Invoke(this, new AdvancedPropertyChangedEventArgs(this, propertyName, oldValue, newValue));
             base.RaisePropertyChanged(propertyName, oldValue, newValue);
         }
 

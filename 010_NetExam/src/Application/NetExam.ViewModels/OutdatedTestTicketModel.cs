@@ -8,7 +8,7 @@ namespace Dorleria.NetExam.ViewModels
 {
     public class OutdatedTestTicketModel : TestTicketViewModel
     {
-        public OutdatedTestTicketModel(WeltetorUserTicket userTicket, IUserTicketDbService userTicketDbService, TestListControlModel testListControlModel, TestEditorControlModel testEditorControlModel, InstructorPageControlModel instructorPageControlModel, TestControlModel testControlModel, ILocalizationService localizationService, IMsgWindowService msgWindowService) : base(userTicket, userTicketDbService, testListControlModel, testEditorControlModel, instructorPageControlModel, testControlModel, localizationService, msgWindowService)
+        public OutdatedTestTicketModel(GimsUserTicket userTicket, IUserTicketDbService userTicketDbService, TestListControlModel testListControlModel, TestEditorControlModel testEditorControlModel, InstructorPageControlModel instructorPageControlModel, TestControlModel testControlModel, ILocalizationService localizationService, IMsgWindowService msgWindowService) : base(userTicket, userTicketDbService, testListControlModel, testEditorControlModel, instructorPageControlModel, testControlModel, localizationService, msgWindowService)
         {
             CanEdit = false;
         }

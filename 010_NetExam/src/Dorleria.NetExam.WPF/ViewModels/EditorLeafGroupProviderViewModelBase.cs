@@ -23,19 +23,19 @@ namespace Dorleria.NetExam.ViewModels
             set { SetValue(LeafGroupCollectionProperty, value); }
         }
 
-        public static readonly PropertyData UserTicketCollectionProperty = RegisterProperty(nameof(UserTicketCollection), typeof(FastObservableCollection<WeltetorUserTicket>),
-            () => new FastObservableCollection<WeltetorUserTicket>(), true, true, true);
-        public FastObservableCollection<WeltetorUserTicket> UserTicketCollection
+        public static readonly PropertyData UserTicketCollectionProperty = RegisterProperty(nameof(UserTicketCollection), typeof(FastObservableCollection<GimsUserTicket>),
+            () => new FastObservableCollection<GimsUserTicket>(), true, true, true);
+        public FastObservableCollection<GimsUserTicket> UserTicketCollection
         {
-            get { return GetValue<FastObservableCollection<WeltetorUserTicket>>(UserTicketCollectionProperty); }
+            get { return GetValue<FastObservableCollection<GimsUserTicket>>(UserTicketCollectionProperty); }
             set { SetValue(UserTicketCollectionProperty, value); }
         }
 
-        public static readonly PropertyData OutdatedTicketCollectionProperty = RegisterProperty(nameof(OutdatedTicketCollection), typeof(FastObservableCollection<WeltetorUserTicket>),
-            () => new FastObservableCollection<WeltetorUserTicket>(), true, true, true);
-        public FastObservableCollection<WeltetorUserTicket> OutdatedTicketCollection
+        public static readonly PropertyData OutdatedTicketCollectionProperty = RegisterProperty(nameof(OutdatedTicketCollection), typeof(FastObservableCollection<GimsUserTicket>),
+            () => new FastObservableCollection<GimsUserTicket>(), true, true, true);
+        public FastObservableCollection<GimsUserTicket> OutdatedTicketCollection
         {
-            get { return GetValue<FastObservableCollection<WeltetorUserTicket>>(OutdatedTicketCollectionProperty); }
+            get { return GetValue<FastObservableCollection<GimsUserTicket>>(OutdatedTicketCollectionProperty); }
             set { SetValue(OutdatedTicketCollectionProperty, value); }
         }
         #endregion

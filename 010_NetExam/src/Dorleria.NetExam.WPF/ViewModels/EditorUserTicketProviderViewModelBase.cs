@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using Catel.Data;
 using Catel.MVVM;
 using NetExam.DataAccess.DB;
@@ -18,12 +21,12 @@ namespace Dorleria.NetExam.ViewModels
 
         #region Properties
         public static readonly PropertyData UserTicketProperty =
-            RegisterProperty(nameof(UserTicket), typeof(WeltetorUserTicket), null, true, true, true);
+            RegisterProperty(nameof(UserTicket), typeof(GimsUserTicket), null, true, true, true);
 
         [ViewModelToModel("TestEditorControlModel")]
-        public WeltetorUserTicket UserTicket
+        public GimsUserTicket UserTicket
         {
-            get { return GetValue<WeltetorUserTicket>(UserTicketProperty); }
+            get { return GetValue<GimsUserTicket>(UserTicketProperty); }
             set { SetValue(UserTicketProperty, value); }
         }
 
@@ -52,6 +55,11 @@ namespace Dorleria.NetExam.ViewModels
         public virtual void UpdateMappings()
         {
             UpdateExplicitViewModelToModelMappings();
+        }
+
+        public virtual IEnumerable<Question> GetQuestionsList(List<Guid> leafGroupQuestionList)
+        {
+            return Enumerable.Empty<Question>();
         }
 
         public void Focus(string propertyName)

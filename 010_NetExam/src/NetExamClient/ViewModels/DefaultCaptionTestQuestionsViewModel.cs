@@ -1,6 +1,5 @@
 using Catel.MVVM;
 using Dorleria.NetExam.Models;
-using Dorleria.NetExam.TestSystem;
 using Dorleria.NetExam.TestGenerator;
 
 namespace Dorleria.NetExam.ViewModels

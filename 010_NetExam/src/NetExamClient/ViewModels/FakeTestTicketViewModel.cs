@@ -1,7 +1,6 @@
 using SharedNetExam.WCF;
 using Dorleria.NetExam.TestGenerator;
 using Catel.Data;
-using Dorleria.NetExam.TestSystem;
 
 namespace Dorleria.NetExam.ViewModels
 {

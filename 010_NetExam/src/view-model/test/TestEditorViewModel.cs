@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows;
 using Catel;
 using Catel.Collections;
 using Catel.Data;
 using Catel.IoC;
 using Catel.MVVM;
-using Catel.Windows;
 using Dorleria.NetExam.Common;
 using Dorleria.NetExam.Models;
 using Dorleria.NetExam.Service;
@@ -226,7 +224,7 @@ namespace Dorleria.NetExam.ViewModels
                     EditorUserTicketViewModel.Focus(fieldValidationResult.PropertyName);
                 }
 
-                _msgWindowService.Show(Application.Current.GetActiveWindow(), firstValidationResult.Message, "");
+                _msgWindowService.Show(firstValidationResult.Message, "");
                 return;
             }
 
