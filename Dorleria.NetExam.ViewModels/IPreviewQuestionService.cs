@@ -1,7 +1,8 @@
+using Dorleria.NetExam.ViewModels;
+
 namespace Dorleria.NetExam.Service
 {
-    using Dorleria.NetExam.ViewModels;
-
+    /// <summary>Предпросмотр вопроса (реализация с окном — PreviewQuestionService — в приложении WPF).</summary>
     public interface IPreviewQuestionService
     {
         void Show(QuestionViewModel question);

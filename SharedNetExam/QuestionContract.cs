@@ -1,13 +1,13 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace SharedNetExam.WCF
 {
     public class QuestionContract : INotifyPropertyChanged
     {
-        private bool m_isAnswered;
-        private bool m_isViewNow;
+        private bool _isAnswered, _isAnswerCorrect, _isViewNow;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -19,12 +19,15 @@ namespace SharedNetExam.WCF
         public int TicketNum { get; set; }
         public int QuestionNum { get; set; }
         public Guid ImageId { get; set; }
-        public bool IsAnswerCorrect { get; set; }
-        public bool IsAnswered { get => m_isAnswered; set => Set(ref m_isAnswered, value, nameof(IsAnswered)); }
-        public bool IsViewNow { get => m_isViewNow; set => Set(ref m_isViewNow, value, nameof(IsViewNow)); }
+        public byte[] Image { get; set; }
+        public byte[] BigImage { get; set; }
         public ObservableCollection<AnswerContract> Answers { get; set; } = new ObservableCollection<AnswerContract>();
 
-        private void Set(ref bool field, bool value, string name)
+        public bool IsAnswered { get => _isAnswered; set => Set(ref _isAnswered, value); }
+        public bool IsAnswerCorrect { get => _isAnswerCorrect; set => Set(ref _isAnswerCorrect, value); }
+        public bool IsViewNow { get => _isViewNow; set => Set(ref _isViewNow, value); }
+
+        private void Set(ref bool field, bool value, [CallerMemberName] string name = null)
         {
             if (field == value) return;
             field = value;

@@ -1,12 +1,19 @@
-// Stand-in for Catel.Core 4 (not served): Catel.Collections.CollectionExtensions.
+// Stand-in for Catel.Core 4 (not served): CollectionExtensions (ForEach, MoveItemUp/MoveItemDown).
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Catel.Collections
 {
     public static class CollectionExtensions
     {
+        public static void ForEach<T>(this ICollection<T> collection, Action<T> action)
+        {
+            foreach (var item in collection.ToList())
+                action(item);
+        }
+
         public static void ForEach<T>(this IEnumerable<T> collection, Action<T> action)
         {
             foreach (var item in collection) action(item);

@@ -28,20 +28,25 @@ namespace Catel.Data
 
         protected bool SuspendValidation { get; set; }
 
-        protected static PropertyData RegisterProperty(string name, Type type, object defaultValue = null, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null,
-            bool includeInSerialization = true, bool includeInBackup = true)
+        protected static PropertyData RegisterProperty(string name, Type type, object defaultValue = null, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null, bool includeInSerialization = true)
             => new PropertyData(name, type, defaultValue == null ? null : () => defaultValue, propertyChangedEventHandler);
 
-        protected static PropertyData RegisterProperty(string name, Type type, Func<object> createDefaultValue, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null,
-            bool includeInSerialization = true, bool includeInBackup = true)
+        protected static PropertyData RegisterProperty(string name, Type type, Func<object> createDefaultValue, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null, bool includeInSerialization = true)
             => new PropertyData(name, type, createDefaultValue, propertyChangedEventHandler);
 
-        protected static PropertyData RegisterProperty(string name, Type type, Func<object> createDefaultValue, bool includeInSerialization, bool includeInBackup, bool isModelBaseProperty)
-            => new PropertyData(name, type, createDefaultValue, null);
-
-        protected static PropertyData RegisterProperty<TValue>(string name, Type type, TValue defaultValue, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null,
-            bool includeInSerialization = true, bool includeInBackup = true)
+        protected static PropertyData RegisterProperty<TValue>(string name, Type type, TValue defaultValue, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null, bool includeInSerialization = true)
             => RegisterProperty(name, type, (object)defaultValue, propertyChangedEventHandler);
+
+        protected static PropertyData RegisterProperty(string name, Type type, Func<object> createDefaultValue, bool includeInSerialization, bool includeInBackup = true, bool setParent = true)
+            => RegisterProperty(name, type, createDefaultValue, (EventHandler<AdvancedPropertyChangedEventArgs>)null);
+
+        protected static PropertyData RegisterProperty(string name, Type type, object defaultValue, bool includeInSerialization, bool includeInBackup = true, bool setParent = true)
+            => RegisterProperty(name, type, defaultValue, (EventHandler<AdvancedPropertyChangedEventArgs>)null);
+
+        protected static PropertyData RegisterProperty(string name, Type type, object defaultValue, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler, bool includeInSerialization, bool includeInBackup = true, bool setParent = true)
+            => RegisterProperty(name, type, defaultValue, propertyChangedEventHandler);
+
+        public bool IsPropertyRegistered(string name) => _properties.ContainsKey(name);
 
         protected TValue GetValue<TValue>(PropertyData property) => GetValue<TValue>(property.Name);
 
@@ -59,8 +64,6 @@ namespace Catel.Data
 
         /// <summary>Raises the change (and runs the property's registered handler) even when the value set equals the old one.</summary>
         protected bool AlwaysInvokeNotifyChanged { get; set; }
-
-        public bool IsPropertyRegistered(string name) => _properties.ContainsKey(name);
 
         /// <summary>A registered property's handler runs on every change raised for it, also when raised by name.</summary>
         internal override void RaisePropertyChanged(string propertyName, object oldValue, object newValue)
