@@ -11,6 +11,7 @@ using Dorleria.NetExam.Settings;
 using Dorleria.NetExam.ViewModels;
 using Dorleria.Toolkit.Localization;
 using Moq;
+using NetExamCommonUI.Services;
 using Xunit;
 
 namespace NetExam.Services.Tests;
@@ -66,6 +67,8 @@ public sealed class ServicesFixture : IDisposable
         Locator.RegisterType<ILoginService, LoginService>();
         Locator.RegisterType<IUserTicketDbService, UserTicketDbService>();
         Locator.RegisterType<IBackupService, BackupService>();
+        Locator.RegisterType<IRestService, RestService>();
+        Locator.RegisterType<IConnectionCheckService, ServerConnectionCheckService>();
         Locator.RegisterType<GroupModel>();
         Locator.RegisterType<GroupControlModel>();
         Locator.RegisterType<StudentModel>();

@@ -32,6 +32,7 @@ using NetExamService;
 using SharedNetExam;
 using SharedNetExam.WCF;
 using AutoMapper;
+using NetExamCommonUI.Services;
 
 #pragma warning disable 1573
 
@@ -167,6 +168,8 @@ namespace Dorleria.NetExam
                 _serviceLocator.RegisterType<IMigrationLiteDBService, MigrationLiteDBService>();
                 _serviceLocator.RegisterType<LiteDBUpdateService>();
                 _serviceLocator.RegisterType<ILoginService, LoginService>();
+                _serviceLocator.RegisterType<IRestService, RestService>();
+                _serviceLocator.RegisterType<IConnectionCheckService, ServerConnectionCheckService>();
                 _serviceLocator.RegisterType<GroupModel>();
                 _serviceLocator.RegisterType<GroupControlModel>();
                 _serviceLocator.RegisterType<StudentModel>();
@@ -187,6 +190,7 @@ namespace Dorleria.NetExam
                 viewLocator.Register(typeof(UserNewPasswordViewModel), typeof(UserNewPassword));
                 viewLocator.Register(typeof(LoginFormViewModel), typeof(LoginForm));
                 viewLocator.Register(typeof(EditUserViewModel), typeof(EditUserForm));
+                viewLocator.Register(typeof(ServerConnectionViewModel), typeof(ServerConnectionForm));
                 viewLocator.Register(typeof(GroupListViewModel), typeof(GroupControl));
                 viewLocator.Register(typeof(StudentViewModel), typeof(StudentContainer));
                 viewLocator.Register(typeof(GroupViewModel), typeof(GroupContainer));

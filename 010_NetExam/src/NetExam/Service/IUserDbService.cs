@@ -20,7 +20,7 @@ namespace Dorleria.NetExam.Service
         void AddExamArchive(ExamArchiveEntry examArchiveEntry);
         void AddExamStudent(ExamStudent examStudent);
         void AddExamStudentArchive(ExamStudent examStudent);
-        void AddGroup(Group group, Instructor user);
+        void AddGroup(Group group, Instructor user = null);
         void AddInstructor(Instructor instructor);
         void AddInstructorToGroupLink(InstructorsToGroupsLink instructorToGroupLink);
         void AddStudent(Student student);

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Net;
 using System.Text;
-using Dorleria.NetExam.Interface.IService;
 using NLog;
 
 namespace Dorleria.NetExam.Service

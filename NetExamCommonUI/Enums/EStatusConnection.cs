@@ -1,0 +1,8 @@
+namespace NetExamCommonUI.Enums
+{
+    public enum EStatusConnection
+    {
+        OK,
+        FAILED
+    }
+}
