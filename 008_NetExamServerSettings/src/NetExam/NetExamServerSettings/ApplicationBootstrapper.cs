@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Catel;
-using Catel.ApiCop;
-using Catel.ApiCop.Listeners;
 using Catel.IoC;
 using Catel.Logging;
 using Catel.MVVM;
