@@ -3,7 +3,8 @@ namespace Dorleria.NetExam.Controls.Tests
     public enum LessonControlType
     {
         Inspector = 0,
-        Instructor = 1
+        Instructor = 1,
+        Single = 2
     }
 
     public enum e_test_types

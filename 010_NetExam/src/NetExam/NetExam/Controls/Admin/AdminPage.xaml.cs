@@ -79,7 +79,7 @@ namespace Dorleria.NetExam.Controls.Admin
 
         #region Public Properties
 
-        public IEnumerable<Instructor> Instructors => _instructorService.GetInstructorsList();
+        public IEnumerable<DB.Entities.Instructor> Instructors => _instructorService.GetInstructorsList();
 
         #endregion Public Properties
 

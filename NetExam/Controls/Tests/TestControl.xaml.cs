@@ -1,0 +1,48 @@
+using System.Windows.Controls;
+using Dorleria.NetExam.ViewModels;
+
+namespace Dorleria.NetExam.Controls.Tests
+{
+    /// <summary>
+    /// Зачет / экзамен: настройки, распределение курсантов по рабочим местам и ход тестирования
+    /// </summary>
+    public partial class TestControl : UserControl
+    {
+        public TestControl()
+        {
+            InitializeComponent();
+            Current = this;
+        }
+
+        public static TestControl Current { get; private set; }
+
+        private TestControlViewModel ViewModel => DataContext as TestControlViewModel;
+
+        /// <summary>
+        /// Идет тестирование
+        /// </summary>
+        public bool IsStart => ViewModel?.IsStarted == true;
+
+        public LessonControlType LessonControlType =>
+            ViewModel?.TestControlModel?.IsExam == true ? LessonControlType.Inspector : LessonControlType.Instructor;
+
+        /// <summary>
+        /// Завершает занятие; false, если оно не завершено
+        /// </summary>
+        public bool EndSession()
+        {
+            ViewModel?.EndSessionCommand.Execute();
+            return !IsStart;
+        }
+
+        /// <summary>
+        /// Перечитывает данные формы из модели представления
+        /// </summary>
+        public void UpdateData()
+        {
+            var dataContext = DataContext;
+            DataContext = null;
+            DataContext = dataContext;
+        }
+    }
+}
