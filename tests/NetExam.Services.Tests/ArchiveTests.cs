@@ -1,5 +1,6 @@
 using Dorleria.NetExam.DB.Entities;
 using Dorleria.NetExam.Service;
+using Dorleria.NetExam.TestGenerator;
 using Moq;
 using SharedNetExam.WCF;
 using Xunit;
@@ -53,8 +54,9 @@ public class ArchiveTests(ServicesFixture app)
         return ticket;
     }
 
+    /// <summary>Saves the answers as TestViewModel does at the end of a student's test.</summary>
     private void Save(Student student, Exam exam, int wrong, List<QuestionContract> bonus = null) =>
-        Assert.True(Exams.SaveTest(student, TimeSpan.FromMinutes(5), TimeSpan.FromMinutes(1), exam, Ticket(20, wrong), bonus));
+        Assert.True(Exams.SaveTest(student, TimeSpan.FromMinutes(5), TimeSpan.FromMinutes(1), exam, Ticket(20, wrong).Questions.ToList(), bonus, new List<TestingBlock>(), wrong < 2));
 
     [Fact]
     public void ArchiveListsInspectorsExamsWithTheirStudentsAndTheProtocolTakesTheInspectorsDay()

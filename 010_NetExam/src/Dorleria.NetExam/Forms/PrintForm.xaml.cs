@@ -13,6 +13,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using Dorleria.NetExam.Properties;
+using Application = System.Windows.Application;
 using LocalizationService = Dorleria.Toolkit.WPF.Localization.LocalizationService;
 
 namespace Dorleria.NetExam.Forms
