@@ -35,7 +35,7 @@ namespace Catel.Data
             => new PropertyData(name, type, createDefaultValue, propertyChangedEventHandler);
 
         protected static PropertyData RegisterProperty<TValue>(string name, Type type, TValue defaultValue, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null)
-            => RegisterProperty(name, type, (object)defaultValue, propertyChangedEventHandler);
+            => RegisterProperty(name, type, (object)defaultValue, propertyChangedEventHandler, true);
 
         protected static PropertyData RegisterProperty(string name, Type type, object defaultValue, bool includeInSerialization, bool includeInBackup = true, bool setParent = true)
             => RegisterProperty(name, type, defaultValue, (EventHandler<AdvancedPropertyChangedEventArgs>)null);
