@@ -34,8 +34,11 @@ namespace Catel.Data
         protected static PropertyData RegisterProperty(string name, Type type, Func<object> createDefaultValue, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null, bool includeInSerialization = true)
             => new PropertyData(name, type, createDefaultValue, propertyChangedEventHandler);
 
-        protected static PropertyData RegisterProperty<TValue>(string name, Type type, TValue defaultValue, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null)
-            => RegisterProperty(name, type, (object)defaultValue, propertyChangedEventHandler, true);
+        protected static PropertyData RegisterProperty<TValue>(string name, Type type, TValue defaultValue, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null, bool includeInSerialization = true)
+            => new PropertyData(name, type, defaultValue == null ? null : () => defaultValue, propertyChangedEventHandler);
+
+        protected static PropertyData RegisterProperty(string name, Type type, Func<object> createDefaultValue, bool includeInSerialization, bool includeInBackup = true, bool setParent = true)
+            => RegisterProperty(name, type, createDefaultValue, (EventHandler<AdvancedPropertyChangedEventArgs>)null);
 
         protected static PropertyData RegisterProperty(string name, Type type, object defaultValue, bool includeInSerialization, bool includeInBackup = true, bool setParent = true)
             => RegisterProperty(name, type, defaultValue, (EventHandler<AdvancedPropertyChangedEventArgs>)null);
@@ -54,15 +57,20 @@ namespace Catel.Data
         protected void SetValue(string propertyName, object value)
         {
             var oldValue = _values[propertyName];
-            if (Equals(oldValue, value)) return;
+            if (Equals(oldValue, value) && !AlwaysInvokeNotifyChanged) return;
             _values[propertyName] = value;
-            _properties[propertyName].PropertyChangedEventHandler?.Invoke(this, new AdvancedPropertyChangedEventArgs(this, propertyName, oldValue, value));
             RaisePropertyChanged(propertyName, oldValue, value);
         }
 
+        /// <summary>Raises the change (and runs the property's registered handler) even when the value set equals the old one.</summary>
+        protected bool AlwaysInvokeNotifyChanged { get; set; }
+
+        /// <summary>A registered property's handler runs on every change raised for it, also when raised by name.</summary>
         internal override void RaisePropertyChanged(string propertyName, object oldValue, object newValue)
         {
             if (oldValue == null && newValue == null && _values.TryGetValue(propertyName, out var current)) oldValue = newValue = current;
+            if (_properties.TryGetValue(propertyName, out var property))
+                property.PropertyChangedEventHandler?.Invoke(this, new AdvancedPropertyChangedEventArgs(this, propertyName, oldValue, newValue));
             base.RaisePropertyChanged(propertyName, oldValue, newValue);
         }
 

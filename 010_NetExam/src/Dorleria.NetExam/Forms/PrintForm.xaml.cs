@@ -15,6 +15,7 @@ using System.Windows.Media;
 using Dorleria.NetExam.Properties;
 using Application = System.Windows.Application;
 using LocalizationService = Dorleria.Toolkit.WPF.Localization.LocalizationService;
+using Application = System.Windows.Application;
 
 namespace Dorleria.NetExam.Forms
 {
