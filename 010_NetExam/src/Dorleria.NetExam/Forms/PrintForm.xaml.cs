@@ -13,7 +13,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using Dorleria.NetExam.Properties;
-using Application = System.Windows.Application;
 using LocalizationService = Dorleria.Toolkit.WPF.Localization.LocalizationService;
 using Application = System.Windows.Application;
 
