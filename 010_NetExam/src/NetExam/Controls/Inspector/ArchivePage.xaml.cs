@@ -47,6 +47,11 @@ namespace Dorleria.NetExam.Controls.Inspector
 
         private static ArchivePage Currect { get; set; }
 
+        public LessonControlType CurrLessonControlType
+        {
+            get { return TestControl.Current.LessonControlType; }
+        }
+
         private IEnumerable<DB.Entities.Exam> Exams
         {
             get { return _examService.GetNotEmptyExams().OrderByDescending(e => e.Dt); }
