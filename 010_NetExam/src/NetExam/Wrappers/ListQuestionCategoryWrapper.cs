@@ -2,7 +2,7 @@ namespace Dorleria.NetExam.Wrappers
 {
     using System.Collections.Generic;
 
-    using global::NetExam.DataAccess.DB.Entities;
+    using Dorleria.NetExam.DB.Entities;
 
     public class ListQuestionCategoryWrapper : List<QuestionCategory>
     {
