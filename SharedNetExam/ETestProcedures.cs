@@ -1,5 +1,8 @@
 namespace SharedNetExam.Legacy
 {
-    /// <summary>How a test is run (TestSettingsBase.TestProcedure); its values are set by the exam side.</summary>
-    public enum ETestProcedures { }
+    /// <summary>How a test is run (TestSettingsBase.TestProcedure, Exam.Metodik).</summary>
+    public enum ETestProcedures
+    {
+        TopicTest, TestByTickets, TestByTicketsWithoutManualCheck, TestByUserTests, InnerExamByTestSet, InnerExamByTestSetWithoutManualCheck
+    }
 }

@@ -9,6 +9,7 @@ namespace Dorleria.NetExam.DB.Entities
         public string LastName { get; set; }
         public string FirstName { get; set; }
         public string MidName { get; set; }
+        public string Name => LastName + " " + FirstName + " " + MidName;
         public Guid GroupId { get; set; }
         public int Code { get; set; }
         public DateTime? Birthday { get; set; }

@@ -28,14 +28,21 @@ namespace Catel.Data
 
         protected bool SuspendValidation { get; set; }
 
-        protected static PropertyData RegisterProperty(string name, Type type, object defaultValue = null, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null)
+        protected static PropertyData RegisterProperty(string name, Type type, object defaultValue = null, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null,
+            bool includeInSerialization = true, bool includeInBackup = true, bool setParent = true)
             => new PropertyData(name, type, defaultValue == null ? null : () => defaultValue, propertyChangedEventHandler);
 
-        protected static PropertyData RegisterProperty(string name, Type type, Func<object> createDefaultValue, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null)
+        protected static PropertyData RegisterProperty(string name, Type type, Func<object> createDefaultValue, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null,
+            bool includeInSerialization = true, bool includeInBackup = true, bool setParent = true)
             => new PropertyData(name, type, createDefaultValue, propertyChangedEventHandler);
 
-        protected static PropertyData RegisterProperty<TValue>(string name, Type type, TValue defaultValue, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null)
+        protected static PropertyData RegisterProperty<TValue>(string name, Type type, TValue defaultValue, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null,
+            bool includeInSerialization = true, bool includeInBackup = true, bool setParent = true)
             => RegisterProperty(name, type, (object)defaultValue, propertyChangedEventHandler);
+
+        protected static PropertyData RegisterProperty<TValue>(string name) => RegisterProperty(name, typeof(TValue));
+
+        public bool IsPropertyRegistered(string name) => _properties.ContainsKey(name);
 
         protected TValue GetValue<TValue>(PropertyData property) => GetValue<TValue>(property.Name);
 

@@ -9,7 +9,7 @@ using Catel.Data;
 
 namespace Catel.MVVM
 {
-    public abstract class ViewModelBase : ModelBase, IViewModel
+    public abstract class ViewModelBase : ModelBase, IViewModel, IRelationalViewModel
     {
         private sealed class Mapping
         {
@@ -20,6 +20,7 @@ namespace Catel.MVVM
         private readonly List<Mapping> _mappings = new List<Mapping>();
         private readonly HashSet<string> _models = new HashSet<string>();
         private readonly Dictionary<string, INotifyPropertyChanged> _subscribedModels = new Dictionary<string, INotifyPropertyChanged>();
+        private readonly List<IViewModel> _childViewModels = new List<IViewModel>();
         private bool _loadingFromModel;
 
         protected ViewModelBase()
@@ -44,6 +45,11 @@ namespace Catel.MVVM
         }
 
         public virtual string Title { get; protected set; }
+
+        /// <summary>Commands re-evaluate CanExecute after each property change.</summary>
+        protected bool InvalidateCommandsOnPropertyChanged { get; set; }
+
+        void IRelationalViewModel.RegisterChildViewModel(IViewModel childViewModel) => _childViewModels.Add(childViewModel);
 
         public event AsyncEventHandler<ViewModelClosedEventArgs> ClosedAsync;
 
@@ -71,6 +77,8 @@ namespace Catel.MVVM
         public async Task CloseViewModelAsync(bool? result)
         {
             await OnClosingAsync();
+            foreach (var child in _childViewModels.ToList()) await child.CloseViewModelAsync(result);
+            _childViewModels.Clear();
             var handlers = ClosedAsync?.GetInvocationList() ?? new Delegate[0];
             foreach (AsyncEventHandler<ViewModelClosedEventArgs> handler in handlers)
                 await handler(this, new ViewModelClosedEventArgs(this, result));
@@ -85,6 +93,9 @@ namespace Catel.MVVM
         protected override void OnPropertyChanged(AdvancedPropertyChangedEventArgs e)
         {
             base.OnPropertyChanged(e);
+            if (InvalidateCommandsOnPropertyChanged)
+                foreach (var property in GetType().GetProperties().Where(p => typeof(ICatelCommand).IsAssignableFrom(p.PropertyType)))
+                    (property.GetValue(this) as ICatelCommand)?.RaiseCanExecuteChanged();
             if (_models.Contains(e.PropertyName))
             {
                 OnModelChanged(e.PropertyName);

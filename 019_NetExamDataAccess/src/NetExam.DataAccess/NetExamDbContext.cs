@@ -11,6 +11,9 @@ namespace Dorleria.NetExam.DB
 
     using Dorleria.NetExam.DB.Configurations;
 
+    using global::NetExam.DataAccess.DB.Configurations;
+    using global::NetExam.DataAccess.DB.Entities;
+
     public class NetExamDbContext : DbContext, INetExamDbContext
     {
         #region Properties
@@ -58,6 +61,8 @@ namespace Dorleria.NetExam.DB
         public IDbSet<StudentToExam> StudentToExams { get; set; }
 
         public IDbSet<StudentToExamArchive> StudentToExamsArchive { get; set; }
+
+        public IDbSet<ExamStudentGims> ExamStudentsGims { get; set; }
 
         public bool AutoDetectChangesEnabled { get => Configuration.AutoDetectChangesEnabled; set => Configuration.AutoDetectChangesEnabled = value; }
 
@@ -118,6 +123,7 @@ namespace Dorleria.NetExam.DB
             modelBuilder.Configurations.Add(new ExamStudentArchiveConfiguration(string.Empty));
             modelBuilder.Configurations.Add(new StudentToExamsConfiguration(string.Empty));
             modelBuilder.Configurations.Add(new StudentToExamsArchiveConfiguration(string.Empty));
+            modelBuilder.Configurations.Add(new ExamStudentGimsConfiguration(string.Empty));
 
             SqlDatabaseCreator.CreateIfNotExistDatabase(Database.Connection, modelBuilder.Build(Database.Connection));
         }

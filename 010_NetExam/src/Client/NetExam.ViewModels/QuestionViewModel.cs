@@ -11,6 +11,7 @@ using Dorleria.NetExam.Controls.Tests;
 using Dorleria.NetExam.Service;
 
 using Dorleria.NetExam.TestGenerator;
+using Dorleria.Toolkit.Extensions;
 using RalveVex.SharedDTO;
 
 using SharedNetExam;

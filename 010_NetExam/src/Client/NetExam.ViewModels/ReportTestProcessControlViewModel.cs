@@ -19,6 +19,10 @@ namespace Dorleria.NetExam.ViewModels
         {
         }
 
+        public ReportTestProcessControlViewModel(IList<TestingBlock> testingBlock) : this(testingBlock, ETestTypes.Ticket, false)
+        {
+        }
+
         public ReportTestProcessControlViewModel(IList<TestingBlock> testingBlock, ETestTypes testType, bool shuffleAnswersOnClientSide) : base(testingBlock, testType, shuffleAnswersOnClientSide)
         {
         }

@@ -44,6 +44,11 @@ namespace Dorleria.NetExam.Service
             return _userDbService.SelectExamStudents().Where(s => examsId.Contains(s.ExamId));
         }
 
+        public IEnumerable<ExamStudent> GetExamStudentsByIds(IEnumerable<Guid> ids)
+        {
+            return _userDbService.SelectExamStudents().Where(s => ids.Contains(s.Id));
+        }
+
         public IEnumerable<ExamStudent> GetExamStudentsByExamIdsAndStudentIds(IEnumerable<Guid> examsId, IEnumerable<Guid> studentsId)
         {
             return _userDbService.SelectExamStudents().Where(s => examsId.Contains(s.ExamId) && studentsId.Contains(s.StudentId));

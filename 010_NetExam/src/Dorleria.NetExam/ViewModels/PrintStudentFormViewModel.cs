@@ -6,7 +6,6 @@ using SharedNetExam.Legacy;
 using Catel;
 using Catel.Data;
 using Catel.IoC;
-using Catel.Windows;
 using Catel.Collections;
 using Catel.MVVM;
 using Dorleria.NetExam.Service;
@@ -14,6 +13,7 @@ using Dorleria.Toolkit.Localization;
 using Dorleria.NetExam.Common;
 using NLog;
 using NetExam.DataAccess.DB.Entities;
+using Dorleria.NetExam.DB.Entities;
 
 namespace Dorleria.NetExam.ViewModels
 {

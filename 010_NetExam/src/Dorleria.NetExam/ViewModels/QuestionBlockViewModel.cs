@@ -12,6 +12,7 @@ using NLog;
 using NetExam.DataAccess.DB.Entities;
 using SharedNetExam;
 using SharedNetExam.WCF;
+using DB.Data;
 
 namespace Dorleria.NetExam.ViewModels
 {

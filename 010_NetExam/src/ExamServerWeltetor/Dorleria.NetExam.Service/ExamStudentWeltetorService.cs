@@ -5,40 +5,40 @@ using NetExam.DataAccess.DB.Entities;
 
 namespace Dorleria.NetExam.Service
 {
-    public class ExamStudentWeltetorService : IExamStudentWeltetorService
+    public class ExamStudentGimsService : IExamStudentGimsService
     {
         private readonly IUserDbService _userDbService;
 
-        public ExamStudentWeltetorService(IUserDbService userDbService)
+        public ExamStudentGimsService(IUserDbService userDbService)
         {
             _userDbService = userDbService;
         }
 
-        public void AddExamStudent(ExamStudentWeltetor examStudentWeltetor)
+        public void AddExamStudent(ExamStudentGims examStudentGims)
         {
-            _userDbService.AddExamStudentWeltetor(examStudentWeltetor);
+            _userDbService.AddExamStudentGims(examStudentGims);
         }
 
-        public IEnumerable<ExamStudentWeltetor> GetExamStudentsWeltetorByExamStudentIds(IEnumerable<Guid> ids)
+        public IEnumerable<ExamStudentGims> GetExamStudentsGimsByExamStudentIds(IEnumerable<Guid> ids)
         {
-            return _userDbService.SelectExamStudentsWeltetor().Where(w => ids.Contains(w.ExamStudentId));
+            return _userDbService.SelectExamStudentsGims().Where(w => ids.Contains(w.ExamStudentId));
         }
 
-        public IEnumerable<ExamStudentWeltetor> GetExamStudentsWeltetorByExamIdsAndStudentIds(
+        public IEnumerable<ExamStudentGims> GetExamStudentsGimsByExamIdsAndStudentIds(
             IEnumerable<Guid> examsId,
             IEnumerable<Guid> studentsId)
         {
             return _userDbService.SelectExamStudents()
                 .Where(s => examsId.Contains(s.ExamId) && studentsId.Contains(s.StudentId))
-                .Join(_userDbService.SelectExamStudentsWeltetor(),
+                .Join(_userDbService.SelectExamStudentsGims(),
                     examStudent => examStudent.Id,
-                    examStudentWeltetor => examStudentWeltetor.ExamStudentId,
-                    (examStudent, examStudentWeltetor) => examStudentWeltetor);
+                    examStudentGims => examStudentGims.ExamStudentId,
+                    (examStudent, examStudentGims) => examStudentGims);
         }
 
-        public IEnumerable<ExamStudentWeltetor> GetExamStudentsWeltetorByExamArchiveId(Guid examArchiveId)
+        public IEnumerable<ExamStudentGims> GetExamStudentsGimsByExamArchiveId(Guid examArchiveId)
         {
-            return _userDbService.SelectExamStudentsWeltetor().Where(w => w.ExamArchiveId == examArchiveId);
+            return _userDbService.SelectExamStudentsGims().Where(w => w.ExamArchiveId == examArchiveId);
         }
     }
 }

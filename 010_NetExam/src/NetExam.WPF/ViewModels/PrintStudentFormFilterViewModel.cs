@@ -7,7 +7,8 @@ namespace Dorleria.NetExam.ViewModels
     using Catel.Data;
     using Catel.MVVM;
     using global::NetExam.DataAccess.DB.Entities;
-    using Models.TestSettingsBase;
+    using DB.Entities;
+    using TestType = Models.TestSettingsBase.TestType;
     using NLog;
     using Service;
     using SharedNetExam;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.Entity;
 
 using Dorleria.NetExam.DB.Entities;
+using NetExam.DataAccess.DB.Entities;
 
 using Exception = System.Exception;
 using Object = System.Object;
@@ -30,6 +31,7 @@ namespace Dorleria.NetExam.DB
         IDbSet<TicketCategory> TicketCategories { get; set; }
         IDbSet<StudentToExam> StudentToExams { get; set; }
         IDbSet<StudentToExamArchive> StudentToExamsArchive { get; set; }
+        IDbSet<ExamStudentGims> ExamStudentsGims { get; set; }
 
         Boolean AutoDetectChangesEnabled { get; set; }
 

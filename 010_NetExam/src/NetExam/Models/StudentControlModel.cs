@@ -289,14 +289,12 @@ namespace Dorleria.NetExam.Models
 
         public void PrintDialogShow(StudentModel student, List<StudentModel> students)
         {
-#if REPORTS // PrintStudentFormViewModel (the report, job 17) is not in this assembly yet
             var studentModel = Mapper.Map<Student>(student);
             var studentModels = students.Select(Mapper.Map<Student>).ToList();
 
             var viewModel = TypeFactory.Default.CreateInstanceWithParametersAndAutoCompletion<PrintStudentFormViewModel>(studentModel, studentModels);
 
             this._visualizerService.ShowDialog(viewModel);
-#endif
         }
     }
 }

@@ -17,6 +17,12 @@ namespace Dorleria.NetExam.Service
 
         IEnumerable<Exam> GetExamsByUserId(Guid userId);
 
+        IEnumerable<Exam> GetExamsByIds(IEnumerable<Guid> examIds);
+
+        Exam GetExamById(Guid examId);
+
+        ExamArchiveEntry GetExamArchiveById(Guid examArchiveId);
+
         bool ExamIsCorrect(Exam exam, Student student, int testingNum = 1);
 
         bool ExamIsCorrect(IList<ExamStudent> examStudents, Exam exam);

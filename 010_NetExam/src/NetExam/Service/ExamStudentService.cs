@@ -14,6 +14,8 @@ namespace Dorleria.NetExam.Service
 
         IEnumerable<ExamStudent> GetExamStudentsByExamIds(IEnumerable<Guid> examsId);
 
+        IEnumerable<ExamStudent> GetExamStudentsByIds(IEnumerable<Guid> ids);
+
         IEnumerable<ExamStudent> GetExamStudentsByExamIdsAndStudentIds(IEnumerable<Guid> examsId, IEnumerable<Guid> studentsId);
 
         IEnumerable<ExamStudent> GetExamStudentsByInstructorId(Guid instructorId);

@@ -5,6 +5,7 @@ namespace Dorleria.NetExam.Service
     using System;
     using System.Linq;
     using System.Collections.Specialized;
+    using global::NetExam.DataAccess.DB.Entities;
 
     /// <summary>
     /// Набор публичных методов для класса, в статическом свойстве которого мы будем хранить данные приложения.
@@ -20,6 +21,7 @@ namespace Dorleria.NetExam.Service
         void AddExamArchive(ExamArchiveEntry examArchiveEntry);
         void AddExamStudent(ExamStudent examStudent);
         void AddExamStudentArchive(ExamStudent examStudent);
+        void AddExamStudentGims(ExamStudentGims examStudentGims);
         void AddGroup(Group group, Instructor user);
         void AddInstructor(Instructor instructor);
         void AddInstructorToGroupLink(InstructorsToGroupsLink instructorToGroupLink);
@@ -60,6 +62,7 @@ namespace Dorleria.NetExam.Service
         IQueryable<Exam> SelectExams();
         IQueryable<ExamStudent> SelectExamStudents();
         IQueryable<ExamStudentArchive> SelectExamStudentsArchive();
+        IQueryable<ExamStudentGims> SelectExamStudentsGims();
         IQueryable<StudentToExam> SelectStudentToExams();
         IQueryable<StudentToExamArchive> SelectStudentToExamArchive();
         IQueryable<Group> SelectGroups();

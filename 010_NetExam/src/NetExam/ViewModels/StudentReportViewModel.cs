@@ -6,6 +6,8 @@ using Dorleria.NetExam.Service;
 using Dorleria.NetExam.TestGenerator;
 using Models;
 using global::NetExam.DataAccess.DB.Entities;
+using DB.Entities;
+using global::DB.Data;
 using SharedNetExam;
 using System;
 using System.Collections.Generic;
@@ -133,7 +135,7 @@ public class StudentReportViewModel : ViewModelBase
                 : string.Empty;
 
         var parent = m_gimsCatalogizer.GetSectionByThemeId(themeId ?? Guid.Empty)?.Name ?? string.Empty;
-        testingBlock.BlockType = subsectionId.HasValue ? parent == "Тип судна" ? EBlockType.VesselType : EBlockType.SafetyArea : default(EBlockType?);
+        testingBlock.BlockType = subsectionId.HasValue ? parent == "Тип судна" ? EBlockType.ShipType : EBlockType.ShipRegion : default(EBlockType?);
         testingBlock.SubsectionId = subsectionId ?? Guid.Empty;
         testingBlock.ThemeId = themeId ?? Guid.Empty;
     }
@@ -150,7 +152,7 @@ public class StudentReportViewModel : ViewModelBase
         var parent = m_gimsCatalogizer.GetSectionBySubsectionId(subsectionId ?? Guid.Empty)?.Name ?? string.Empty;
 
         testingBlock.Name = name;
-        testingBlock.BlockType = isBonusBlock ? EBlockType.Bonus : parent == "Тип судна" ? EBlockType.VesselType : EBlockType.SafetyArea;
+        testingBlock.BlockType = isBonusBlock ? EBlockType.Bonus : parent == "Тип судна" ? EBlockType.ShipType : EBlockType.ShipRegion;
         testingBlock.SubsectionId = isBonusBlock ? Guid.Empty : subsectionId ?? Guid.Empty;
     }
 

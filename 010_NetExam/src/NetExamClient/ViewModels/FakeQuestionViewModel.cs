@@ -1,5 +1,4 @@
 using Catel.MVVM;
-using Dorleria.NetExam.TestSystem;
 using Dorleria.NetExam.TestGenerator;
 using Dorleria.Toolkit.Localization;
 using SharedNetExam.WCF;

@@ -4,14 +4,15 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Dorleria.NetExam.TestGenerator;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.RtfRendering;
-using NetExam.DataAccess.DB.Entities;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.RtfRendering;
+using Dorleria.NetExam.DB.Entities;
 using NLog;
 using ReportGenerator;
 using SharedNetExam;
 using SharedNetExam.Legacy;
+using DB.Data;
 
 namespace Dorleria.NetExam.Service
 {
@@ -31,7 +32,7 @@ namespace Dorleria.NetExam.Service
 
 namespace Dorleria.NetExam.Service
 {
-    public class WeltetorReportExporter : IReportExporter
+    public class GimsReportExporter : IReportExporter
     {
         public class StyleName
         {
@@ -47,7 +48,7 @@ namespace Dorleria.NetExam.Service
         };
 
         private readonly IExamService m_examService;
-        private readonly IWeltetorCatalogizer m_weltetorCatalogizer;
+        private readonly IGimsCatalogizer m_gimsCatalogizer;
         private readonly IGroupService m_groupService;
 
         private readonly ITestTypeService m_testTypeService;
@@ -59,14 +60,14 @@ namespace Dorleria.NetExam.Service
         private static readonly ILogger Logger = LogManager.GetCurrentClassLogger();
 
 
-        public WeltetorReportExporter(IExamService examService,
-            IWeltetorCatalogizer weltetorCatalogizer,
+        public GimsReportExporter(IExamService examService,
+            IGimsCatalogizer gimsCatalogizer,
             IGroupService groupService,
             ITestTypeService testTypeService,
             Dorleria.Toolkit.Localization.ILocalizationService localizationService)
         {
             m_examService = examService;
-            m_weltetorCatalogizer = weltetorCatalogizer;
+            m_gimsCatalogizer = gimsCatalogizer;
             m_groupService = groupService;
             m_testTypeService = testTypeService;
             m_localizationService = localizationService;
@@ -151,7 +152,7 @@ namespace Dorleria.NetExam.Service
             Document document, List<KeyValuePair<string, string>> keyValuePairs)
         {
             document.DefaultPageSetup.PageFormat = PageFormat.A4;
-            document.DefaultPageSetup.Orientation = MigraDoc.DocumentObjectModel.Orientation.Portrait;
+            document.DefaultPageSetup.Orientation = MigraDocCore.DocumentObjectModel.Orientation.Portrait;
             document.DefaultPageSetup.TopMargin = 55;
             document.DefaultPageSetup.BottomMargin = 55;
             document.DefaultPageSetup.LeftMargin = 55;

@@ -1,8 +1,7 @@
 using Catel.Data;
 using Catel.MVVM;
-using Catel.Threading;
 using System.Threading.Tasks;
-using NetExam.DataAccess.DB.Entities;
+using Dorleria.NetExam.DB.Entities;
 using SharedNetExam.WCF;
 
 namespace Dorleria.NetExam.Controls.Tests

@@ -119,6 +119,21 @@ namespace Dorleria.NetExam.Service
 			return _userDbService.SelectExams().Where(es => es.Instructor.Id == userId).Wrap();
 		}
 
+		public IEnumerable<Exam> GetExamsByIds(IEnumerable<Guid> examIds)
+		{
+			return _userDbService.SelectExams().Where(e => examIds.Contains(e.Id));
+		}
+
+		public Exam GetExamById(Guid examId)
+		{
+			return _userDbService.SelectExams().FirstOrDefault(e => e.Id == examId);
+		}
+
+		public ExamArchiveEntry GetExamArchiveById(Guid examArchiveId)
+		{
+			return _userDbService.SelectExamArchive().FirstOrDefault(e => e.Id == examArchiveId);
+		}
+
 		public void SaveChanges()
 		{
 			_userDbService.SaveChanges();

@@ -7,6 +7,7 @@ using System.Linq.Expressions;
 using Dorleria.NetExam.DB;
 using Dorleria.NetExam.DB.Entities;
 using Database = Dorleria.NetExam.DB.Database;
+using NetExam.DataAccess.DB.Entities;
 using NLog;
 
 namespace Dorleria.NetExam.Service
@@ -52,6 +53,11 @@ namespace Dorleria.NetExam.Service
             Database.DbEntity.AutoDetectChangesEnabled = false;
             Database.DbEntity.ExamStudents.Add(examStudent);
             Database.DbEntity.AutoDetectChangesEnabled = true;
+        }
+
+        public void AddExamStudentGims(ExamStudentGims examStudentGims)
+        {
+            Database.DbEntity.ExamStudentsGims.Add(examStudentGims);
         }
 
         public void AddExamStudentArchive(ExamStudent examStudent)
@@ -298,6 +304,11 @@ namespace Dorleria.NetExam.Service
         public IQueryable<ExamStudentArchive> SelectExamStudentsArchive()
         {
             return Database.DbEntity.ExamStudentsArchive;
+        }
+
+        public IQueryable<ExamStudentGims> SelectExamStudentsGims()
+        {
+            return Database.DbEntity.ExamStudentsGims;
         }
 
         public IQueryable<StudentToExam> SelectStudentToExam()
