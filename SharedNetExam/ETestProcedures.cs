@@ -1,8 +1,18 @@
 namespace SharedNetExam.Legacy
 {
-    /// <summary>How a test is run (TestSettingsBase.TestProcedure, Exam.Metodik).</summary>
+    /// <summary>How a test is run (TestSettingsBase.TestProcedure); stored as Exam.Metodik.</summary>
     public enum ETestProcedures
     {
-        TopicTest, TestByTickets, TestByTicketsWithoutManualCheck, TestByUserTests, InnerExamByTestSet, InnerExamByTestSetWithoutManualCheck
+        Training,
+        InternalTest,
+        Method,
+        Exam,
+        TopicTest,
+        TestByUserTests,
+        TestByTickets,
+        TestByTicketsWithoutManualCheck,
+        InnerExamByTestSet,
+        InnerExamByTestSetWithoutManualCheck,
+        UserSelectedThemeTicketQuestions
     }
 }

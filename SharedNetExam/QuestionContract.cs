@@ -1,13 +1,13 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace SharedNetExam.WCF
 {
     public class QuestionContract : INotifyPropertyChanged
     {
-        private bool m_isAnswered;
-        private bool m_isViewNow;
+        private bool _isAnswered, _isAnswerCorrect, _isViewNow;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -19,19 +19,19 @@ namespace SharedNetExam.WCF
         public int TicketNum { get; set; }
         public int QuestionNum { get; set; }
         public Guid ImageId { get; set; }
-        public bool IsAnswerCorrect { get; set; }
+        public byte[] Image { get; set; }
+        public byte[] BigImage { get; set; }
         public ObservableCollection<AnswerContract> Answers { get; set; } = new ObservableCollection<AnswerContract>();
 
-        public bool IsAnswered
-        {
-            get { return m_isAnswered; }
-            set { m_isAnswered = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsAnswered))); }
-        }
+        public bool IsAnswered { get => _isAnswered; set => Set(ref _isAnswered, value); }
+        public bool IsAnswerCorrect { get => _isAnswerCorrect; set => Set(ref _isAnswerCorrect, value); }
+        public bool IsViewNow { get => _isViewNow; set => Set(ref _isViewNow, value); }
 
-        public bool IsViewNow
+        private void Set(ref bool field, bool value, [CallerMemberName] string name = null)
         {
-            get { return m_isViewNow; }
-            set { m_isViewNow = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsViewNow))); }
+            if (field == value) return;
+            field = value;
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
         }
     }
 }
