@@ -37,6 +37,11 @@ namespace Catel.Data
         protected static PropertyData RegisterProperty<TValue>(string name, Type type, TValue defaultValue, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler = null, bool includeInSerialization = true)
             => new PropertyData(name, type, defaultValue == null ? null : () => defaultValue, propertyChangedEventHandler);
 
+        protected static PropertyData RegisterProperty<TValue>(string name, Type type, TValue defaultValue, EventHandler<AdvancedPropertyChangedEventArgs> propertyChangedEventHandler, bool includeInSerialization, bool includeInBackup, bool setParent = true)
+            => RegisterProperty<TValue>(name, type, defaultValue, propertyChangedEventHandler);
+
+        protected static PropertyData RegisterProperty<TValue>(string name) => RegisterProperty(name, typeof(TValue));
+
         protected static PropertyData RegisterProperty(string name, Type type, Func<object> createDefaultValue, bool includeInSerialization, bool includeInBackup = true, bool setParent = true)
             => RegisterProperty(name, type, createDefaultValue, (EventHandler<AdvancedPropertyChangedEventArgs>)null);
 

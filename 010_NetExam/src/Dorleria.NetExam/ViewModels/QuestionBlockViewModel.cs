@@ -12,6 +12,7 @@ using NLog;
 using DB.Data;
 using SharedNetExam;
 using SharedNetExam.WCF;
+using DB.Data;
 
 namespace Dorleria.NetExam.ViewModels
 {
