@@ -55,5 +55,13 @@ namespace Dorleria.NetExam.Common
         public const string PrintStudentNoExams = "У курсанта нет результатов тестирования.";
 
         public const string DBRestoreQuestion = "Текущие данные будут заменены данными из резервной копии. Продолжить?";
+        public const string DBAutoBackupNoPath = "Папка автоматического резервного копирования не найдена. Укажите ее в настройках.";
+        public const string DBReconnect = "Соединение с базой данных потеряно. Подключиться снова?";
+
+        public const string MainWindowNoCloseLessonIsStart = "Идет тестирование. Завершите занятие перед выходом.";
+        public const string AddressAlreadyInUseException = "Порт {0} уже занят другой программой. Укажите другой порт в настройках.";
+
+        public const string SchoolEndLicense = "Срок действия лицензии автошколы истек.";
+        public const string SchoolLicenseEndIsNotCorrect = "Дата окончания лицензии должна быть позже даты ее начала.";
     }
 }

@@ -16,7 +16,7 @@ namespace Dorleria.Toolkit.Extensions
         public static TResult With<TInput, TResult>(this TInput obj, Func<TInput, TResult> evaluator) where TInput : class where TResult : class
             => obj == null ? null : evaluator(obj);
 
-        public static TResult Return<TInput, TResult>(this TInput obj, Func<TInput, TResult> evaluator, TResult failureValue) where TInput : class
+        public static TResult Return<TInput, TResult>(this TInput obj, Func<TInput, TResult> evaluator, TResult failureValue = default) where TInput : class
             => obj != null ? evaluator(obj) : failureValue;
 
         /// <summary>Runs the action when the object is a <typeparamref name="T"/>.</summary>

@@ -28,6 +28,7 @@ using NetExamCommonUI.Services;
 using Dorleria.Toolkit.Extensions;
 using Dorleria.Toolkit.WPF.Localization;
 using Newtonsoft.Json;
+using Application = System.Windows.Application;
 using NLog;
 using ReportsWebServer.SharedDTO;
 
@@ -170,7 +171,7 @@ namespace Dorleria.NetExam
 				var groupSubdivisionId = Guid.Parse("{8893A5C3-24DF-4851-9C17-3142E9CAF962}");
 
 				// Это подгруппа для инструкторов предприятия
-				var subdivisionName = Language.Instance.Get("Subdivision", "Предприятие");
+				var subdivisionName = Common.Language.Instance.Get("Subdivision", "Предприятие");
 				var enterpriseGroup = _dbUserService.SelectGroups()
 					?.FirstOrDefault(bdg => bdg.Name == subdivisionName);
 

@@ -31,6 +31,9 @@ using SharedNetExam;
 using SharedNetExam.WCF;
 using AutoMapper;
 using NetExamCommonUI.Services;
+using Application = System.Windows.Application;
+using Group = Dorleria.NetExam.DB.Entities.Group;
+using LocalizationService = Dorleria.Toolkit.WPF.Localization.LocalizationService;
 
 #pragma warning disable 1573
 

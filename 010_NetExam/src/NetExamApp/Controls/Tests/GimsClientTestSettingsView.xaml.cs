@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using NetExamDto.Gims;
 
 namespace Dorleria.NetExam.Controls.Tests
 {

@@ -1,11 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Markup;
 using Dorleria.NetExam.ViewModels;
 using Dorleria.Toolkit.WPF.Controls.Behaviors;
 using Dorleria.Toolkit.WPF.Localization;
-using NetExam;
-using NetExamDto.Gims;
 using SharedNetExam;
 using SharedNetExam.WCF;
 

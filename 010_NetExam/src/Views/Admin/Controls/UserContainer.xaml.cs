@@ -8,9 +8,12 @@ using Dorleria.NetExam.Service;
 using Dorleria.Toolkit.Extensions;
 using Dorleria.Toolkit.WPF.Extensions;
 using Dorleria.Toolkit.WPF.Localization;
+using Catel.IoC;
 
 namespace Dorleria.NetExam.Controls.Admin
 {
+    using Instructor = Dorleria.NetExam.DB.Entities.Instructor;
+
     /// <summary>
     ///     Логика взаимодействия для UserContainer.xaml
     /// </summary>

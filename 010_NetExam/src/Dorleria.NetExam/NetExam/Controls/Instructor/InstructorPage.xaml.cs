@@ -7,6 +7,8 @@ using Dorleria.NetExam.Controls.Tests;
 using Dorleria.NetExam.DB.Entities;
 using Dorleria.NetExam.Service;
 using Dorleria.Toolkit.WPF.Localization;
+using Catel.IoC;
+using CreateTestListControl = Dorleria.NetExam.Controls.Instructor.TestEditorView;
 
 namespace Dorleria.NetExam.Controls.Instructor
 {

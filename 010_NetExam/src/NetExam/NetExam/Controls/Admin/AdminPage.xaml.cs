@@ -18,6 +18,7 @@ using Dorleria.Toolkit.Extensions;
 using Dorleria.Toolkit.Localization;
 using Microsoft.Win32;
 using NetExamService;
+using Application = System.Windows.Application;
 namespace Dorleria.NetExam.Controls.Admin
 {
     public partial class AdminPage : Page

@@ -6,6 +6,8 @@ using Dorleria.NetExam.Common;
 using Dorleria.NetExam.DB.Entities;
 using Dorleria.NetExam.Service;
 using Dorleria.Toolkit.WPF.Localization;
+using Catel.IoC;
+using Application = System.Windows.Application;
 
 namespace Dorleria.NetExam.Controls.Instructor.Groups
 {
@@ -108,8 +110,8 @@ namespace Dorleria.NetExam.Controls.Instructor.Groups
             {
                 if (MsgWindow.Show(MessageText.GroupDeleteQuestion, "", MsgWindowType.YesNo) == true)
                 {
-                    MsgWindow.Show(Language.Instance.Get("TestListControl.RemovingGroupPleaseWait", "Пожалуйста, подождите..."),
-                               Language.Instance.Get("TestListControl.RemovingGroup", "Удаляю группу..."), MsgWindowType.Wait);
+                    MsgWindow.Show(Common.Language.Instance.Get("TestListControl.RemovingGroupPleaseWait", "Пожалуйста, подождите..."),
+                               Common.Language.Instance.Get("TestListControl.RemovingGroup", "Удаляю группу..."), MsgWindowType.Wait);
 
                 _groupService.ArchiveGroup(group);
 

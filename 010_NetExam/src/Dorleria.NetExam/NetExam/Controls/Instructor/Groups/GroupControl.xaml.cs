@@ -3,6 +3,7 @@ using System.Windows.Controls;
 using Dorleria.NetExam.DB.Entities;
 using Dorleria.NetExam.Service;
 using Dorleria.Toolkit.WPF.Localization;
+using Catel.IoC;
 
 namespace Dorleria.NetExam.Controls.Instructor.Groups
 {

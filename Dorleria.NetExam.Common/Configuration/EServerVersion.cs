@@ -1,9 +1,0 @@
-namespace Dorleria.NetExam.Common
-{
-    /// <summary>The server version the clients are told.</summary>
-    public enum EServerVersion
-    {
-        Default,
-        Weltetor
-    }
-}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Dorleria.NetExam.Controls.Instructor
+{
+    /// <summary>
+    /// Свойства теста: название
+    /// </summary>
+    public partial class DefaultUserTicketProviderView : UserControl
+    {
+        public DefaultUserTicketProviderView()
+        {
+            InitializeComponent();
+        }
+    }
+}
