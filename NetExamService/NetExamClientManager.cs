@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Dorleria.NetExam.Common;
 using NLog;
 using SharedNetExam;
 using SharedNetExam.WCF;

@@ -108,6 +108,7 @@ namespace Dorleria.NetExam
                 {
                     _serviceLocator.RegisterType<TestSettingsBaseViewModel, DefaultTestSettingsViewModel>();
                     _serviceLocator.RegisterType<ITestGeneratorFactory, DefaultTestGeneratorFactory>();
+                    _serviceLocator.RegisterType<ITicketDetailsService, DefaultTicketDetailsService>();
                     _serviceLocator.RegisterType<EditorLeafGroupProviderViewModelBase, DefaultLeafGroupProviderViewModel>();
                     _serviceLocator.RegisterType<CaptionTestQuestionsViewModelBase, DefaultCaptionTestQuestionsViewModel>();
                     _serviceLocator.RegisterType<CaptionEditorQuestionsViewModelBase, DefaultCaptionEditorQuestionsViewModel>();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Dorleria.NetExam.DB.Entities;
+using DB.Data;
 using Dorleria.NetExam.TestGenerator;
 using Dorleria.Toolkit.Extensions;
 using NLog;
@@ -173,7 +174,9 @@ namespace Dorleria.NetExam.Service
 
 		public bool SaveTest(Student stud, TimeSpan timeout, TimeSpan bonusTimeout, Exam exam, List<QuestionContract> ticket, List<QuestionContract> bonusTicket, IList<TestingBlock> testingBlocks, bool testResult)
 		{
-			return SaveTest(stud, timeout, bonusTimeout, exam, new TicketContract { Questions = ticket }, bonusTicket);
+			// Вопросы дополнительных блоков сохраняются как дополнительные (bonusTicket), не как вопросы билета
+			var bonusIds = new HashSet<Guid>(testingBlocks.Where(b => b.BlockType == EBlockType.Bonus).SelectMany(b => b.QuestionList).Select(q => q.QuestionId));
+			return SaveTest(stud, timeout, bonusTimeout, exam, new TicketContract { Questions = ticket.Where(q => !bonusIds.Contains(q.ID)).ToList() }, bonusTicket);
 		}
 
 		public static TimeSpan RoundTimeSpan(TimeSpan timeSpan) => timeSpan.RoundTimeSpan();

@@ -14,11 +14,11 @@ namespace Dorleria.NetExam.TestGenerator
         private readonly IQuestionService _questionService;
         private readonly DefaultTicketGenerator _ticketGenerator;
 
-        public DefaultTestGenerator(ITicketService ticketService, IQuestionService questionService, DefaultTicketGenerator ticketGenerator)
+        public DefaultTestGenerator(ITicketService ticketService, IQuestionService questionService, IOfficialDbService officialDbService)
         {
             _ticketService = ticketService;
             _questionService = questionService;
-            _ticketGenerator = ticketGenerator;
+            _ticketGenerator = new DefaultTicketGenerator(ticketService, officialDbService);
         }
 
         // Мои тесты: по блоку на каждый тест инструктора

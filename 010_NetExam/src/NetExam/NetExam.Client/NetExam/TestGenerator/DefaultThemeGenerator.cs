@@ -12,10 +12,10 @@ namespace Dorleria.NetExam.TestGenerator
         private readonly IOfficialDbService _officialDbService;
         private readonly DefaultTicketGenerator _ticketGenerator;
 
-        public DefaultThemeGenerator(IOfficialDbService officialDbService, DefaultTicketGenerator ticketGenerator)
+        public DefaultThemeGenerator(IOfficialDbService officialDbService, ITicketService ticketService)
         {
             _officialDbService = officialDbService;
-            _ticketGenerator = ticketGenerator;
+            _ticketGenerator = new DefaultTicketGenerator(ticketService, officialDbService);
         }
 
         // Тесты по темам: по блоку на каждую тему официального содержания

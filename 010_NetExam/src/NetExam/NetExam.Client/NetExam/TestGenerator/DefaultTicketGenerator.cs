@@ -59,7 +59,7 @@ namespace Dorleria.NetExam.TestGenerator
         // Блок дополнительных вопросов: на каждый вопрос с ошибкой - вопросы той же темы из других билетов
         public TestingBlock GenerateBonusTicket(IList<QuestionContract> questionList, int blockNum)
         {
-            var used = new HashSet<Guid>(questionList.Select(q => q.ID));
+            var used = new HashSet<Guid>(questionList.SelectMany(q => _officialDbService.GetQuestionsByTicketId(_officialDbService.GetTicketByQuestionId(q.ID).Id)).Select(q => q.Id));
             var questions = new List<Question>();
             foreach (var question in questionList)
             {

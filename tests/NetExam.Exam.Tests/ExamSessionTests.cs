@@ -1,0 +1,128 @@
+using Dorleria.NetExam.Common;
+using Dorleria.NetExam.ViewModels;
+using NetExamClient;
+using NetExamService;
+using SharedNetExam;
+using SharedNetExam.WCF;
+using Xunit;
+
+namespace NetExam.Exam.Tests;
+
+/// <summary>Jobs 12 to 15: the instructor's session (settings, start, distribution, start of a PC) with a client PC stand-in answering.</summary>
+[Collection(nameof(ExamFixture)), Trait("Category", "NativeSqlite")]
+public class ExamSessionTests(ExamFixture app)
+{
+    private static int s_pcNumber;
+
+    /// <summary>Starts a session on tickets (2 errors allowed, 20 minutes), connects a PC, gives it the new student and starts it.</summary>
+    private async Task<(TestControlViewModel Session, TestViewModel Slot, ClientPC Pc, Guid Student)> StartExam(string lastName)
+    {
+        NetExamClientManager.Clients.ToList().ForEach(pc => pc.Unregister()); // the PCs of the sessions before leave
+        var student = app.AddStudent(lastName);
+        var session = app.Create<TestControlViewModel>();
+        var settings = session.TestSettingsViewModel;
+        settings.SelectedTestingType = settings.TestingTypes.Single(t => t.Type == ETestTypes.Ticket);
+        settings.TestTimeout = 20;
+        settings.AcceptedErrors = 2;
+        settings.StartTestCommand.Execute();
+        Assert.True(session.IsStarted);
+
+        var pc = ExamFixture.Pc((++s_pcNumber).ToString());
+        Assert.True(pc.Register());
+        var slot = Assert.Single(session.TestList, t => t.Name == pc.Number);
+        Assert.Equal(ClientStatus.Ready, slot.ClientViewModel.ClientStatus);
+
+        app.ToDistribute.Clear();
+        app.ToDistribute.Add(student);
+        session.StudentDistributionCommand.Execute();
+        await Until(() => slot.StudentViewModel != null);
+        Assert.Equal(student, slot.StudentViewModel.Student.Id);
+
+        await slot.StartCommand.ExecuteAsync();
+        Assert.Equal(student, pc.Student.StudentId);
+        Assert.Equal(2, pc.Student.ErrorCount);
+        pc.Confirm();
+        Assert.Equal(ClientStatus.ViewInfo, slot.ClientViewModel.ClientStatus);
+        pc.StartTicket();
+        Assert.Equal(20, pc.Ticket.Questions.Count);
+        Assert.Equal(ClientStatus.ProcessingTicket, slot.ClientViewModel.ClientStatus);
+        return (session, slot, pc, student);
+    }
+
+    private static async Task Until(Func<bool> condition)
+    {
+        for (var i = 0; i < 600 && !condition(); i++)
+            await Task.Delay(50);
+        Assert.True(condition());
+    }
+
+    [Fact]
+    public async Task ErrorsWithinTheLimitGiveABonusTicketAndTheExamIsSavedWithItsAnswers()
+    {
+        var (_, slot, pc, student) = await StartExam("Бонусов");
+
+        pc.Answer(wrongCount: 2);
+        Assert.Equal(ClientTestingStatus.TryMore, pc.Finish());
+        pc.StartBonus();
+        Assert.Equal(10, pc.BonusTicket.Questions.Count);
+        Assert.Equal(ClientStatus.ProcessingTicketBonus, slot.ClientViewModel.ClientStatus);
+        pc.AnswerBonus(wrongCount: 0);
+        Assert.Equal(ClientTestingStatus.Success, pc.FinishBonus());
+
+        Assert.Equal(ClientStatus.Success, slot.ClientViewModel.ClientStatus);
+        Assert.True(slot.IsSaved);
+        var saved = app.SavedAnswers(student);
+        Assert.Equal((18, 2), (saved.Count(a => !a.Bonus && a.Correct), saved.Count(a => !a.Bonus && !a.Correct)));
+        Assert.Equal((10, 0), (saved.Count(a => a.Bonus && a.Correct), saved.Count(a => a.Bonus && !a.Correct)));
+    }
+
+    [Fact]
+    public async Task TooManyWrongAnswersFailAndTheTimeRunningOutEndsTheTicket()
+    {
+        var (_, slot, pc, student) = await StartExam("Ошибкин");
+        pc.Answer(wrongCount: 3);
+        Assert.Equal(ClientTestingStatus.Fail, pc.Finish());
+        Assert.Equal(ClientStatus.Fail, slot.ClientViewModel.ClientStatus);
+        Assert.Equal(17, app.SavedAnswers(student).Count(a => a.Correct));
+
+        // the next student has almost no time left: the PC is told the time is up and ends its ticket unanswered
+        var (_, late, latePc, lateStudent) = await StartExam("Опоздалов");
+        late.TestingTimeout = TimeSpan.FromSeconds(1);
+        await Until(() => late.IsSaved);
+        Assert.Equal(ClientTestingStatus.Fail, latePc.Status);
+        Assert.Contains(TimeSpan.Zero, latePc.Timeouts);
+        Assert.Equal(ClientStatus.Fail, late.ClientViewModel.ClientStatus);
+        Assert.Equal(20, app.SavedAnswers(lateStudent).Count(a => !a.Correct));
+    }
+
+    [Fact]
+    public async Task StoppingAPcAndSwitchingItOffAndEndingTheSessionWhileAStudentIsActive()
+    {
+        var (session, slot, pc, student) = await StartExam("Стопов");
+
+        // the session cannot end while the student is at work
+        session.EndSessionCommand.Execute();
+        Assert.Equal(MessageText.LessonIsActiveStudent, app.LastMessage());
+        Assert.True(session.IsStarted);
+
+        // the instructor stops the PC: nothing is saved, the PC is told to stop and the slot is free again
+        app.Answer = true;
+        await slot.StopCommand.ExecuteAsync();
+        Assert.Equal(MessageText.LessonStopLesson, app.LastMessage());
+        Assert.True(pc.StopRequested && pc.SessionFinished);
+        Assert.Equal(ClientStatus.Ready, slot.ClientViewModel.ClientStatus);
+        Assert.True(slot.IsEnabled);
+        Assert.Empty(app.SavedAnswers(student));
+
+        // the PC is switched off: it is told so, dropped and refused for a while
+        slot.TurnoffClientPCCommand.Execute();
+        Assert.True(pc.ShutdownPCRequested);
+        Assert.Null(NetExamClientManager.GetClient(pc.Number));
+        Assert.False(pc.Register());
+
+        session.EndSessionCommand.Execute();
+        Assert.Equal(MessageText.LessonStopQuestion, app.LastMessage());
+        Assert.False(session.IsStarted);
+        Assert.Empty(session.TestList);
+    }
+}
