@@ -16,9 +16,7 @@ using Dorleria.NetExam.Controls.Instructor.Groups;
 using Dorleria.NetExam.Controls.Tests;
 using Dorleria.NetExam.DB;
 using Dorleria.NetExam.Forms;
-using Dorleria.NetExam.Helpers;
 using Dorleria.NetExam.Models;
-using Dorleria.NetExam.ReloadLeavesOrganizers;
 using Dorleria.NetExam.Reports;
 using Dorleria.NetExam.Service;
 using Dorleria.NetExam.Settings;
@@ -26,12 +24,13 @@ using Dorleria.NetExam.TestGenerator;
 using Dorleria.NetExam.ViewModels;
 using Dorleria.Toolkit.Localization;
 using Dorleria.Toolkit.WPF.Localization;
-using NetExam.DataAccess.DB.Entities;
+using Dorleria.NetExam.DB.Entities;
 using RalveVex.SharedDTO;
 using NetExamService;
 using SharedNetExam;
 using SharedNetExam.WCF;
 using AutoMapper;
+using NetExamCommonUI.Services;
 
 #pragma warning disable 1573
 
@@ -168,6 +167,8 @@ namespace Dorleria.NetExam
                 _serviceLocator.RegisterType<IMigrationLiteDBService, MigrationLiteDBService>();
                 _serviceLocator.RegisterType<LiteDBUpdateService>();
                 _serviceLocator.RegisterType<ILoginService, LoginService>();
+                _serviceLocator.RegisterType<IRestService, RestService>();
+                _serviceLocator.RegisterType<IConnectionCheckService, ServerConnectionCheckService>();
                 _serviceLocator.RegisterType<GroupModel>();
                 _serviceLocator.RegisterType<GroupControlModel>();
                 _serviceLocator.RegisterType<StudentModel>();
@@ -188,6 +189,7 @@ namespace Dorleria.NetExam
                 viewLocator.Register(typeof(UserNewPasswordViewModel), typeof(UserNewPassword));
                 viewLocator.Register(typeof(LoginFormViewModel), typeof(LoginForm));
                 viewLocator.Register(typeof(EditUserViewModel), typeof(EditUserForm));
+                viewLocator.Register(typeof(ServerConnectionViewModel), typeof(ServerConnectionForm));
                 viewLocator.Register(typeof(GroupListViewModel), typeof(GroupControl));
                 viewLocator.Register(typeof(StudentViewModel), typeof(StudentContainer));
                 viewLocator.Register(typeof(GroupViewModel), typeof(GroupContainer));
