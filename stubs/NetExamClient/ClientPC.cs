@@ -6,11 +6,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
+using System.ServiceModel;
 using SharedNetExam;
 using SharedNetExam.WCF;
 
 namespace NetExamClient
 {
+    [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
     public class ClientPC : INetExamServiceCallback
     {
         private readonly INetExamService _service;

@@ -14,7 +14,7 @@ using Dorleria.Toolkit.Localization;
 using Moq;
 using NetExamClient;
 using NetExamService;
-
+using SharedNetExam;
 using SharedNetExam.WCF;
 using NetExam.Content.Tests;
 using NetExam.Tests.Catalogizer;
@@ -149,7 +149,10 @@ public sealed class ExamFixture : IDisposable
 
     public T Create<T>(params object[] parameters) => TypeFactory.Default.CreateInstanceWithParametersAndAutoCompletion<T>(parameters);
 
-    /// <summary>A classroom PC (the client stand-in) calling the exam service object in this process.</summary>
+    /// <summary>
+    /// A classroom PC (the client stand-in) calling the exam service object in this process through its contract: Mono's
+    /// WCF leaves an ambient transaction on the threads of its calls, which EF6 on SQLite cannot enlist in.
+    /// </summary>
     public static ClientPC Pc(string number) => new(number, "PC-" + number, callback => new NetExamService.NetExamService(() => callback));
 
     /// <summary>What is saved of a student's answers: (bonus, correct) pairs.</summary>
