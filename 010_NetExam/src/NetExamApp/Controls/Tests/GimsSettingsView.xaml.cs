@@ -1,11 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Markup;
 using Dorleria.NetExam.ViewModels;
 using Dorleria.Toolkit.WPF.Controls.Behaviors;
 using Dorleria.Toolkit.WPF.Localization;
-using NetExam;
-using NetExamDto.Gims;
 using SharedNetExam;
 using SharedNetExam.WCF;
 
@@ -53,7 +50,7 @@ namespace Dorleria.NetExam.Controls.Tests
 			var selectThemeWatermark = new LocalizableString() { ResourceID = "Common.SelectThemeWatermark", DefaultValue = "Выберите тему" }.ToString();
 			
 			WatermarkComboBoxBehavior.SetLabel(cbUserTests, selectTestWatermark);
-			if (viewModel.SelectedTestingType.Type == ETestTypes.Knowledge)
+			if (viewModel.SelectedTestingType.Type == ETestTypes.ThemeBloks)
 			{
 				// Знания
 				WatermarkComboBoxBehavior.SetLabel(cbShipTypesTests, selectThemeWatermark);
