@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Dorleria.NetExam.Common;
 using NLog;
 using SharedNetExam;
 using SharedNetExam.WCF;
