@@ -50,7 +50,7 @@ namespace Dorleria.NetExam.Controls.Tests
 			var selectThemeWatermark = new LocalizableString() { ResourceID = "Common.SelectThemeWatermark", DefaultValue = "Выберите тему" }.ToString();
 			
 			WatermarkComboBoxBehavior.SetLabel(cbUserTests, selectTestWatermark);
-			if (viewModel.SelectedTestingType.Type == ETestTypes.Knowledge)
+			if (viewModel.SelectedTestingType.Type == ETestTypes.ThemeBloks)
 			{
 				// Знания
 				WatermarkComboBoxBehavior.SetLabel(cbShipTypesTests, selectThemeWatermark);
