@@ -5,6 +5,6 @@ namespace SharedNetExam
     {
         Themes, Custom, Ticket, InnerExam,
         ThemeBloks = Themes, CustomTest = Custom, FirstLessone = InnerExam,
-        InnerTest = Themes, Schedule = Custom, Methods = Ticket, Exam = InnerExam
+        InnerTest = Themes, Schedule = Custom, Methods = Ticket, Exam = InnerExam, Knowledge = Themes
     }
 }

@@ -14,7 +14,7 @@ namespace Dorleria.NetExam.Common
 
         public void Close()
         {
-            _progress?.Close();
+            ((Window)_progress)?.Close();
             _progress = null;
         }
 

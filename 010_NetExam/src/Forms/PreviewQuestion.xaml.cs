@@ -1,9 +1,8 @@
-using Common;
-using SharedNetExam;
+using Dorleria.NetExam.ViewModels;
 using System.Windows;
 using System.Windows.Input;
 
-namespace NetExam.Forms
+namespace Dorleria.NetExam.Forms
 {
     /// <summary>
     /// Interaction logic for PreviewQuestion.xaml
@@ -16,7 +15,7 @@ namespace NetExam.Forms
             txViewQuestion.Text = Common.Language.Instance.Get("PreviewQuestion.ViewQuestion", "Просмотр вопроса");
         }
 
-        public static void PreviewQuestionShow(QuestionContract question)
+        public static void PreviewQuestionShow(QuestionViewModel question)
         {
             var form = new PreviewQuestion()
             {

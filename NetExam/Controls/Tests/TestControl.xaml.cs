@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Controls;
 using Dorleria.NetExam.ViewModels;
 
@@ -17,6 +19,11 @@ namespace Dorleria.NetExam.Controls.Tests
         public static TestControl Current { get; private set; }
 
         private TestControlViewModel ViewModel => DataContext as TestControlViewModel;
+
+        /// <summary>
+        /// Рабочие места занятия
+        /// </summary>
+        public IEnumerable<TestViewModel> TestObjects => ViewModel?.TestList ?? Enumerable.Empty<TestViewModel>();
 
         /// <summary>
         /// Идет тестирование

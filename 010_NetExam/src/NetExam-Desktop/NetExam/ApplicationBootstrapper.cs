@@ -420,10 +420,10 @@ namespace Dorleria.NetExam
                 cfg.CreateMap<Student,StudentModel>().ReverseMap();
 
                 cfg.CreateMap<TestingBlock, GimsBlockContract>()
-                    .ForMember(m=>m.QuestionIdList, opt => opt.ResolveUsing<QuestionIdResolver>());
+                    .ForMember(m=>m.QuestionIdList, opt => opt.MapFrom<QuestionIdResolver>());
                 
                 cfg.CreateMap<RalveVex.SharedDTO.Question, QuestionContract>()
-                    .ForMember(m => m.Answers, opt => opt.ResolveUsing<AnswersResolver>())
+                    .ForMember(m => m.Answers, opt => opt.MapFrom<AnswersResolver>())
                     .ForMember(m => m.QuestionText, opt => opt.MapFrom(mf => mf.Text))
                     .ForMember(m => m.ImageId, opt => opt.MapFrom(mf => mf.ImageInfoStableId))
                     .ForMember(m => m.ID, opt => opt.MapFrom(mf => mf.StableId));

@@ -1,4 +1,5 @@
 using System.Windows;
+using Catel.IoC;
 using System.Windows.Input;
 
 namespace Dorleria.NetExam.Common
@@ -18,6 +19,8 @@ namespace Dorleria.NetExam.Common
 
         public static bool? Show(Window Owner, string Msg, string Title = "", MsgWindowType MsgType = MsgWindowType.Informaton)
         {
+            if (MsgType == MsgWindowType.Progress)
+                return ServiceLocator.Default.ResolveType<IMsgWindowService>().Show(Owner, Msg, Title, MsgType);
             MsgWindow msg = new MsgWindow();
             if(Owner == null)
             {
@@ -80,6 +83,8 @@ namespace Dorleria.NetExam.Common
 
         public static bool? Show(string Msg, string Title = "", MsgWindowType MsgType = MsgWindowType.Informaton)
         {
+            if (MsgType == MsgWindowType.Progress)
+                return ServiceLocator.Default.ResolveType<IMsgWindowService>().Show(Msg, Title, MsgType);
             MsgWindow msg = new MsgWindow();
             if (Application.Current.MainWindow != null && Application.Current.MainWindow.Visibility == Visibility.Visible)
             {
@@ -99,6 +104,14 @@ namespace Dorleria.NetExam.Common
                     break;
             }            
             return msg.ShowDialog();
+        }
+
+        /// <summary>
+        /// Закрывает окно ожидания
+        /// </summary>
+        public static new void Close()
+        {
+            ServiceLocator.Default.ResolveType<IMsgWindowService>().Close();
         }
 
         private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

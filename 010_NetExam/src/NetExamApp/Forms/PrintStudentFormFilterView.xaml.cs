@@ -14,5 +14,10 @@ namespace Dorleria.NetExam.Forms
         {
             InitializeComponent();
         }
+
+        private void TvTests_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            ((PrintStudentFormFilterViewModel)DataContext).SelectedTest = e.NewValue as TestTreeItemViewModel;
+        }
     }
 }

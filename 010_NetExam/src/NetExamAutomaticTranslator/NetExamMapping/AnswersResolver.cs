@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using System.Linq;
 using AutoMapper;
 using RalveVex.SharedDTO;
@@ -5,11 +6,10 @@ using SharedNetExam.WCF;
 
 namespace Dorleria.NetExam
 {
-    public class AnswersResolver : IValueResolver
+    public class AnswersResolver : IValueResolver<Question, QuestionContract, ObservableCollection<AnswerContract>>
     {
-        public ResolutionResult Resolve(ResolutionResult source)
+        public ObservableCollection<AnswerContract> Resolve(Question question, QuestionContract destination, ObservableCollection<AnswerContract> member, ResolutionContext context)
         {
-            var question = source.Value as Question;
             Catel.Argument.IsNotNull(() => question);
             if (question == null) return null;
             var questionAnswers = question.Answers.ToList();
@@ -21,7 +21,7 @@ namespace Dorleria.NetExam
                 Num = questionAnswers.IndexOf(a) + 1
             });
 
-            return source.New(answers);
+            return new ObservableCollection<AnswerContract>(answers);
         }
     }
 }

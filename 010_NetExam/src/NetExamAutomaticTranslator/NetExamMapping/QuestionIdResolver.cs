@@ -1,16 +1,18 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using AutoMapper;
 using Dorleria.NetExam.TestGenerator;
+using SharedNetExam;
 
 namespace Dorleria.NetExam
 {
-    public class QuestionIdResolver : IValueResolver
+    public class QuestionIdResolver : IValueResolver<TestingBlock, GimsBlockContract, List<Guid>>
     {
-        public ResolutionResult Resolve(ResolutionResult source)
+        public List<Guid> Resolve(TestingBlock questionBlock, GimsBlockContract destination, List<Guid> member, ResolutionContext context)
         {
-            var questionBlock = source.Value as TestingBlock;
             Catel.Argument.IsNotNull(() => questionBlock);
-            return source.New(questionBlock?.QuestionList.Select(s => s.QuestionId));
+            return questionBlock?.QuestionList.Select(s => s.QuestionId).ToList();
         }
     }
 }

@@ -11,6 +11,7 @@ using Catel.IoC;
 using Dorleria.NetExam.Common;
 using Dorleria.NetExam.DB.Entities;
 using Dorleria.NetExam.Forms;
+using Dorleria.NetExam.Models;
 using Dorleria.NetExam.Service;
 using Dorleria.Toolkit.WPF.Localization;
 
@@ -109,7 +110,7 @@ namespace Dorleria.NetExam.Controls.Instructor.Groups
             }
 
             if (Controls.Tests.TestControl.Current.TestObjects.Any(to =>
-                to.Student != null && to.Student.Id == curItem.Id && to.CanInterrupt))
+                to.StudentViewModel?.Student != null && to.StudentViewModel.Student.Id == curItem.Id && to.CanInterrupt))
             {
                 MsgWindow.Show(MessageText.CanNotEditHasTest);
                 return;
@@ -136,7 +137,7 @@ namespace Dorleria.NetExam.Controls.Instructor.Groups
 
             _studentService.SaveChanges();
             expanderMain.IsExpanded = false;
-            Tests.Test.ClearCache(item);
+            ServiceLocator.Default.ResolveType<StudentControlModel>().OnGroupChanged();
             GroupControl.Current.ReloadSudents();
             var dc = this.DataContext; this.DataContext = null; this.DataContext = dc;
         }
@@ -192,7 +193,7 @@ namespace Dorleria.NetExam.Controls.Instructor.Groups
                     _studentService.SaveChanges();
                     MsgWindow.Close();
                     
-                    Tests.Test.ClearCache(student.Group);
+                    ServiceLocator.Default.ResolveType<StudentControlModel>().OnGroupChanged();
                     GroupControl.Current.ReloadSudents();
                 }
             }

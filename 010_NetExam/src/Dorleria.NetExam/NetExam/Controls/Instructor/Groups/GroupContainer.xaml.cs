@@ -7,6 +7,7 @@ using Dorleria.NetExam.DB.Entities;
 using Dorleria.NetExam.Service;
 using Dorleria.Toolkit.WPF.Localization;
 using Catel.IoC;
+using UIFunc;
 using Application = System.Windows.Application;
 
 namespace Dorleria.NetExam.Controls.Instructor.Groups
