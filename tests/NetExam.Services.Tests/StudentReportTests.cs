@@ -150,6 +150,7 @@ public sealed class StudentReportTests : IDisposable
     {
         app.Locator.RegisterInstance(m_officialDb);
         app.Locator.RegisterType<IQuestionService, QuestionService>();
+        app.Locator.RegisterType<IExamService, ExamService>();
         try { Directory.Delete(m_contentDir, true); } catch (IOException) { }
     }
 }
