@@ -14,7 +14,7 @@ using Dorleria.Toolkit.Localization;
 using Moq;
 using NetExamClient;
 using NetExamService;
-
+using SharedNetExam;
 using SharedNetExam.WCF;
 using NetExam.Content.Tests;
 using NetExam.Tests.Catalogizer;
