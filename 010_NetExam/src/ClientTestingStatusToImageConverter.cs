@@ -23,7 +23,7 @@ namespace Dorleria.NetExam.Controls.Tests
             {ClientTestingStatus.Success, successImage},
             {ClientTestingStatus.Fail, failImage},
             {ClientTestingStatus.ViewInfo, viewInfoImage},
-            {ClientTestingStatus.WaitItIsYou, waitItIsYouImage},
+            {ClientTestingStatus.WaitIsItYou, waitItIsYouImage},
         };
 
         protected override object Convert(object value, System.Type targetType, object parameter)

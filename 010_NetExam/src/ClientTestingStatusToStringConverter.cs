@@ -14,7 +14,7 @@ namespace Dorleria.NetExam.Controls.Tests
             {ClientTestingStatus.Success, Dorleria.Toolkit.WPF.Localization.LocalizationService.Instance.GetValueOrDefault("Lesson.Success", "Оценка: cдал")},
             {ClientTestingStatus.Fail, Dorleria.Toolkit.WPF.Localization.LocalizationService.Instance.GetValueOrDefault("Lesson.Fail", "Оценка: не сдал")},
             {ClientTestingStatus.ViewInfo, Dorleria.Toolkit.WPF.Localization.LocalizationService.Instance.GetValueOrDefault("Lesson.ViewInfo", "Ознакомление с инструкцией")},
-            {ClientTestingStatus.WaitItIsYou, Dorleria.Toolkit.WPF.Localization.LocalizationService.Instance.GetValueOrDefault("Lesson.WaitItIsYou", "Подтверждение данных")},
+            {ClientTestingStatus.WaitIsItYou, Dorleria.Toolkit.WPF.Localization.LocalizationService.Instance.GetValueOrDefault("Lesson.WaitItIsYou", "Подтверждение данных")},
         };
 
         private static string noConnectionStatus = Dorleria.Toolkit.WPF.Localization.LocalizationService.Instance.GetValueOrDefault("Lesson.NoConnection", "Нет соединения");

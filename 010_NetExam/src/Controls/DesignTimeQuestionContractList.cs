@@ -21,7 +21,7 @@ namespace Dorleria.NetExam.Controls
             new AnswerContract
             {
               IsUserSelected = true,
-              IsCurrect = true
+              IsCorrect = true
             },
             new AnswerContract
             {
@@ -42,7 +42,7 @@ namespace Dorleria.NetExam.Controls
             new AnswerContract
             {
               IsUserSelected = false,
-              IsCurrect = true
+              IsCorrect = true
             }
           }
         },
