@@ -1,5 +1,3 @@
-using System.Data.SqlServerCe;
-using Dorleria.NetExam.Models.TestJournal;
 
 namespace Dorleria.NetExam.DB.Migrations
 {
