@@ -96,6 +96,7 @@ public class ArchiveTests(ServicesFixture app)
         // pass or fail (method 1 with 2 errors allowed: fewer than 2 passes); the archive entry of each attempt
         Assert.True(Exams.ExamIsCorrect(morning, passed));
         Assert.False(Exams.ExamIsCorrect(morning, failed));
+        Assert.Equal((true, false), (Exams.GetExamArchive(morning, passed).ExamResult, Exams.GetExamArchive(morning, failed).ExamResult));
         Assert.Equal(2, Exams.GetExamArchive(afternoon, failed).AttemptNumber);
         Assert.Null(Exams.GetExamArchive(training, passed));
 

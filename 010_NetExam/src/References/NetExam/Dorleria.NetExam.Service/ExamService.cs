@@ -177,6 +177,8 @@ namespace Dorleria.NetExam.Service
 				SaveBonusAnswers(exam, bonusTicket, stud, testingNum, ref bonusCount);
 			}
 
+			_userDbService.SaveChanges();
+
 			if (_instructorService.GetCurrentUserType() == UserTypesEnum.Inspector)
 			{
 				AddArchiveEntry((timeout), bonusTicket.Return(x => (TimeSpan?)bonusTimeout, null), exam, stud, bonusCount, testingNum);
