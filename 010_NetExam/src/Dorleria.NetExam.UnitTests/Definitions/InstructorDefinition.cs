@@ -1,7 +1,8 @@
 using Bogus.DataSets;
 
-using Dorleria.NetExam.DB.Database;
+using static Dorleria.NetExam.DB.Database;
 using Dorleria.NetExam.DB.Entities;
+using Dorleria.NetExam.Service;
 
 using System;
 using System.Collections.Generic;

@@ -3,6 +3,7 @@ using Catel.IoC;
 using Dorleria.NetExam.DB;
 using Dorleria.NetExam.DB.Entities;
 using Dorleria.Toolkit.Extensions;
+using Database = Dorleria.NetExam.DB.Database;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,6 @@
 using Dorleria.NetExam.DB;
 using Dorleria.NetExam.DB.Entities;
+using Dorleria.NetExam.UnitTests.Definitions;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
