@@ -30,6 +30,8 @@ namespace Dorleria.NetExam.Common
 
         public string Get(string key, string defaultValue) => TryGetValue(key, out var value) ? value : defaultValue;
 
+        public string Get(string key) => Get(key, key);
+
         public bool TryGetValue(string key, out string value) => _texts.TryGetValue(key, out value);
     }
 }

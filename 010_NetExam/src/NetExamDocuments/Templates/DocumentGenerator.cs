@@ -8,7 +8,7 @@ using Dorleria.NetExam.Service;
 using Dorleria.NetExam.TestGenerator;
 using Dorleria.Toolkit.Localization;
 using Dorleria.Toolkit.Extensions;
-using NetExam.DataAccess.DB.Entities;
+using Dorleria.NetExam.DB.Entities;
 
 namespace Dorleria.NetExam.Templates;
 

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using Dorleria.NetExam.Service;
-using NetExam.DataAccess.DB.Entities;
+using Dorleria.NetExam.DB.Entities;
 using Catel.IoC;
 using Dorleria.Toolkit.Extensions;
 using Dorleria.Toolkit.Localization;
