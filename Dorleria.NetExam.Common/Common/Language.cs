@@ -28,7 +28,7 @@ namespace Dorleria.NetExam.Common
 
         public static Language Instance { get; } = new Language();
 
-        public string Get(string key, string defaultValue) => TryGetValue(key, out var value) ? value : defaultValue;
+        public string Get(string key, string defaultValue) => TryGetValue(key, out var value) ? value : defaultValue ?? key;
 
         public string Get(string key) => Get(key, key);
 
