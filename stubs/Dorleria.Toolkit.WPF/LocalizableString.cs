@@ -9,5 +9,7 @@ namespace Dorleria.Toolkit.WPF.Localization
         public string DefaultValue { get; set; }
 
         public override string ToString() => LocalizationService.Instance.GetValueOrDefault(ResourceID, DefaultValue);
+
+        public static implicit operator string(LocalizableString value) => value?.ToString();
     }
 }

@@ -8,6 +8,7 @@ using Dorleria.NetExam.Common;
 using Dorleria.Toolkit.WPF.Localization;
 using System.Data.SqlServerCe;
 using System.Threading;
+using Application = System.Windows.Application;
 
 namespace Dorleria.NetExam.DB
 {

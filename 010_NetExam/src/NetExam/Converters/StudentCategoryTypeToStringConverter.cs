@@ -13,10 +13,10 @@ namespace Dorleria.NetExam
         
         static StudentCategoryTypeToStringConverter()
         {
-            if (Database.Entity != null)
+            if (Database.DbEntity != null)
             {
                 _studentTypeNames =
-                    Database.Entity.StudentCategories.ToDictionary(item => item.Id, item => item.Name);
+                    Database.DbEntity.StudentCategories.ToDictionary(item => item.Id, item => item.Name);
             }
             else
             {
