@@ -28,7 +28,9 @@ namespace Dorleria.NetExam.Common
 
         public static Language Instance { get; } = new Language();
 
-        public string Get(string key, string defaultValue) => TryGetValue(key, out var value) ? value : defaultValue;
+        public string Get(string key, string defaultValue) => TryGetValue(key, out var value) ? value : defaultValue ?? key;
+
+        public string Get(string key) => Get(key, key);
 
         public bool TryGetValue(string key, out string value) => _texts.TryGetValue(key, out value);
     }
