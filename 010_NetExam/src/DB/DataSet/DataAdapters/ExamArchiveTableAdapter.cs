@@ -1,4 +1,5 @@
 using Dorleria.NetExam.DB.DataSet.Tables;
+using Rows = Dorleria.NetExam.DB.DataSet.Tables.Rows;
 
 namespace Dorleria.NetExam.DB.DataSet.DataAdapters {
 
