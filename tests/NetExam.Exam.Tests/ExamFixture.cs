@@ -105,14 +105,7 @@ public sealed class ExamFixture : IDisposable
         // The licence (HASP) gives the number of PCs; the tests start behind its check, as for ten PCs.
         NetExamClientManager.Initialize(10, EServerVersion.Default);
 
-        var instructors = Locator.ResolveType<IInstructorService>();
-        var user = instructors.CreateInstructor();
-        user.Id = Guid.NewGuid();
-        user.Nick = "teacher"; user.Password = "secret"; user.UserType = (int)UserTypesEnum.Instructor;
-        user.FirstName = "Петров"; user.LastName = "Пётр"; user.MidName = "Петрович";
-        instructors.AddInstructor(user);
-        instructors.SaveChanges();
-        Assert.True(instructors.InvalidateUser(user.Nick, user.Password, UserTypesEnum.Instructor));
+        LogIn("teacher", UserTypesEnum.Instructor);
 
         var groups = Locator.ResolveType<GroupControlModel>();
         Group = groups.NewGroup();
@@ -135,6 +128,22 @@ public sealed class ExamFixture : IDisposable
         file.Update(themes);
         var pack = file.Group(ContentFile.PackName, tickets.StableId);
         file.Group(GibddReadOnlyCatalogizerFactory.DefaultRootGroupName, file.Group("Категории", pack.StableId).StableId, themes.StableId);
+    }
+
+    /// <summary>Logs the user in as the login window does, adding it the first time.</summary>
+    public void LogIn(string nick, UserTypesEnum type)
+    {
+        var instructors = Locator.ResolveType<IInstructorService>();
+        if (!instructors.InvalidateUser(nick, "secret", type))
+        {
+            var user = instructors.CreateInstructor();
+            user.Id = Guid.NewGuid();
+            user.Nick = nick; user.Password = "secret"; user.UserType = (int)type;
+            user.FirstName = "Петров"; user.LastName = "Пётр"; user.MidName = "Петрович";
+            instructors.AddInstructor(user);
+            instructors.SaveChanges();
+            Assert.True(instructors.InvalidateUser(nick, "secret", type));
+        }
     }
 
     public Guid AddStudent(string lastName)

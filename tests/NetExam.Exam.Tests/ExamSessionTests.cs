@@ -1,4 +1,6 @@
 using Dorleria.NetExam.Common;
+using Catel.IoC;
+using Dorleria.NetExam.Service;
 using Dorleria.NetExam.ViewModels;
 using NetExamClient;
 using NetExamService;
@@ -93,6 +95,31 @@ public class ExamSessionTests(ExamFixture app)
         Assert.Contains(TimeSpan.Zero, latePc.Timeouts);
         Assert.Equal(ClientStatus.Fail, late.ClientViewModel.ClientStatus);
         Assert.Equal(20, app.SavedAnswers(lateStudent).Count(a => !a.Correct));
+    }
+
+    [Fact]
+    public async Task AnInspectorsFinishedPcsAreSavedToTheArchive()
+    {
+        app.LogIn("inspector", UserTypesEnum.Inspector);
+        try
+        {
+            var (_, failedSlot, failedPc, failed) = await StartExam("Архивов");
+            failedPc.Answer(wrongCount: 3);
+            Assert.Equal(ClientTestingStatus.Fail, failedPc.Finish());
+            var (_, passedSlot, passedPc, passed) = await StartExam("Сдавалов");
+            passedPc.Answer(wrongCount: 0);
+            Assert.Equal(ClientTestingStatus.Success, passedPc.Finish());
+            Assert.True(failedSlot.IsSaved && passedSlot.IsSaved);
+
+            // what the inspector's archive page lists
+            var entries = app.Locator.ResolveType<IExamService>().GetNotEmptyExams().SelectMany(e => e.ArchiveEntries).ToList();
+            Assert.Equal(("Архивов Иван Иванович", false), entries.Where(e => e.StudentId == failed).Select(e => (e.Student.Name, e.ExamResult)).Single());
+            Assert.Equal(("Сдавалов Иван Иванович", true), entries.Where(e => e.StudentId == passed).Select(e => (e.Student.Name, e.ExamResult)).Single());
+        }
+        finally
+        {
+            app.LogIn("teacher", UserTypesEnum.Instructor);
+        }
     }
 
     [Fact]

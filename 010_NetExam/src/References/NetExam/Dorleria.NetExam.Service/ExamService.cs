@@ -255,7 +255,6 @@ namespace Dorleria.NetExam.Service
 				JobStatus = instructor.Return(x => x.JobStatus, null),
 				JobTitle = instructor.Return(x => x.JobTitle, null),
 				Workplace = instructor.Return(x => x.WorkPlace, null),
-				Student = stud,
 				StudentId = stud.Return(x => x.Id, default(Guid)),
 				FirstName = stud.Return(x => x.FirstName, null),
 				LastName = stud.Return(x => x.LastName, null),
