@@ -50,7 +50,7 @@ internal sealed class ContentFolder : IDisposable
         var image = file.Add(new ImageInfo { SmallName = @"img\q1_s.jpg", LargeName = @"img\q1_l.jpg", PreviewName = @"img\q1_p.jpg" });
         questions[0].ImageInfoId = image.StableId;
         file.Update(questions[0]);
-        var ticket = file.Leaf("Билет 1", questions);
+        var ticket = file.Leaf("Билет № 01", questions);
         var theme = file.Leaf("Тема 1", questions);
         var tickets = file.Group("Билеты");
         tickets.ChildLeafGroups.Add(ticket.StableId);

@@ -25,7 +25,7 @@ public sealed class OfficialContentTests : IDisposable
         Assert.Equal([7, 8], db.GetDBinfo().SupportedProductIdList);
         Assert.Equal(3, db.GetDBVersionNumber());
         var category = Assert.Single(db.GetTickets());
-        Assert.Equal(("Билет 1", ticket.StableId), (category.Name, category.Id));
+        Assert.Equal(("Билет № 01", ticket.StableId), (category.Name, category.Id));
         Assert.Equal(ContentFile.PackName, db.GetTicketCategoryByTicketId(ticket.StableId).Name);
 
         var questions = db.GetQuestionsByTicketId(ticket.StableId).ToList();

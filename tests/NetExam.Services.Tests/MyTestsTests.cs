@@ -13,8 +13,8 @@ using Xunit;
 namespace NetExam.Services.Tests;
 
 /// <summary>
-/// Job 16: the instructor's own tests (GIMS) through the list and editor view models as the instructor page creates them,
-/// the container filled as ApplicationBootstrapper fills it for GIMS, on GIMS content and a user-test file of their own.
+/// Job 16: the instructor's own tests through the list and editor view models as the instructor page creates them, the
+/// container filled as ApplicationBootstrapper fills it for the product, on its content and a user-test file of their own.
 /// </summary>
 [Collection(nameof(ServicesFixture)), Trait("Category", "NativeSqlite")]
 public sealed class MyTestsTests : IDisposable
@@ -22,7 +22,6 @@ public sealed class MyTestsTests : IDisposable
     private readonly ServicesFixture m_app;
     private readonly string m_dir = Path.Combine(Path.GetTempPath(), "netexam-mytests-" + Guid.NewGuid().ToString("N"));
     private readonly int m_messagesBefore;
-    private readonly List<(Type, object)> m_kept;
     private Group m_mms, m_vp;
     private Guid m_removedSubsection, m_oldQuestionVersion;
 
@@ -31,31 +30,13 @@ public sealed class MyTestsTests : IDisposable
         m_app = app;
         m_app.Answer = true;
         m_messagesBefore = app.Messages.Count;
-        var locator = app.Locator;
-        // what the other tests of the fixture were given (the default product) comes back after this one
-        m_kept = [Keep<IProductConfiguration>(), Keep<IOfficialDbService>(), Keep<IUserTicketDbService>(), Keep<IQuestionService>(), Keep<IAnswerService>(), Keep<IQuestionCategoryService>()];
-        WriteGimsContent();
-        locator.RegisterInstance<IProductConfiguration>(new WeltetorProductConfiguration());
-        locator.RegisterInstance(Mock.Of<IPreviewQuestionService>());
-        locator.RegisterType<IOfficialDbService, GimsDbService>();
-        locator.RegisterType<IGimsCatalogizer, GimsCatalogizer>();
-        locator.RegisterType<EditorLeafGroupProviderViewModelBase, GimsLeafGroupProviderViewModel>();
-        locator.RegisterType<CaptionTestQuestionsViewModelBase, GimsCaptionTestQuestionsViewModel>();
-        locator.RegisterType<CaptionEditorQuestionsViewModelBase, GimsCaptionEditorQuestionsViewModel>();
-        locator.RegisterType<EditorUserTicketProviderViewModelBase, GimsUserTicketProviderViewModel>();
-        locator.RegisterType<IQuestionCategoryService, QuestionCategoryService>();
-        locator.RegisterType<IAnswerService, AnswerService>();
-        locator.RegisterType<IQuestionService, QuestionService>();
-        locator.RegisterType<DbQuestionService>();
-        locator.RegisterType<DbCatalogizerService>();
-        locator.RegisterInstance<IUserTicketDbService>(new UserTicketDbService(Mock.Of<IServiceSettings>(s => s.FullSettingsDir == m_dir)));
-        locator.RegisterType<UserTicketControlModel>(RegistrationType.Singleton);
-        locator.RegisterType<TestListControlModel>();
-        locator.RegisterType<TestEditorControlModel>();
-        locator.RegisterType<InstructorPageControlModel>();
     }
 
-    private (Type, object) Keep<T>() => (typeof(T), m_app.Resolve<T>());
+    private void UseGims()
+    {
+        WriteGimsContent();
+        m_app.UseProduct(new WeltetorProductConfiguration(), new UserTicketDbService(Mock.Of<IServiceSettings>(s => s.FullSettingsDir == m_dir)));
+    }
 
     private IEnumerable<string> Messages => m_app.Messages.Skip(m_messagesBefore);
 
@@ -64,6 +45,7 @@ public sealed class MyTestsTests : IDisposable
     [Fact]
     public void TestMadeFromThemeQuestionsIsSavedListedAndEdited()
     {
+        UseGims();
         var (list, editor) = OpenPage();
         Assert.IsType<FakeTestTicketViewModel>(Assert.Single(list.TicketsCollection));
         Assert.Equal(["Тема ММС", "Тема ВП"], list.TopicCollection.Select(t => t.Topic.Name));
@@ -101,6 +83,7 @@ public sealed class MyTestsTests : IDisposable
     [Fact]
     public void TestWithoutQuestionsOrNameOrWithATakenNameIsRefused()
     {
+        UseGims();
         var (list, editor) = OpenPage();
         list.CreateTestCommand.Execute();
         Provider(editor).Name = "Мой тест";
@@ -125,6 +108,7 @@ public sealed class MyTestsTests : IDisposable
     [Fact]
     public void OutdatedTestIsShownApartAndDeleted()
     {
+        UseGims();
         // a test an earlier version saved on a subsection that a content update took out (its question in the older wording)
         var userTickets = m_app.Resolve<IUserTicketDbService>();
         var old = userTickets.NewUserTicket();
@@ -145,6 +129,38 @@ public sealed class MyTestsTests : IDisposable
         Assert.Equal(["Вы действительно хотите удалить все архивные тесты?"], Messages);
         Assert.Empty(list.OutdatedTicketsCollection);
         Assert.Null(userTickets.GetTicketById(old.Id));
+    }
+
+    [Fact]
+    public void DrivingSchoolTestIsMadeFromAThemesQuestionsOnTheInstructorPageEditedAndDeleted()
+    {
+        m_app.UseDrivingSchool(m_dir);
+        m_app.LogIn(m_app.AddUser("teacher-mytests", UserTypesEnum.Instructor));
+        var page = m_app.Create<InstructorPageViewModel>();
+        var (list, editor) = (page.TestListViewModel, page.TestEditorViewModel);
+        Assert.Equal(["Тема 1"], list.TopicCollection.Select(t => t.Topic.Name));
+
+        list.CreateTestCommand.Execute();
+        var provider = (DefaultUserTicketProviderViewModel)editor.EditorUserTicketViewModel;
+        provider.SelectedTopic = Assert.Single(provider.Topics);
+        editor.SelectedQuestionsToAdd = [editor.QuestionList[0], editor.QuestionList[2]];
+        editor.AddQuestionsToTestCommand.Execute();
+        provider.Name = "Мой тест";
+        editor.SaveTestCommand.Execute();
+        Assert.Empty(Messages);
+        list.SelectedTicket = Assert.Single(list.TicketsCollection);
+        Assert.Equal(["Вопрос 1", "Вопрос 3"], list.TestListControlModel.QuestionsCollection.Select(q => q.Text));
+
+        list.SelectedTicket.EditTestCommand.Execute();
+        Assert.Equal(("Мой тест", "Тема 1"), (provider.Name, provider.SelectedTopic.Name));
+        editor.RemoveQuestionFromTestCommand.Execute(editor.TestEditorControlModel.QuestionsCollection[0]);
+        editor.SaveTestCommand.Execute();
+        list.SelectedTicket = Assert.Single(list.TicketsCollection);
+        Assert.Equal(["Вопрос 3"], list.TestListControlModel.QuestionsCollection.Select(q => q.Text));
+
+        list.SelectedTicket.RemoveTestCommand.Execute();
+        Assert.IsType<FakeTestTicketViewModel>(Assert.Single(list.TicketsCollection));
+        Assert.Null(m_app.Resolve<IUserTicketDbService>().GetTicketByName("Мой тест"));
     }
 
     private (TestListViewModel, TestEditorViewModel) OpenPage() => (m_app.Create<TestListViewModel>(), m_app.Create<TestEditorViewModel>());
@@ -192,9 +208,9 @@ public sealed class MyTestsTests : IDisposable
 
     public void Dispose()
     {
-        ((WeltetorDbService)m_app.Resolve<IOfficialDbService>()).Close();
-        foreach (var (type, instance) in m_kept)
-            m_app.Locator.RegisterInstance(type, instance);
+        (m_app.Resolve<IOfficialDbService>() as WeltetorDbService)?.Close();
+        (m_app.Resolve<IOfficialDbService>() as OfficialDbService)?.Close();
+        m_app.UseFixtureServices();
         try { Directory.Delete(m_dir, true); } catch (IOException) { }
     }
 }

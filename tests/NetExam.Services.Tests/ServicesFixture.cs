@@ -11,6 +11,8 @@ using Dorleria.NetExam.Settings;
 using Dorleria.NetExam.ViewModels;
 using Dorleria.Toolkit.Localization;
 using Moq;
+using NetExam.Content.Tests;
+using NetExam.Tests.Catalogizer;
 using NetExamCommonUI.Services;
 using Xunit;
 
@@ -49,6 +51,8 @@ public sealed class ServicesFixture : IDisposable
         Locator.RegisterInstance(Mock.Of<ISaveFileService>(f => f.DetermineFile() && f.FileName == BackupFile));
         Locator.RegisterInstance(Mock.Of<IOpenFileService>(f => f.DetermineFile() && f.FileName == BackupFile));
         Locator.RegisterInstance(Mock.Of<IOfficialDbService>(o => o.DBName == "officialDb.db"));
+        Locator.RegisterInstance(Mock.Of<IProgressFormService>());
+        Locator.RegisterInstance(Mock.Of<IPreviewQuestionService>());
 
         Locator.RegisterType<IUserDbService, UserDbService>();
         Locator.RegisterType<ISchoolService, SchoolService>();
@@ -86,6 +90,71 @@ public sealed class ServicesFixture : IDisposable
     }
 
     public T Resolve<T>() => Locator.ResolveType<T>();
+
+    private List<(Type, object)> m_kept;
+
+    /// <summary>
+    /// The product as ApplicationBootstrapper registers it for the instructor page, its own tests and the student report:
+    /// the configuration and content service (RegisterProductConfiguration), the product's branch of ConfigureContainer,
+    /// the services on that content and the page's models, with the given user tests. UseFixtureServices gives the
+    /// other tests the fixture's services back.
+    /// </summary>
+    public void UseProduct(IProductConfiguration product, IUserTicketDbService userTickets)
+    {
+        m_kept = new[] { typeof(IProductConfiguration), typeof(IOfficialDbService), typeof(IUserTicketDbService), typeof(IQuestionService),
+            typeof(IAnswerService), typeof(IQuestionCategoryService), typeof(IExamStudentService), typeof(IExamService) }.Select(t => (t, Locator.ResolveType(t))).ToList();
+        Locator.RegisterInstance(product);
+        Locator.RegisterInstance(userTickets);
+        if (product is DefaultConfiguration)
+        {
+            Locator.RegisterType<IOfficialDbService, OfficialDbService>();
+            Locator.RegisterType<TestSettingsBaseViewModel, DefaultTestSettingsViewModel>();
+            Locator.RegisterType<EditorLeafGroupProviderViewModelBase, DefaultLeafGroupProviderViewModel>();
+            Locator.RegisterType<CaptionTestQuestionsViewModelBase, DefaultCaptionTestQuestionsViewModel>();
+            Locator.RegisterType<CaptionEditorQuestionsViewModelBase, DefaultCaptionEditorQuestionsViewModel>();
+            Locator.RegisterType<EditorUserTicketProviderViewModelBase, DefaultUserTicketProviderViewModel>();
+            Locator.RegisterType<IGimsCatalogizer>(_ => new GimsCatalogizer(Resolve<DbQuestionService>(), Resolve<DbCatalogizerService>(), "Теоретический экзамен в ГИБДД. Сетевая версия."));
+        }
+        else
+        {
+            Locator.RegisterType<IOfficialDbService, GimsDbService>();
+            Locator.RegisterType<TestSettingsBaseViewModel, GimsTestSettingsViewModel>();
+            Locator.RegisterType<IGimsCatalogizer, GimsCatalogizer>();
+            Locator.RegisterType<EditorLeafGroupProviderViewModelBase, GimsLeafGroupProviderViewModel>();
+            Locator.RegisterType<CaptionTestQuestionsViewModelBase, GimsCaptionTestQuestionsViewModel>();
+            Locator.RegisterType<CaptionEditorQuestionsViewModelBase, GimsCaptionEditorQuestionsViewModel>();
+            Locator.RegisterType<EditorUserTicketProviderViewModelBase, GimsUserTicketProviderViewModel>();
+        }
+        Locator.RegisterType<IQuestionCategoryService, QuestionCategoryService>();
+        Locator.RegisterType<IAnswerService, AnswerService>();
+        Locator.RegisterType<IQuestionService, QuestionService>();
+        Locator.RegisterType<IExamStudentService, ExamStudentService>();
+        Locator.RegisterType<IExamService, ExamService>();
+        Locator.RegisterType<IExamStudentGimsService, ExamStudentGimsService>();
+        Locator.RegisterType<IReportExporter, GimsReportExporter>();
+        Locator.RegisterType<DbQuestionService>();
+        Locator.RegisterType<DbCatalogizerService>();
+        Locator.RegisterType<UserTicketControlModel>(RegistrationType.Singleton);
+        Locator.RegisterType<TestListControlModel>();
+        Locator.RegisterType<TestEditorControlModel>();
+        Locator.RegisterType<InstructorPageControlModel>();
+    }
+
+    /// <summary>The driving-school product (UseProduct) on the GIBDD content written to the folder, which also holds the user tests.</summary>
+    public void UseDrivingSchool(string dir)
+    {
+        Directory.CreateDirectory(dir);
+        OfficialDbService.FullDatabaseDir = dir;
+        using (var file = new ContentFile(DefaultConfiguration.GetOfficialBaseConnectionString(Path.Combine(dir, OfficialDbService.DEFAULT_OFFICIAL_DB_NAME))))
+            ContentFolder.WriteGibdd(file);
+        UseProduct(new DefaultConfiguration(), new UserTicketDbService(Mock.Of<IServiceSettings>(s => s.FullSettingsDir == dir)));
+    }
+
+    public void UseFixtureServices()
+    {
+        foreach (var (type, instance) in m_kept)
+            Locator.RegisterInstance(type, instance);
+    }
 
     public T Create<T>(params object[] parameters) => TypeFactory.Default.CreateInstanceWithParametersAndAutoCompletion<T>(parameters);
 

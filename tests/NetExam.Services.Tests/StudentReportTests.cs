@@ -16,21 +16,20 @@ namespace NetExam.Services.Tests;
 
 /// <summary>
 /// Job 17: a student's results report (the Students list's "Отчет": PrintStudentFormViewModel with its filter and
-/// StudentReportViewModel) in the GIMS configuration, over exams written to the user DB as the exam keeps them, and its export.
+/// StudentReportViewModel) in each product, over exams written to the user DB as the exam keeps them, and its export.
 /// </summary>
 [Collection(nameof(ServicesFixture)), Trait("Category", "NativeSqlite")]
 public sealed class StudentReportTests : IDisposable
 {
     private readonly ServicesFixture app;
-    private readonly IOfficialDbService m_officialDb;
-    private readonly string m_contentDir = Path.Combine(Path.GetTempPath(), "gims-" + Guid.NewGuid().ToString("N"));
-    private readonly List<DtoQuestion> m_vessel, m_area;
-    private readonly Guid m_vesselSubsection, m_areaSubsection, m_theme;
+    private readonly string m_contentDir = Path.Combine(Path.GetTempPath(), "report-" + Guid.NewGuid().ToString("N"));
+    private List<DtoQuestion> m_vessel, m_area;
+    private Guid m_vesselSubsection, m_areaSubsection, m_theme;
 
-    public StudentReportTests(ServicesFixture app)
+    public StudentReportTests(ServicesFixture app) => this.app = app;
+
+    private void UseGims()
     {
-        this.app = app;
-        m_officialDb = app.Resolve<IOfficialDbService>();
         Directory.CreateDirectory(m_contentDir);
         WeltetorDbService.FullDatabaseDir = m_contentDir;
         using (var file = new ContentFile(DefaultConfiguration.GetOfficialBaseConnectionString(Path.Combine(m_contentDir, WeltetorDbService.DEFAULT_WELTETOR_DB_NAME))))
@@ -49,16 +48,7 @@ public sealed class StudentReportTests : IDisposable
             (m_vesselSubsection, m_areaSubsection, m_theme) = (vessel.StableId, waters.StableId, theme.StableId);
         }
 
-        // ApplicationBootstrapper's GIMS branch and the registrations of every configuration
-        app.Locator.RegisterInstance<IOfficialDbService>(new GimsDbService());
-        app.Locator.RegisterType<IQuestionService, QuestionService>();
-        app.Locator.RegisterType<DbQuestionService>();
-        app.Locator.RegisterType<DbCatalogizerService>();
-        app.Locator.RegisterType<IGimsCatalogizer, GimsCatalogizer>();
-        app.Locator.RegisterType<IReportExporter, GimsReportExporter>();
-        app.Locator.RegisterType<IExamStudentGimsService, ExamStudentGimsService>();
-        app.Locator.RegisterInstance(Mock.Of<IProgressFormService>());
-        app.Locator.RegisterInstance(Mock.Of<IPreviewQuestionService>());
+        app.UseProduct(new WeltetorProductConfiguration(), app.Resolve<IUserTicketDbService>());
     }
 
     /// <summary>One test as the exam keeps it: the exam, its archive entry, per question the answer and its GIMS part.</summary>
@@ -98,6 +88,7 @@ public sealed class StudentReportTests : IDisposable
     [Fact]
     public void ReportListsTheStudentsTestsNarrowedByTheFilterShowsEachAnswerAndExportsAnRtfFile()
     {
+        UseGims();
         var user = app.AddUser("teacher-report", UserTypesEnum.Instructor);
         app.LogIn(user);
         var student = AddStudent(user);
@@ -135,10 +126,7 @@ public sealed class StudentReportTests : IDisposable
         Assert.Equal(new[] { ("А", false, false), ("Б", true, false), ("В", false, true) }, answered.AnswerList.Select(a => (a.AnswerText, a.IsCorrect, a.IsUserSelected)));
 
         // Excel is not installed: the export falls back to an RTF file in the temporary folder
-        var before = Directory.GetFiles(Path.GetTempPath(), "*.rtf").ToHashSet();
-        form.ExportReportCommand.Execute();
-        var rtf = File.ReadAllText(Assert.Single(Directory.GetFiles(Path.GetTempPath(), "*.rtf").Except(before)));
-        var text = Regex.Replace(rtf, @"\\u(-?\d+)\?", m => ((char)short.Parse(m.Groups[1].Value)).ToString());
+        var text = Export(form);
         Assert.Contains("Лодкин Пётр Ильич", text);
         Assert.Contains("По билетам", text);
         Assert.Contains("Тип судна: ММС", text);
@@ -146,12 +134,51 @@ public sealed class StudentReportTests : IDisposable
         Assert.Matches(@"\{\\b\\cf\d+ 2\}.*\{\\b\\cf\d+ 1\}", text);
     }
 
+    [Fact]
+    public void DrivingSchoolReportOpensFromTheStudentsReportCommandAndExports()
+    {
+        app.UseDrivingSchool(m_contentDir);
+        var user = app.AddUser("teacher-report-pdd", UserTypesEnum.Instructor);
+        app.LogIn(user);
+        var student = AddStudent(user);
+        // a ticket test of the category pack (the catalogizer's subsection in this content)
+        var catalogizer = app.Resolve<IGimsCatalogizer>();
+        var pack = catalogizer.GetSubsections(catalogizer.GetSection("Категории").StableId).Single().StableId;
+        var questions = catalogizer.GetQuestionsByIdList(catalogizer.GetThemes(pack).Single().QuestionList.Take(2)).ToList();
+        SaveTest(user, student, ETestProcedures.TestByTickets, new DateTime(2024, 5, 6, 10, 0, 0), true, (pack, null, questions[0], 1), (pack, null, questions[1], 0));
+
+        PrintStudentFormViewModel form = null;
+        app.Dialog = vm => { form = (PrintStudentFormViewModel)vm; return true; };
+        var groups = app.Create<GroupListViewModel>();
+        groups.SelectedGroup = groups.GroupViewModelList.Single(g => g.Id == student.GroupId);
+        groups.StudentViewModelList.Single().ReportCommand.Execute();
+
+        var filter = form.PrintStudentFormFilterViewModel;
+        Assert.Equal($"{new DateTime(2024, 5, 6).ToShortDateString()}: По билетам: {ContentFile.PackName}",
+            filter.TestList.SelectMany(day => day.Children.SelectMany(kind => kind.Children.Select(t => $"{day.Name}: {kind.Name}: {t.Name}"))).Single());
+        filter.IsTicketsChecked = false;
+        Assert.Empty(filter.TestList);
+        filter.IsTicketsChecked = true;
+        filter.SelectedTest = filter.TestList[0].Children[0].Children[0];
+        form.ShowReportCommand.Execute();
+        var block = (ReportQuestionBlockViewModel)Assert.Single(form.StudentReportViewModel.ReportTestProcessControlViewModel.QuestionBlockListViewModel);
+        Assert.Equal(ContentFile.PackName, block.Name);
+        Assert.Equal([true, false], block.QuestionList.Skip(1).Select(q => q.IsAnswerCorrect));
+        Assert.Contains("По билетам", Export(form));
+    }
+
+    private static string Export(PrintStudentFormViewModel form)
+    {
+        var before = Directory.GetFiles(Path.GetTempPath(), "*.rtf").ToHashSet();
+        form.ExportReportCommand.Execute();
+        var rtf = File.ReadAllText(Assert.Single(Directory.GetFiles(Path.GetTempPath(), "*.rtf").Except(before)));
+        return Regex.Replace(rtf, @"\\u(-?\d+)\?", m => ((char)short.Parse(m.Groups[1].Value)).ToString());
+    }
+
     public void Dispose()
     {
-        app.Locator.RegisterInstance(m_officialDb);
-        app.Locator.RegisterType<IQuestionService, QuestionService>();
-        app.Locator.RegisterType<IExamStudentService, ExamStudentService>();
-        app.Locator.RegisterType<IExamService, ExamService>();
+        app.UseFixtureServices();
+        app.Dialog = _ => null;
         try { Directory.Delete(m_contentDir, true); } catch (IOException) { }
     }
 }

@@ -3,7 +3,7 @@ using System.Windows.Controls;
 namespace Dorleria.NetExam.Controls.Instructor
 {
     /// <summary>
-    /// Свойства теста: название
+    /// Свойства теста: название и тема
     /// </summary>
     public partial class DefaultUserTicketProviderView : UserControl
     {

@@ -119,6 +119,8 @@ namespace Dorleria.NetExam
                     _serviceLocator.RegisterType<IImageService, ImageService>();
                     _serviceLocator.RegisterType<IMigrationOfficialDBSource, MigrationOfficialDbSource>();
                     _serviceLocator.RegisterType<IMigrationIncrementalDBSource, MigrationIncrementalDbSource>();
+                    _serviceLocator.RegisterType<IGimsCatalogizer>(registration => new GimsCatalogizer(_serviceLocator.ResolveType<DbQuestionService>(),
+                        _serviceLocator.ResolveType<DbCatalogizerService>(), "Теоретический экзамен в ГИБДД. Сетевая версия."));
                 }
                 else
                 {
@@ -130,7 +132,6 @@ namespace Dorleria.NetExam
                     _serviceLocator.RegisterType<CaptionEditorQuestionsViewModelBase, GimsCaptionEditorQuestionsViewModel>();
                     _serviceLocator.RegisterType<GimsLeafGroupProviderViewModel>();
                     _serviceLocator.RegisterType<EditorUserTicketProviderViewModelBase, GimsUserTicketProviderViewModel>();
-                    _serviceLocator.RegisterType<IReportExporter, GimsReportExporter>();
                     _serviceLocator.RegisterType<ITicketDetailsService, GimsTicketDetailsService>();
                     _serviceLocator.RegisterType<IServiceSettings, GimsServiceSettings>();
                     _serviceLocator.RegisterType<IImageService, GimsImageService>();
@@ -154,6 +155,7 @@ namespace Dorleria.NetExam
                 _serviceLocator.RegisterType<IStudentService, StudentService>();
                 _serviceLocator.RegisterType<IExamStudentGimsService, ExamStudentGimsService>();
                 _serviceLocator.RegisterType<ITestTypeService, TestTypeService>();
+                _serviceLocator.RegisterType<IReportExporter, GimsReportExporter>();
                 _serviceLocator.RegisterType<IDBUpdateService, DBUpdateService>();
                
                 _serviceLocator.RegisterType<IUserDbService, UserDbService>();
@@ -215,6 +217,10 @@ namespace Dorleria.NetExam
                 viewLocator.Register(typeof(TestProcessControlViewModel), typeof(TestProcessControlView));
                 viewLocator.Register(typeof(ReportTestProcessControlViewModel), typeof(TestProcessControlView));
                 viewLocator.Register(typeof(PrintStudentFormFilterViewModel), typeof(PrintStudentFormFilterView));
+                viewLocator.Register(typeof(TestTopicViewModel), typeof(GimsTestTopicView));
+                viewLocator.Register(typeof(TestTicketViewModel), typeof(UserTicketView));
+                viewLocator.Register(typeof(OutdatedTestTicketModel), typeof(UserTicketView));
+                viewLocator.Register(typeof(FakeTestTicketViewModel), typeof(UserTicketView));
                 
                 if (productConfiguration is DefaultConfiguration)
                 {
@@ -224,10 +230,6 @@ namespace Dorleria.NetExam
                 {
                     viewLocator.Register(typeof(TestViewModel), typeof(GimsTestView));
                     viewLocator.Register(typeof(GimsClientTestSettingsViewModel), typeof(GimsClientTestSettingsView));
-                    viewLocator.Register(typeof(TestTopicViewModel), typeof(GimsTestTopicView));
-                    viewLocator.Register(typeof(TestTicketViewModel), typeof(UserTicketView));
-                    viewLocator.Register(typeof(OutdatedTestTicketModel), typeof(UserTicketView));
-                    viewLocator.Register(typeof(FakeTestTicketViewModel), typeof(UserTicketView));
                 }
 
                 var officialDbService = _serviceLocator.ResolveType<IOfficialDbService>();

@@ -21,11 +21,16 @@ namespace Dorleria.NetExam.Service
         protected internal IReadOnlyCollection<Group>  m_outdatedThemePacksGroup;
 
         public GimsCatalogizer(DbQuestionService questionService, DbCatalogizerService catalogizerService)
+            : this(questionService, catalogizerService, "Экзамен. ГИМС.")
+        {
+        }
+
+        public GimsCatalogizer(DbQuestionService questionService, DbCatalogizerService catalogizerService, string rootGroupName)
         {
             m_questionService   = questionService;
             m_catalogizerService = catalogizerService;
 
-            m_rootGroup           = m_catalogizerService.GetGroupByName("Экзамен. ГИМС.");
+            m_rootGroup           = m_catalogizerService.GetGroupByName(rootGroupName);
             m_sectionsGroup       = m_catalogizerService.GetGroupsByIdList(m_rootGroup.ChildGroups).ToList().AsReadOnly();
             m_outdatedSectionsGroup = m_catalogizerService.GetOutdatedGroups().ToList().AsReadOnly();
             m_subsectionsGroup      =
