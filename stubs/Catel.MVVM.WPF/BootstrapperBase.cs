@@ -1,15 +1,20 @@
 // Stand-in for Catel.Extensions.Prism 4 (not served): BootstrapperBase<TShell>.
 using System.Collections.Generic;
 using System.Windows;
+using System.Windows.Input;
+using System.Windows.Threading;
 using Catel.IoC;
 using Catel.MVVM;
 using Catel.MVVM.Tasks;
 using Catel.Services;
+using Catel.Windows;
+using Catel.Windows.Threading;
 
 namespace Catel
 {
     /// <summary>
-    /// Runs the container set-up, then the boot tasks the application adds, then creates, initializes and keeps the shell.
+    /// Hands the non-WPF view models the application's UI dispatcher and WPF's keyboard, runs the container set-up, then the
+    /// boot tasks the application adds, then creates, initializes and keeps the shell.
     /// </summary>
     public abstract class BootstrapperBase<TShell> where TShell : DependencyObject
     {
@@ -24,6 +29,9 @@ namespace Catel
 
         public void Run()
         {
+            UIHost.Context = new DispatcherSynchronizationContext(DispatcherHelper.CurrentDispatcher);
+            UIHost.Modifiers = () => (int)Keyboard.Modifiers;
+
             var tasks = new List<ITask> { new ActionTask("Configuring container", _ => ConfigureContainer()) };
             InitializeBootTasks(tasks);
             foreach (var task in tasks)
