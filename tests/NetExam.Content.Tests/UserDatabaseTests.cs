@@ -12,12 +12,14 @@ public sealed class UserDatabaseTests : IDisposable, IMsgWindowService, ILocaliz
 {
     private readonly ContentFolder m_folder = new();
     private readonly List<(string, MsgWindowType)> m_messages = [];
+    private readonly string m_currentDirectory = Environment.CurrentDirectory;
 
     private DatabaseCheckService Check() => new(this, this, new OfficialDbService(), m_folder.Settings, new UserDbService());
 
     [Fact]
     public void MissingUserDatabaseIsReportedAndStopsTheStart()
     {
+        Environment.CurrentDirectory = m_folder.Dir; // not the program's folder, which holds the shipped content.sqlite3
         Assert.False(Check().CheckDbFileExistence());
         Assert.Equal([("База данных не найдена.", MsgWindowType.MsgWarning)], m_messages);
     }
@@ -109,6 +111,7 @@ public sealed class UserDatabaseTests : IDisposable, IMsgWindowService, ILocaliz
 
     public void Dispose()
     {
+        Environment.CurrentDirectory = m_currentDirectory;
         Database.DbEntity?.Dispose();
         SQLiteConnection.ClearAllPools();
         m_folder.Dispose();

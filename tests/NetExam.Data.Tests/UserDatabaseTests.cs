@@ -5,12 +5,21 @@ using Xunit;
 
 namespace NetExam.Data.Tests;
 
-/// <summary>A fresh SQLite file in a temporary folder; EF builds the model (and so the schema) once per process.</summary>
+/// <summary>
+/// The shipped content.sqlite3 (the lookup data) in a temporary folder; EF builds the model (and so the other tables)
+/// once per process.
+/// </summary>
 public sealed class TempDatabase : IDisposable
 {
     public string Folder { get; } = Path.Combine(Path.GetTempPath(), "netexam-" + Guid.NewGuid().ToString("N"));
     public string ConnectionString => $"Data Source={Path.Combine(Folder, "database.sqlite3")}";
-    public TempDatabase() => Directory.CreateDirectory(Folder);
+
+    public TempDatabase()
+    {
+        Directory.CreateDirectory(Folder);
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "content.sqlite3"), Path.Combine(Folder, "database.sqlite3"));
+    }
+
     public NetExamDbContext Open() => new(ConnectionString);
     public void Dispose() => Directory.Delete(Folder, true);
 }
@@ -54,7 +63,7 @@ public class UserDatabaseTests(TempDatabase db) : IClassFixture<TempDatabase>
         {
             var inspector = AddInstructor(ctx, "inspector");
             var testType = new TestType { Id = Guid.NewGuid(), Name = "ПДД" };
-            var category = new StudentCategory { Id = 1, Name = "B", Ordinal = 2, TicketCategory = new TicketCategory { Id = Guid.NewGuid(), Name = "AB" } };
+            var category = ctx.StudentCategories.Single(c => c.Name == "B");
             ctx.Groups.Add(new Group { Id = Guid.NewGuid(), Name = "Группа 2", Created = DateTime.Today, Students = { student } });
             var exam = new Exam { Id = examId, Instructor = inspector, Dt = new DateTime(2024, 4, 2, 10, 0, 0), ErrorCount = 2, TimeLimitInMinutes = 20 };
             ctx.Exams.Add(exam);

@@ -24,8 +24,9 @@ using Xunit;
 namespace NetExam.Exam.Tests;
 
 /// <summary>
-/// The driving-school program as the bootstrapper builds it (the Default product's registrations) on a content file of
-/// one 20-question ticket and a user database in a temporary folder, with an instructor logged in and a group of students.
+/// The driving-school program as the bootstrapper builds it (the Default product's registrations) on a new install: a
+/// temporary folder holding a content file of 20-question tickets and the shipped content.sqlite3, which the start's DB
+/// check and update make the user database; with an instructor logged in and a group of students.
 /// The message window records its messages and answers Answer; the dialog service plays the distribution window.
 /// </summary>
 public sealed class ExamFixture : IDisposable
@@ -42,6 +43,7 @@ public sealed class ExamFixture : IDisposable
         using (var file = m_folder.Open(OfficialDbService.DEFAULT_OFFICIAL_DB_NAME))
             WriteTickets(file);
         m_folder.SetVersion(OfficialDbService.DEFAULT_OFFICIAL_DB_NAME, 3);
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "content.sqlite3"), m_folder.PathOf("content.sqlite3"));
 
         var msg = new Mock<IMsgWindowService>();
         msg.Setup(m => m.Show(It.IsAny<string>(), It.IsAny<string>(), It.IsAny<MsgWindowType>()))
@@ -77,6 +79,8 @@ public sealed class ExamFixture : IDisposable
         Locator.RegisterType<IStudentCategoryService, StudentCategoryService>();
         Locator.RegisterType<IStudentService, StudentService>();
         Locator.RegisterType<ITestTypeService, TestTypeService>();
+        Locator.RegisterType<IDBUpdateService, DBUpdateService>();
+        Locator.RegisterType<IDatabaseCheckService, DatabaseCheckService>();
         Locator.RegisterType<DbQuestionService>();
         Locator.RegisterType<GroupModel>();
         Locator.RegisterType<GroupControlModel>();
@@ -93,15 +97,13 @@ public sealed class ExamFixture : IDisposable
             cfg.CreateMap<Group, GroupModel>().ReverseMap();
             cfg.CreateMap<Student, StudentModel>().ReverseMap();
         });
+        // BeforeShell: the DB check makes the shipped file the user database, the update adds its tables
+        var databaseCheckService = Locator.ResolveType<IDatabaseCheckService>();
+        databaseCheckService.InvalidateDbFile();
+        Assert.True(databaseCheckService.CheckDbFileExistence());
+        Locator.ResolveType<IDBUpdateService>().Update(DefaultConfiguration.GetConnectionString(Locator.ResolveType<IServiceSettings>().DBPath));
         userDb.Connect();
-        using (var context = new NetExamDbContext(DefaultConfiguration.GetConnectionString(Locator.ResolveType<IServiceSettings>().DBPath)))
-        {
-            var tickets = new TicketCategory { Id = Guid.NewGuid(), Name = "AB", Description = "Комплект AB", OrdinalNum = 0 };
-            context.TicketCategories.Add(tickets);
-            var category = context.StudentCategories.Add(new StudentCategory { Ordinal = 1, Name = "B", TicketCategoryId = tickets.Id });
-            context.SaveChanges();
-            StudentCategory = category.Id;
-        }
+        StudentCategory = Locator.ResolveType<IStudentCategoryService>().GetStudentCategories().Single(c => c.Value == "B").Key;
         // The licence (HASP) gives the number of PCs; the tests start behind its check, as for ten PCs.
         NetExamClientManager.Initialize(10, EServerVersion.Default);
 

@@ -42,7 +42,7 @@ public class ExamSessionTests(ExamFixture app)
 
         await slot.StartCommand.ExecuteAsync();
         Assert.Equal(student, pc.Student.StudentId);
-        Assert.Equal(2, pc.Student.ErrorCount);
+        Assert.Equal((2, "B", "Комплект «М» и «А1-В»"), (pc.Student.ErrorCount, pc.Student.CategoryName, pc.Student.TicketCategory));
         pc.Confirm();
         Assert.Equal(ClientStatus.ViewInfo, slot.ClientViewModel.ClientStatus);
         pc.StartTicket();

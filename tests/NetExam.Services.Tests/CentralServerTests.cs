@@ -1,7 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
 using Dorleria.NetExam.Common;
-using Dorleria.NetExam.DB.Entities;
 using Dorleria.NetExam.Service;
 using Dorleria.NetExam.Settings;
 using Dorleria.NetExam.ViewModels;
@@ -76,12 +75,7 @@ public class CentralServerTests(ServicesFixture app)
         var known = app.AddUser("central-known", UserTypesEnum.Instructor);
         var fresh = new InstructorData { Id = Guid.NewGuid(), Login = "central-new", LastName = "Сидоров", FirstName = "Сидор" };
         server.Instructors.AddRange([new InstructorData { Id = known.Id, Login = "central-renamed", LastName = "Known" }, fresh]);
-        app.OnFile(c =>
-        {
-            c.StudentCategories.Add(new StudentCategory { Id = 3, Name = "C", TicketCategory = new TicketCategory { Id = Guid.NewGuid(), Name = "CD" } });
-            return c.SaveChanges();
-        });
-        var category = app.Resolve<IStudentCategoryService>().GetStudentCategories().Single();
+        var category = app.Resolve<IStudentCategoryService>().GetStudentCategories().Single(c => c.Value == "C");
         var birthday = new DateTime(1990, 5, 1, 10, 0, 0, DateTimeKind.Utc);
         var kept = new DriverData { Id = Guid.NewGuid(), LastName = "Остаётся", FirstName = "Иван", MidName = "Иванович", TrainingCategory = category.Value, BirthDay = birthday };
         var dropped = new DriverData { Id = Guid.NewGuid(), LastName = "Уходит", FirstName = "Пётр", MidName = "Петрович", TrainingCategory = "нет такой" };

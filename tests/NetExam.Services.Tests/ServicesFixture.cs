@@ -82,6 +82,8 @@ public sealed class ServicesFixture : IDisposable
             cfg.CreateMap<Group, GroupModel>().ReverseMap();
             cfg.CreateMap<Student, StudentModel>().ReverseMap();
         });
+        // the shipped user database with its lookup data, which the start's DB check moves to the settings' DBPath
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "content.sqlite3"), Locator.ResolveType<IServiceSettings>().DBPath);
         userDb.Connect();
     }
 

@@ -1,0 +1,20 @@
+using System.Data.SQLite;
+using System.IO;
+
+namespace ContentDb
+{
+    /// <summary>Writes a new SQLite file (second argument) by running an SQL script (first argument) on it.</summary>
+    internal static class Program
+    {
+        private static void Main(string[] args)
+        {
+            File.Delete(args[1]);
+            using (var connection = new SQLiteConnection($"Data Source={args[1]}"))
+            {
+                connection.Open();
+                using (var command = new SQLiteCommand(File.ReadAllText(args[0]), connection))
+                    command.ExecuteNonQuery();
+            }
+        }
+    }
+}
