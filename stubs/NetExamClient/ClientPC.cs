@@ -59,7 +59,7 @@ namespace NetExamClient
             Report(ClientTestingStatus.ProcessingTicket);
         }
 
-        /// <summary>Answers every question, the first wrongCount of them wrongly.</summary>
+        /// <summary>Answers every question, the first wrongCount of them with the first wrong answer.</summary>
         public void Answer(int wrongCount) => Answer(Ticket, wrongCount);
 
         /// <summary>Ends the ticket: no error is a success, errors within the allowed count ask for a bonus ticket, more fail.</summary>
@@ -118,7 +118,7 @@ namespace NetExamClient
             var questions = ticket.Questions.ToList();
             for (var i = 0; i < questions.Count; i++)
                 foreach (var answer in questions[i].Answers)
-                    answer.IsUserSelected = i < wrongCount ? !answer.IsCorrect : answer.IsCorrect;
+                    answer.IsUserSelected = i < wrongCount ? answer == questions[i].Answers.First(a => !a.IsCorrect) : answer.IsCorrect;
             _service.SendAnswers(Number, Wire(questions));
         }
 

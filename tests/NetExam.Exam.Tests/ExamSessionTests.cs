@@ -14,48 +14,21 @@ namespace NetExam.Exam.Tests;
 [Collection(nameof(ExamFixture)), Trait("Category", "NativeSqlite")]
 public class ExamSessionTests(ExamFixture app)
 {
-    private static int s_pcNumber;
-
     /// <summary>Starts a session on tickets (2 errors allowed, 20 minutes), connects a PC, gives it the new student and starts it.</summary>
     private async Task<(TestControlViewModel Session, TestViewModel Slot, ClientPC Pc, Guid Student)> StartExam(string lastName)
     {
-        NetExamClientManager.Clients.ToList().ForEach(pc => pc.Unregister()); // the PCs of the sessions before leave
         var student = app.AddStudent(lastName);
-        var session = app.Create<TestControlViewModel>();
-        var settings = session.TestSettingsViewModel;
-        settings.SelectedTestingType = settings.TestingTypes.Single(t => t.Type == ETestTypes.Ticket);
-        settings.TestTimeout = 20;
-        settings.AcceptedErrors = 2;
-        settings.StartTestCommand.Execute();
-        Assert.True(session.IsStarted);
-
-        var pc = ExamFixture.Pc((++s_pcNumber).ToString());
-        Assert.True(pc.Register());
-        var slot = Assert.Single(session.TestList, t => t.Name == pc.Number);
-        Assert.Equal(ClientStatus.Ready, slot.ClientViewModel.ClientStatus);
-
-        app.ToDistribute.Clear();
-        app.ToDistribute.Add(student);
-        session.StudentDistributionCommand.Execute();
-        await Until(() => slot.StudentViewModel != null);
-        Assert.Equal(student, slot.StudentViewModel.Student.Id);
-
-        await slot.StartCommand.ExecuteAsync();
-        Assert.Equal(student, pc.Student.StudentId);
+        var session = app.StartSession(settings =>
+        {
+            settings.SelectedTestingType = settings.TestingTypes.Single(t => t.Type == ETestTypes.Ticket);
+            settings.TestTimeout = 20;
+            settings.AcceptedErrors = 2;
+        });
+        var (slot, pc) = ExamFixture.Connect(session);
+        await app.StartPc(session, slot, pc, student);
         Assert.Equal((2, "B", "Комплект «М» и «А1-В»"), (pc.Student.ErrorCount, pc.Student.CategoryName, pc.Student.TicketCategory));
-        pc.Confirm();
-        Assert.Equal(ClientStatus.ViewInfo, slot.ClientViewModel.ClientStatus);
-        pc.StartTicket();
         Assert.Equal(20, pc.Ticket.Questions.Count);
-        Assert.Equal(ClientStatus.ProcessingTicket, slot.ClientViewModel.ClientStatus);
         return (session, slot, pc, student);
-    }
-
-    private static async Task Until(Func<bool> condition)
-    {
-        for (var i = 0; i < 600 && !condition(); i++)
-            await Task.Delay(50);
-        Assert.True(condition());
     }
 
     [Fact]
@@ -90,7 +63,7 @@ public class ExamSessionTests(ExamFixture app)
         // the next student has almost no time left: the PC is told the time is up and ends its ticket unanswered
         var (_, late, latePc, lateStudent) = await StartExam("Опоздалов");
         late.TestingTimeout = TimeSpan.FromSeconds(1);
-        await Until(() => late.IsSaved);
+        await ExamFixture.Until(() => late.IsSaved);
         Assert.Equal(ClientTestingStatus.Fail, latePc.Status);
         Assert.Contains(TimeSpan.Zero, latePc.Timeouts);
         Assert.Equal(ClientStatus.Fail, late.ClientViewModel.ClientStatus);

@@ -98,7 +98,7 @@ public class ArchiveTests(ServicesFixture app)
         Assert.False(Exams.ExamIsCorrect(morning, failed));
         Assert.Equal((true, false), (Exams.GetExamArchive(morning, passed).ExamResult, Exams.GetExamArchive(morning, failed).ExamResult));
         Assert.Equal(2, Exams.GetExamArchive(afternoon, failed).AttemptNumber);
-        Assert.Null(Exams.GetExamArchive(training, passed));
+        Assert.True(Exams.GetExamArchive(training, passed).ExamResult); // kept for the instructor's report, not listed
 
         // the protocol (PrintForm.Btn_Print_Protokol_Click): every archive entry of the inspector's exams of that day
         var entry = morning.ArchiveEntries.First();

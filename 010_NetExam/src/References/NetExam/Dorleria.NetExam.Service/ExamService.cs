@@ -5,6 +5,7 @@ using Dorleria.NetExam.DB.Entities;
 using DB.Data;
 using Dorleria.NetExam.TestGenerator;
 using Dorleria.Toolkit.Extensions;
+using NetExam.DataAccess.DB.Entities;
 using NLog;
 using SharedNetExam.WCF;
 using Exam = Dorleria.NetExam.DB.Entities.Exam;
@@ -143,6 +144,11 @@ namespace Dorleria.NetExam.Service
 
 		public bool SaveTest(Student stud, TimeSpan timeout, TimeSpan bonusTimeout, Exam exam, TicketContract ticket, List<QuestionContract> bonusTicket)
 		{
+			return SaveTest(stud, timeout, bonusTimeout, exam, ticket, bonusTicket, null, null);
+		}
+
+		private bool SaveTest(Student stud, TimeSpan timeout, TimeSpan bonusTimeout, Exam exam, TicketContract ticket, List<QuestionContract> bonusTicket, IList<TestingBlock> testingBlocks, bool? testResult)
+		{
 			if (stud == null)
 			{
 				s_logger.Info("SaveTest: Student is not set");
@@ -168,20 +174,21 @@ namespace Dorleria.NetExam.Service
 
 			_userDbService.AddStudentToExam(new StudentToExam { Id = Guid.NewGuid(), ExamId = exam.Id, StudentId = stud.Id });
 
-			SaveAnswers(exam, ticket, stud, testingNum);
+			var examArchiveId = Guid.NewGuid();
+			SaveAnswers(exam, ticket, stud, testingNum, testingBlocks?.Where(b => b.BlockType != EBlockType.Bonus).ToList(), examArchiveId);
 
 			var bonusCount = 0;
 
 			if (bonusTicket != null)
 			{
-				SaveBonusAnswers(exam, bonusTicket, stud, testingNum, ref bonusCount);
+				SaveBonusAnswers(exam, bonusTicket, stud, testingNum, ref bonusCount, testingBlocks?.Where(b => b.BlockType == EBlockType.Bonus).ToList(), examArchiveId);
 			}
 
 			_userDbService.SaveChanges();
 
-			if (_instructorService.GetCurrentUserType() == UserTypesEnum.Inspector)
+			if (testResult != null || _instructorService.GetCurrentUserType() == UserTypesEnum.Inspector)
 			{
-				AddArchiveEntry((timeout), bonusTicket.Return(x => (TimeSpan?)bonusTimeout, null), exam, stud, bonusCount, testingNum);
+				AddArchiveEntry(examArchiveId, (timeout), bonusTicket.Return(x => (TimeSpan?)bonusTimeout, null), exam, stud, bonusCount, testingNum, testResult);
 			}
 
 			_userDbService.SaveChanges();
@@ -193,7 +200,8 @@ namespace Dorleria.NetExam.Service
 		{
 			// Вопросы дополнительных блоков сохраняются как дополнительные (bonusTicket), не как вопросы билета
 			var bonusIds = new HashSet<Guid>(testingBlocks.Where(b => b.BlockType == EBlockType.Bonus).SelectMany(b => b.QuestionList).Select(q => q.QuestionId));
-			return SaveTest(stud, timeout, bonusTimeout, exam, new TicketContract { Questions = ticket.Where(q => !bonusIds.Contains(q.ID)).ToList() }, bonusTicket);
+			// Передано затраченное время, архиву нужен остаток от лимита экзамена
+			return SaveTest(stud, TimeSpan.FromMinutes((double)(exam?.TimeLimitInMinutes ?? 0)) - timeout, bonusTimeout, exam, new TicketContract { Questions = ticket.Where(q => !bonusIds.Contains(q.ID)).ToList() }, bonusTicket, testingBlocks, testResult);
 		}
 
 		public static TimeSpan RoundTimeSpan(TimeSpan timeSpan) => timeSpan.RoundTimeSpan();
@@ -241,12 +249,12 @@ namespace Dorleria.NetExam.Service
 			return attemptDt;
 		}
 
-		private void AddArchiveEntry(TimeSpan timeout, TimeSpan? bonusTimeout, Exam exam, Student stud, int bonusCount, int testingNum)
+		private void AddArchiveEntry(Guid id, TimeSpan timeout, TimeSpan? bonusTimeout, Exam exam, Student stud, int bonusCount, int testingNum, bool? testResult)
 		{
 			var instructor = _instructorService.GetCurrentUser();
 			_userDbService.AddExamArchive(new ExamArchiveEntry
 			{
-				Id = Guid.NewGuid(),
+				Id = id,
 				Instructor = instructor,
 				InstructorId = instructor.Return(x => x.Id, default(Guid)),
 				InspectorFirstName = instructor.Return(x => x.FirstName, null),
@@ -270,7 +278,7 @@ namespace Dorleria.NetExam.Service
 				ElapsedTime = (System.TimeSpan.FromMinutes((double)exam.TimeLimitInMinutes) - timeout).RoundTimeSpan(),
 				ElapsedBonusTime = ((bonusCount == 0 && bonusTimeout != null)) ? null : (System.TimeSpan.FromMinutes((double)bonusCount) - bonusTimeout).RoundTimeSpan(),
 				AttemptNumber = GetExamCount(stud.Return(x => x.Id, default(Guid)), exam.Return(x => x.Id, default(Guid))),
-				ExamResult = ExamIsCorrect(exam, stud, testingNum)
+				ExamResult = testResult ?? ExamIsCorrect(exam, stud, testingNum)
 			});
 		}
 
@@ -279,7 +287,7 @@ namespace Dorleria.NetExam.Service
 			return _userDbService.SelectExamStudents().Where(t => t.StudentId == studId && t.ExamId != examId && t.Exam.Instructor.UserType == 1).Select(s => s.ExamId).Distinct().Count() + 1;
 		}
 
-		private void SaveAnswers(Exam exam, TicketContract ticket, Student stud, int testingNum)
+		private void SaveAnswers(Exam exam, TicketContract ticket, Student stud, int testingNum, IList<TestingBlock> testingBlocks, Guid examArchiveId)
 		{
 			foreach (QuestionContract question in ticket.Questions)
 			{
@@ -296,10 +304,11 @@ namespace Dorleria.NetExam.Service
 				};
 
 				_examStudentService.AddExamStudent(examStudent);
+				SaveGimsPart(examStudent, question.ID, testingBlocks, examArchiveId);
 			}
 		}
 
-		private void SaveBonusAnswers(Exam exam, IEnumerable<QuestionContract> bonusTicket, Student stud, int testingNum, ref int bonusCount)
+		private void SaveBonusAnswers(Exam exam, IEnumerable<QuestionContract> bonusTicket, Student stud, int testingNum, ref int bonusCount, IList<TestingBlock> testingBlocks, Guid examArchiveId)
 		{
 			foreach (var question in bonusTicket)
 			{
@@ -316,9 +325,32 @@ namespace Dorleria.NetExam.Service
 				};
 
 				_examStudentService.AddExamStudent(examStudent);
+				SaveGimsPart(examStudent, question.ID, testingBlocks, examArchiveId);
 
 				bonusCount++;
 			}
+		}
+
+		// ГИМС часть ответа: блок, из которого пришёл вопрос, и его место в блоке
+		private void SaveGimsPart(ExamStudent examStudent, Guid questionId, IList<TestingBlock> testingBlocks, Guid examArchiveId)
+		{
+			var block = testingBlocks?.FirstOrDefault(b => b.QuestionList.Any(q => q.QuestionId == questionId));
+			if (block == null)
+				return;
+
+			var question = block.QuestionList.First(q => q.QuestionId == questionId);
+			_userDbService.AddExamStudentGims(new ExamStudentGims
+			{
+				Id = Guid.NewGuid(),
+				ExamStudentId = examStudent.Id,
+				ExamArchiveId = examArchiveId,
+				BlockNum = block.BlockNum,
+				SubsectionId = block.SubsectionId,
+				ThemeId = block.ThemeId,
+				UserTicketId = block.UserTicketId,
+				OrderNum = block.QuestionList.IndexOf(question),
+				QuestionName = question.Name
+			});
 		}
 
 		#endregion

@@ -38,7 +38,7 @@ namespace Dorleria.NetExam.TestGenerator
             _officialDbService = officialDbService;
         }
 
-        // Билет: вопросы случайного официального билета, одним блоком
+        // Билет: вопросы случайного официального билета, одним блоком; подраздел - комплект билета
         public IList<TestingBlock> GenerateTest(TestSettingsBase testSettings)
         {
             var tickets = _officialDbService.GetTickets().ToList();
@@ -49,6 +49,7 @@ namespace Dorleria.NetExam.TestGenerator
                 {
                     Name = ticket.Name,
                     BlockNum = 0,
+                    SubsectionId = ticket.CategoryId,
                     QuestionList = Describe(_officialDbService.GetQuestionsByTicketId(ticket.Id).OrderBy(q => q.OriginalNum))
                 }
             };
