@@ -123,6 +123,7 @@ public partial class EditUserForm : Window
         bindingGroups.CommitEdit();
         Instructor? instructor = this.DataContext as Instructor;
         instructor.Password = tbPassword.Password;
+        instructor.UserType = cbUserType.SelectedIndex;
         _instructorService.AddInstructor(instructor);
         _instructorService.SaveChanges();
         DialogResult = true;
