@@ -1,5 +1,8 @@
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using Dorleria.NetExam.ViewModels;
+using RalveVex.SharedDTO;
 
 namespace Dorleria.NetExam.Controls.Tests
 {
@@ -25,6 +28,15 @@ namespace Dorleria.NetExam.Controls.Tests
             if (sender is Expander expander)
             {
                 expander.IsExpanded = expander.IsEnabled ? expander.IsExpanded : expander.IsEnabled;
+            }
+        }
+
+        private void LbShipGroups_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (DataContext is GimsClientTestSettingsViewModel viewModel)
+            {
+                viewModel.SelectedShipTypes = lbShipTypes.SelectedItems.Cast<Group>().ToList();
+                viewModel.SelectedShipRegions = lbShipRegions.SelectedItems.Cast<Group>().ToList();
             }
         }
 

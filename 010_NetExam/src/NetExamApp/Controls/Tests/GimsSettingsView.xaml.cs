@@ -1,8 +1,10 @@
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Dorleria.NetExam.ViewModels;
 using Dorleria.Toolkit.WPF.Controls.Behaviors;
 using Dorleria.Toolkit.WPF.Localization;
+using RalveVex.SharedDTO;
 using SharedNetExam;
 using SharedNetExam.WCF;
 
@@ -68,6 +70,15 @@ namespace Dorleria.NetExam.Controls.Tests
 			if (sender is Expander expander)
 			{
 				expander.IsExpanded = expander.IsEnabled ? expander.IsExpanded : expander.IsEnabled;
+			}
+		}
+
+		private void LbShipGroups_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+		{
+			if (DataContext is GimsTestSettingsViewModel viewModel)
+			{
+				viewModel.SelectedShipTypes = lbShipTypes.SelectedItems.Cast<Group>().ToList();
+				viewModel.SelectedShipRegions = lbShipRegions.SelectedItems.Cast<Group>().ToList();
 			}
 		}
 	}

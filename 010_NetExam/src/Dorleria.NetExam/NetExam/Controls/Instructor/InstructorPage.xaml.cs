@@ -56,7 +56,7 @@ namespace Dorleria.NetExam.Controls.Instructor
                     tabControl.SelectedIndex = 0;
                 }
 
-                if (TestSettings.Current.Visibility == System.Windows.Visibility.Visible)
+                if (TestSettings.Current?.Visibility == System.Windows.Visibility.Visible)
                 {
                     //При смене вкладки обновляем данные на форме
                     TestSettings.Current.UpdateData();
