@@ -29,6 +29,7 @@ namespace Dorleria.NetExam.Controls.Instructor.Groups
         private readonly IExamService _examService;
         private readonly IInstructorService _instructorService;
         private readonly IGroupService _groupService;
+        private readonly IStudentCategoryService _studentCategoryService;
 
         private const int MinimumAge = 16;
         
@@ -39,6 +40,7 @@ namespace Dorleria.NetExam.Controls.Instructor.Groups
             _instructorService = ServiceLocator.Default.ResolveType<IInstructorService>();
             _groupService = ServiceLocator.Default.ResolveType<IGroupService>();
             _examService = ServiceLocator.Default.ResolveType<IExamService>();
+            _studentCategoryService = ServiceLocator.Default.ResolveType<IStudentCategoryService>();
             
             Resources.Add("StudentContainer.AddStudent", LocalizationService.Instance.GetValueOrDefault("StudentContainer.AddStudent", "Добавить курсанта"));
             Resources.Add("StudentContainer.ExamSucceed", LocalizationService.Instance.GetValueOrDefault("StudentContainer.ExamSucceed", "Экзамен сдан"));
@@ -246,6 +248,7 @@ namespace Dorleria.NetExam.Controls.Instructor.Groups
             }
 
             tbOrg.ItemsSource = _studentService.GetDocumentOrganizations().Select(x => x);
+            tbCategoryTS.ItemsSource = _studentCategoryService.GetStudentCategories();
         }
         
         private void expanderMain_Collapsed(object sender, RoutedEventArgs e)
