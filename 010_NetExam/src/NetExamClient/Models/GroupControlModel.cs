@@ -45,7 +45,7 @@ namespace Dorleria.NetExam.Models
         {
         }
 
-        private void UpdateCollection()
+        public void UpdateCollection()
         {
             using (GroupCollection.SuspendChangeNotifications())
             {

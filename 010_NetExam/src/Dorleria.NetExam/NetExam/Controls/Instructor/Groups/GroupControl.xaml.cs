@@ -2,6 +2,7 @@ using System.Linq;
 using System.Windows.Controls;
 using Dorleria.NetExam.DB.Entities;
 using Dorleria.NetExam.Service;
+using Dorleria.NetExam.ViewModels;
 using Dorleria.Toolkit.WPF.Localization;
 using Catel.IoC;
 
@@ -43,6 +44,7 @@ namespace Dorleria.NetExam.Controls.Instructor.Groups
         {
             var cur = lvGroups.SelectedItem as Group;
 
+            (DataContext as GroupListViewModel)?.GroupControlModel.UpdateCollection();
             lvGroups.ItemsSource = _groupService.GetGroups();
 
             if (cur != null) lvGroups.SelectedItem = cur;
@@ -53,6 +55,9 @@ namespace Dorleria.NetExam.Controls.Instructor.Groups
         internal void ReloadSudents()
         {
             var gr = (lvGroups.SelectedItem as Group);
+            var viewModel = DataContext as GroupListViewModel;
+
+            if (viewModel != null) viewModel.SelectedGroup = viewModel.GroupViewModelList.FirstOrDefault(g => g.Id == gr?.Id);
 
             if (gr != null)
             { 
