@@ -45,6 +45,7 @@ namespace Dorleria.NetExam.Common
 
         public const string StudentInputFirstName = "Введите имя курсанта.";
         public const string StudentInputLastName = "Введите фамилию курсанта.";
+        public const string StudentInputName = "Введите фамилию и имя курсанта.";
         public const string StudentInputBirthday = "Введите дату рождения курсанта.";
         public const string StudentMustBeOverMinimumAge = "Курсанту должно быть не меньше 16 лет.";
         public const string StudentExist = "Такой курсант уже есть.";

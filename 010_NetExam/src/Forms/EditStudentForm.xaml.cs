@@ -1,45 +1,48 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using NetExam.DataAccess.DB.Entities;
-using NetExam.DB;
-using Common;
-using Common.NetExam;
-using SharedNetExam;
+using Catel.IoC;
+using Dorleria.NetExam.Common;
+using Dorleria.NetExam.DB.Entities;
+using Dorleria.NetExam.Service;
+using Dorleria.Toolkit.WPF.Localization;
 
-namespace NetExam.Forms
+namespace Dorleria.NetExam.Forms
 {
     /// <summary>
     /// Форма добавления/редактирования кандидата на экзамен
     /// </summary>
     public partial class EditStudentForm : Window
     {
+        private readonly IStudentService _studentService;
+
         private EditStudentForm()
         {
             InitializeComponent();
+            _studentService = ServiceLocator.Default.ResolveType<IStudentService>();
             //Заголовки
-            txPersonalDataStudent.Text = Common.Language.Instance.Get("EditStudentForm.PersonalDataStudent", "Личные данные кандидата");
-            txLastName.Text = Common.Language.Instance.Get("EditStudentForm.LastName", "Фамилия:");
-            txFirstName.Text = Common.Language.Instance.Get("EditStudentForm.FirstName", "Имя:");
-            txMiddleName.Text = Common.Language.Instance.Get("EditStudentForm.MiddleName", "Отчество:");
-            txBirthday.Text = Common.Language.Instance.Get("EditStudentForm.Birthday", "Дата рождения:");
-            txPassportData.Text = Common.Language.Instance.Get("EditStudentForm.PassportData", "Паспортные данные");
-            txSeria.Text = Common.Language.Instance.Get("EditStudentForm.Seria", "Серия:");
-            txNumber.Text = Common.Language.Instance.Get("EditStudentForm.Number", "Номер:");
-            txDate.Text = Common.Language.Instance.Get("EditStudentForm.Date", "Дата выдачи:");
-            txOrgTitle.Text = Common.Language.Instance.Get("EditStudentForm.OrgTitle", "Наименование учреждения, выдавшего документ:");
-            txCategoryTS.Text = Common.Language.Instance.Get("EditStudentForm.CategoryTS", "Категория ТС:");
-            txPersonalNumber.Text = Common.Language.Instance.Get("EditStudentForm.PersonalNumber", "Личный номер:");
-            BtnSave.Content = Common.Language.Instance.Get("EditStudentForm.Save", "Сохранить");
-            BtnCancel.Content = Common.Language.Instance.Get("EditStudentForm.Cancel", "Отменить");
-            txJobPlace.Text = Common.Language.Instance.Get("EditStudentForm.JobPlace", "Место работы");
+            txPersonalDataStudent.Text = LocalizationService.Instance.GetValueOrDefault("EditStudentForm.PersonalDataStudent", "Личные данные кандидата");
+            txLastName.Text = LocalizationService.Instance.GetValueOrDefault("EditStudentForm.LastName", "Фамилия:");
+            txFirstName.Text = LocalizationService.Instance.GetValueOrDefault("EditStudentForm.FirstName", "Имя:");
+            txMiddleName.Text = LocalizationService.Instance.GetValueOrDefault("EditStudentForm.MiddleName", "Отчество:");
+            txBirthday.Text = LocalizationService.Instance.GetValueOrDefault("EditStudentForm.Birthday", "Дата рождения:");
+            txPassportData.Text = LocalizationService.Instance.GetValueOrDefault("EditStudentForm.PassportData", "Паспортные данные");
+            txSeria.Text = LocalizationService.Instance.GetValueOrDefault("EditStudentForm.Seria", "Серия:");
+            txNumber.Text = LocalizationService.Instance.GetValueOrDefault("EditStudentForm.Number", "Номер:");
+            txDate.Text = LocalizationService.Instance.GetValueOrDefault("EditStudentForm.Date", "Дата выдачи:");
+            txOrgTitle.Text = LocalizationService.Instance.GetValueOrDefault("EditStudentForm.OrgTitle", "Наименование учреждения, выдавшего документ:");
+            txCategoryTS.Text = LocalizationService.Instance.GetValueOrDefault("EditStudentForm.CategoryTS", "Категория ТС:");
+            txPersonalNumber.Text = LocalizationService.Instance.GetValueOrDefault("EditStudentForm.PersonalNumber", "Личный номер:");
+            BtnSave.Content = LocalizationService.Instance.GetValueOrDefault("EditStudentForm.Save", "Сохранить");
+            BtnCancel.Content = LocalizationService.Instance.GetValueOrDefault("EditStudentForm.Cancel", "Отменить");
+            txJobPlace.Text = LocalizationService.Instance.GetValueOrDefault("EditStudentForm.JobPlace", "Место работы");
         }
 
         public static void EditDialogShow(Student student)
         {
             var form = new EditStudentForm()
             {
-                tbOrg = { ItemsSource = Database.DocumentOrganizations },
+                tbOrg = { ItemsSource = ServiceLocator.Default.ResolveType<IStudentService>().GetDocumentOrganizations() },
                 DataContext = student,
                 Owner = App.Current.MainWindow,
                 ShowInTaskbar = false
@@ -70,7 +73,7 @@ namespace NetExam.Forms
 
             bindingGroups.CommitEdit();
 
-            Database.Save();
+            _studentService.SaveChanges();
 
             DialogResult = true;
         }

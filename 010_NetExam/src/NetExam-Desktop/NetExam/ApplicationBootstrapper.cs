@@ -168,6 +168,7 @@ namespace Dorleria.NetExam
                 _serviceLocator.RegisterType<IMsgWindowService, MsgWindowServiceImpl>();
                 _serviceLocator.RegisterType<IProgressFormService, ProgressFormService>();
                 _serviceLocator.RegisterType<IPreviewQuestionService, PreviewQuestionService>();
+                _serviceLocator.RegisterType<IEditStudentService, EditStudentService>();
                 _serviceLocator.RegisterType<IImageAccessService, ImageAccessService>();
                 _serviceLocator.RegisterType<IMigrationLiteDBService, MigrationLiteDBService>();
                 _serviceLocator.RegisterType<LiteDBUpdateService>();

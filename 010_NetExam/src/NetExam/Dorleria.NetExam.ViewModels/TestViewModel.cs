@@ -16,7 +16,6 @@ using Catel.Collections;
 using Catel.Data;
 using Catel.IoC;
 using Catel.MVVM;
-using Catel.Services;
 using Catel.Windows.Threading;
 using Dorleria.NetExam.Common;
 using Dorleria.NetExam.Models;
@@ -904,7 +903,7 @@ namespace Dorleria.NetExam.ViewModels
         {
             if (StudentViewModel != null && StudentViewModel.Student != null)
             {
-                ServiceLocator.Default.ResolveType<IUIVisualizerService>().ShowDialog(TypeFactory.Default.CreateInstanceWithParametersAndAutoCompletion<StudentViewModel>(StudentViewModel.Student, StudentViewModel.GroupId));
+                ServiceLocator.Default.ResolveType<IEditStudentService>().EditDialogShow(StudentViewModel.Student);
             }
             else
             {
