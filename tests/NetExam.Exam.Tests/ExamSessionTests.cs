@@ -96,6 +96,40 @@ public class ExamSessionTests(ExamFixture app)
     }
 
     [Fact]
+    public async Task AMyTestsSessionGivesThePcTheTestSavedInMyTestsWhileThePcWaited()
+    {
+        var page = app.Create<InstructorPageViewModel>();
+        var session = app.StartSession(settings =>
+        {
+            settings.SelectedTestingType = settings.TestingTypes.Single(t => t.Type == ETestTypes.CustomTest);
+            settings.TestTimeout = 20;
+            settings.AcceptedErrors = 2;
+        }, page.TestControlViewModel);
+        var (slot, pc) = ExamFixture.Connect(session);
+
+        // meanwhile the instructor makes a test of two questions of the theme in My tests and saves it
+        var (list, editor) = (page.TestListViewModel, page.TestEditorViewModel);
+        list.CreateTestCommand.Execute();
+        var provider = (DefaultUserTicketProviderViewModel)editor.EditorUserTicketViewModel;
+        provider.SelectedTopic = Assert.Single(provider.Topics);
+        editor.SelectedQuestionsToAdd = [editor.QuestionList[0], editor.QuestionList[2]];
+        editor.AddQuestionsToTestCommand.Execute();
+        provider.Name = "Мой тест";
+        var messages = app.Messages.Count;
+        editor.SaveTestCommand.Execute();
+        Assert.Equal(messages, app.Messages.Count);
+        Assert.Equal("Мой тест", Assert.Single(list.TicketsCollection).Name);
+
+        var student = app.AddStudent("Самостоятельный");
+        await app.StartPc(session, slot, pc, student);
+        Assert.Equal(["Вопрос 1. 1", "Вопрос 1. 3"], pc.Ticket.Questions.Select(q => q.QuestionText));
+        pc.Answer(wrongCount: 0);
+        Assert.Equal(ClientTestingStatus.Success, pc.Finish());
+        Assert.True(slot.IsSaved);
+        Assert.Equal([(false, true), (false, true)], app.SavedAnswers(student));
+    }
+
+    [Fact]
     public async Task StoppingAPcAndSwitchingItOffAndEndingTheSessionWhileAStudentIsActive()
     {
         var (session, slot, pc, student) = await StartExam("Стопов");

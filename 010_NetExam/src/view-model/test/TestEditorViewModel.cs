@@ -312,7 +312,7 @@ namespace Dorleria.NetExam.ViewModels
                         "В тесте отсутствуют вопросы.")));
             }
 
-            if (_testControlModel.TestList != null && _testControlModel.TestList.Any(t => t.ClientTestSettingsModel.IsTestAssigned(TestEditorControlModel.UserTicket.Id)))
+            if (_testControlModel.TestList != null && _testControlModel.TestList.Any(t => t.ClientTestSettingsModel != null && t.ClientTestSettingsModel.IsTestAssigned(TestEditorControlModel.UserTicket.Id)))
             {
                 validationResults.Add(BusinessRuleValidationResult.CreateError(_localizationService.GetValueOrDefault("TestListControl.DontEditTicketAssigned",
                         "Нельзя редактировать тест, назначенный курсанту."),

@@ -10,27 +10,25 @@ namespace Dorleria.NetExam.TestGenerator
 {
     public class DefaultTestGenerator : ITestGenerator
     {
-        private readonly ITicketService _ticketService;
-        private readonly IQuestionService _questionService;
+        private readonly UserTicketControlModel _userTicketControlModel;
         private readonly DefaultTicketGenerator _ticketGenerator;
 
-        public DefaultTestGenerator(ITicketService ticketService, IQuestionService questionService, IOfficialDbService officialDbService)
+        public DefaultTestGenerator(UserTicketControlModel userTicketControlModel, ITicketService ticketService, IOfficialDbService officialDbService)
         {
-            _ticketService = ticketService;
-            _questionService = questionService;
+            _userTicketControlModel = userTicketControlModel;
             _ticketGenerator = new DefaultTicketGenerator(ticketService, officialDbService);
         }
 
-        // Мои тесты: по блоку на каждый тест инструктора
+        // Мои тесты: по блоку на каждый тест инструктора из списка «Мои тесты»
         public IList<TestingBlock> GenerateTest(TestSettingsBase testSettings) =>
-            _ticketService.GetUserTickets()
+            _userTicketControlModel.UserTicketCollection
                 .Select((ticket, i) => new TestingBlock
                 {
                     Name = ticket.Name,
                     BlockNum = i,
                     UserTicketId = ticket.Id,
                     BlockType = EBlockType.Custom,
-                    QuestionList = DefaultTicketGenerator.Describe(_questionService.GetQuestionsByTicketId(ticket.Id))
+                    QuestionList = ticket.QuestionIdList.Select((id, n) => new QuestionDescriptor { QuestionId = id, QuestionNumber = n + 1, Name = (n + 1).ToString() }).ToList()
                 })
                 .ToList();
 
