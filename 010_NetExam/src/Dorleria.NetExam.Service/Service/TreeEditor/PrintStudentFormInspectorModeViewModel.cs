@@ -66,6 +66,7 @@ namespace Dorleria.NetExam.Forms
                 .Where(item => item != null)
                 .Select(item => item.TestType)
                 .FirstOrDefault();
+            SelectedExam = exam;
             _isSilentMode = false;
         }
 
@@ -101,7 +102,7 @@ namespace Dorleria.NetExam.Forms
             }
 
             return
-                CurrentStudent.ExamStudents.Select(item => item.Question.Ticket.TestType).Distinct().OrderBy(
+                CurrentStudent.ExamStudents.Where(item => item.Question?.Ticket != null).Select(item => item.Question.Ticket.TestType).Distinct().OrderBy(
                     item => item.Name);
         }
 
@@ -176,7 +177,7 @@ namespace Dorleria.NetExam.Forms
                 {
                     var exams = CurrentStudent.ExamStudents
                         .Where(item => item.Exam.Instructor.UserType == (int)UserType.Administrator)
-                        .Where(item => item.Question.Ticket.TestTypeId == SelectedTestType.Id)
+                        .Where(item => item.Question?.Ticket?.TestTypeId == SelectedTestType.Id)
                         .Select(item => item.Exam).Distinct().ToList();
                     Exams = new FastObservableCollection<Exam>(exams);
                     if (Exams.Count == 0 && !_isSilentMode)
@@ -203,6 +204,7 @@ namespace Dorleria.NetExam.Forms
 
         private static void SelectedExamChangedPropertyHandler(object sender, AdvancedPropertyChangedEventArgs advancedPropertyChangedEventArgs)
         {
+            (sender as PrintStudentFormInspectorModeViewModel)?.UpdateStudentInfo();
         }
     }
 }
