@@ -49,6 +49,7 @@ public class ExamSessionTests(ExamFixture app)
         var saved = app.SavedAnswers(student);
         Assert.Equal((18, 2), (saved.Count(a => !a.Bonus && a.Correct), saved.Count(a => !a.Bonus && !a.Correct)));
         Assert.Equal((10, 0), (saved.Count(a => a.Bonus && a.Correct), saved.Count(a => a.Bonus && !a.Correct)));
+        Assert.False(app.Locator.ResolveType<IExamService>().HasExamArchive(student)); // an instructor's session: still editable
     }
 
     [Fact]
@@ -88,6 +89,7 @@ public class ExamSessionTests(ExamFixture app)
             var entries = app.Locator.ResolveType<IExamService>().GetNotEmptyExams().SelectMany(e => e.ArchiveEntries).ToList();
             Assert.Equal(("Архивов Иван Иванович", false), entries.Where(e => e.StudentId == failed).Select(e => (e.Student.Name, e.ExamResult)).Single());
             Assert.Equal(("Сдавалов Иван Иванович", true), entries.Where(e => e.StudentId == passed).Select(e => (e.Student.Name, e.ExamResult)).Single());
+            Assert.True(app.Locator.ResolveType<IExamService>().HasExamArchive(passed)); // examined: no longer edited
         }
         finally
         {

@@ -221,7 +221,8 @@ namespace Dorleria.NetExam.Service
 			return _userDbService.SelectStudentToExams().Any(ste => ste.Exam.InstructorId == instructorId && ste.StudentId == studentId);
 		}
 
-		public bool HasExamArchive(Guid studentId) => _userDbService.SelectExamArchive().Any(e => e.StudentId == studentId);
+		// экзаменовался: есть запись архива экзамена экзаменатора (записи тестов инструктора - для отчета)
+		public bool HasExamArchive(Guid studentId) => _userDbService.SelectExamArchive().Any(e => e.StudentId == studentId && e.Exam.Instructor.UserType == 1);
 
 		public DateTime GetLastExamDate(Guid studentId, out bool examResult, out Exam exam)
 		{
