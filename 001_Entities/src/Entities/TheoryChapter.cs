@@ -109,7 +109,7 @@ namespace NetExam.Theory.Entities
             {
                 if (_checkableArticles == null)
                     _checkableArticles = new ObservableCollection<Checkable<TheoryArticle>>
-                        (Articles.Select(a => new Checkable<TheoryArticle>(a)));
+                        ((Articles ?? Enumerable.Empty<TheoryArticle>()).Select(a => new Checkable<TheoryArticle>(a)));
                 return _checkableArticles;
             }
         }
