@@ -48,6 +48,26 @@ public class MigratorTests(SourceDatabase source) : IClassFixture<SourceDatabase
     }
 
     [Fact]
+    public void DeleteSourceDeletesTheGivenSdfOnlyAfterACompleteCopy()
+    {
+        var folder = source.NewFolder();
+        var sdf = Path.Combine(folder, "database.sdf");
+        Assert.Equal(0, Run("--mode", "all", "--delete-source", "--sdf", sdf, "--sqlite", Path.Combine(folder, "database.sqlite3")));
+        Assert.False(File.Exists(sdf));
+
+        // a table that cannot be copied (a value that does not read) fails the run and keeps the source
+        folder = source.NewFolder();
+        sdf = Path.Combine(folder, "database.sdf");
+        using (var connection = new SQLiteConnection($"Data Source={sdf}"))
+        {
+            connection.Open();
+            new SQLiteCommand("UPDATE ShadowAnswers SET ordinalNumber = 'x'", connection).ExecuteNonQuery();
+        }
+        Assert.Equal(1, Run("--mode", "all", "--delete-source", "--sdf", sdf, "--sqlite", Path.Combine(folder, "database.sqlite3")));
+        Assert.True(File.Exists(sdf));
+    }
+
+    [Fact]
     public void UserDataCopiesOnlyTheUserPart()
     {
         var folder = source.NewFolder();

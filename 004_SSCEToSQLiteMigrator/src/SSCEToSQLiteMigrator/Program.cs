@@ -273,7 +273,7 @@ namespace SSCEToSQLiteMigrator
                 return;
             }
             Log($"Удаляем исходную базу...");
-            File.Delete(Path.Combine(_databaseFolder, SsceDatabaseFile));
+            File.Delete(_sscePath);
             Log($"Удаление завершено");
         }
 
@@ -798,6 +798,7 @@ namespace SSCEToSQLiteMigrator
                 catch (Exception ex)
                 {
                     Log(string.IsNullOrEmpty(stageName) ? string.Empty : stageName + ". Ошибка: " + ex.Message + ". " + ex.InnerException?.Message);
+                    throw;
                 }
             }
         }
@@ -876,6 +877,7 @@ namespace SSCEToSQLiteMigrator
                 catch (Exception ex)
                 {
                     Log(string.IsNullOrEmpty(stageName) ? string.Empty : stageName + ". Ошибка: " + ex.Message + ". " + ex.InnerException?.Message);
+                    throw;
                 }
             }
         }
