@@ -26,13 +26,11 @@ namespace Dorleria.NetExam.Infrastructure.Services.Impl
             {
                 _questionService.Delete(entity.Question, false);
             }
-            if (saveAutomatically) _questionService.UnitOfWork.CommitTransaction();
 
             if (entity.Ticket.Return(x => x.IsArchive, false))
             {
                 _ticketService.Delete(entity.Ticket, false);
             }
-            if (saveAutomatically) _ticketService.UnitOfWork.CommitTransaction();
 
             base.Delete(entity, saveAutomatically);
         }

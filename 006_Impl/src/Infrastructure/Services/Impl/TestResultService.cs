@@ -35,12 +35,12 @@ namespace Dorleria.NetExam.Infrastructure.Services.Impl
                 _ticketService.Delete(entity.Ticket, false);
             }
 
+            base.Delete(entity, false);
+
             if (saveAutomatically)
             {
                 UnitOfWork.CommitTransaction();
             }
-
-            base.Delete(entity, saveAutomatically);
         }
 
         public List<TestResult> SelectByDate(DateTime dt)
