@@ -256,7 +256,7 @@ namespace NetExam.Forms
             var tickets = CurrectExam.ExamStudents.Where(q => q.Student.Id == curStudent.Id && q.IsBonus).Select(q => q.ExamQuestion.Ticket.Id).Distinct().ToList();
             var balet = CurrectExam.Metodik == 2 || CurrectExam.Metodik == 5 ? true : false;
             int qs = balet ? (CurrectExam.Metodik == 2 ? 25 : (CurrectExam.Metodik == 5 ? 15 :20)) : 20; // число вопросов в билете
-            qs = curStudent.ExamStudents.Where(s => s.Exam.Id == CurrectExam.Id).Select(es => es.ExamQuestion).Count();
+            qs = curStudent.ExamStudents.Where(s => s.Exam.Id == CurrectExam.Id && !s.IsBonus).Select(es => es.ExamQuestion).Count();
             if (tickets.Count == 2)
             {
                 Block1TicketId = tickets[0];
