@@ -219,7 +219,9 @@ namespace NetExam.Controls.Crane.LessonItemsEditing
 					if (CategoryList.Items.Count > 1)
 					{
 						CategoryList.SelectedValue = _defaultCategory.Return(x => x.Id, default(Guid));
-						var categoryId = ((TicketCategory)CategoryList.Items[0]).Id;
+						var categoryId = CategoryList.SelectedItem is TicketCategory selectedCategory
+							? selectedCategory.Id
+							: ((TicketCategory)CategoryList.Items[0]).Id;
 						LoadTestTypes(categoryId);
 					}
 				}
