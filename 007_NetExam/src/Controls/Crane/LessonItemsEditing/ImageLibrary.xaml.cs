@@ -390,7 +390,12 @@ namespace NetExam.Controls.Crane.LessonItemsEditing
         private void imageLoader_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             this.Cursor = Cursors.Arrow;
-            _allLoadedImages = (List<byte[]>)e.Result;
+            if (e.Error != null)
+            {
+                Mouse.OverrideCursor = null;
+                MsgWindow.Show(e.Error.Message);
+            }
+            _allLoadedImages = e.Error == null ? (List<byte[]>)e.Result : new List<byte[]>();
             _currentPageIndex = 0;
             LoadPage(_currentPageIndex);
             imageDefault.Visibility = imagesView.Items.Count != 0 ? Visibility.Collapsed : Visibility.Visible;
