@@ -71,7 +71,9 @@ namespace NetExam.Controls.Crane
 				}
 				else
 				{
+					_dontHandleCheckedAll = true;
 					chbCheckAll.IsChecked = null;
+					_dontHandleCheckedAll = false;
 				}
 			};
 			foreach (var student in current)
@@ -104,7 +106,8 @@ namespace NetExam.Controls.Crane
 						{
 							Student.Remove(Student.FirstOrDefault(chbl => chbl.Item == lsn.Student));
 						}
-						chbCheckAll.IsChecked = false;
+						if (!Student.Any())
+							chbCheckAll.IsChecked = false;
 						break;
 					}
 			}
