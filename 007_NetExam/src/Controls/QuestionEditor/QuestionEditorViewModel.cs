@@ -368,7 +368,6 @@ namespace NetExam.Controls.Crane.LessonItemsEditing.ViewModels
                               AnswerService.Delete( a );
                       } );
 
-            _question.Answers.ToList().ForEach( a => { AnswerService.Delete( a ); } );
             _question.Answers.Clear();
 
             if( _question != null )
