@@ -208,6 +208,7 @@ namespace NetExam.DB
 				catch (Exception ex)
 				{
 					NLoggerWrapper.Exception(ex);
+					throw;
 				}
 				finally {
 					dbDatabasePath.Close();
@@ -393,6 +394,11 @@ namespace NetExam.DB
 			start.UseShellExecute = false;
 			var process = System.Diagnostics.Process.Start(start);
 			process?.WaitForExit();
+			if (process == null || process.ExitCode != 0)
+			{
+				File.Delete(tempFile);
+				throw new InvalidOperationException("Migration failed");
+			}
 			return tempFile;
 		}
 

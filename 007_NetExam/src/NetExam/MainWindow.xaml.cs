@@ -71,9 +71,16 @@ namespace NetExam
                 {
                     if ((DateTime.Now - ServiceSettings.Current.LastBackup).TotalDays >= ServiceSettings.Current.BackupDays)
                     {
-                        Database.Backup(ServiceSettings.Current.BackupPath + "\\" + DateTime.Now.ToString("dd_MM_yyyy_") + "auto_backup.backup");
-                        ServiceSettings.Current.LastBackup = DateTime.Now;
-                        ServiceSettings.Current.SaveSettings();
+                        try
+                        {
+                            Database.Backup(ServiceSettings.Current.BackupPath + "\\" + DateTime.Now.ToString("dd_MM_yyyy_") + "auto_backup.backup");
+                            ServiceSettings.Current.LastBackup = DateTime.Now;
+                            ServiceSettings.Current.SaveSettings();
+                        }
+                        catch (Exception)
+                        {
+                            // ignored: Database.Backup logs it
+                        }
                     }
                 }
                 else
