@@ -44,6 +44,8 @@ namespace NetExam
 
         private Instructor _currentUser;
 
+        private bool _startupAborted;
+
         private TransientLifetimeManager
             _splashScreenLifetimeManager = new TransientLifetimeManager();
 
@@ -100,6 +102,8 @@ namespace NetExam
                 {
                     MsgWindow.Show(LocalizableString.Create("Common.DBIsNotFound", "База данных не найдена."));
                     Shutdown();
+                    _startupAborted = true;
+                    return;
                 }
             }
             if (File.Exists(ConnectionBuilder.UpdateFileName))
@@ -124,6 +128,8 @@ namespace NetExam
                 {
                     MsgWindow.Show(LocalizableString.Create("Common.DBIsNotFound", "База данных не найдена."));
                     Shutdown();
+                    _startupAborted = true;
+                    return;
                 }
             }
         }
@@ -192,9 +198,16 @@ namespace NetExam
             {
                 Shutdown();
                 NLoggerWrapper.Info("OnStartup: runTestOnly");
+                _splash.Dispose();
+                return;
             }
 
             InvalidateContentDbs();
+            if (_startupAborted)
+            {
+                _splash.Dispose();
+                return;
+            }
 
             _splash.AddStatusMessage(LocalizableString.Create("Startup.Login", "Авторизация пользователя"));
             _splash.Hide();
@@ -236,6 +249,8 @@ namespace NetExam
             {
                 _splash.AddStatusMessage(LocalizableString.Create("Startup.UpdateDb", "Обновление базы данных"));
                 InvalidateUserDb();
+                if (_startupAborted)
+                    return false;
                 IUnitOfWork unitOfWork = unitOfWorkFactory.Create();
                 _container.RegisterInstance(unitOfWork);
             }
@@ -268,7 +283,7 @@ namespace NetExam
             {
                 Shutdown();
                 NLoggerWrapper.Info("InitializeUnityContainer: updateDbOnly");
-                return true;
+                return false;
             }
 
             return true;
