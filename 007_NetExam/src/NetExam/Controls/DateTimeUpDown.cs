@@ -16,7 +16,7 @@ namespace NetExam.Controls
 
 		private void AddValue(double value)
 		{
-			if (!Value.HasValue || Value.Value.Minute + value < 0)
+			if (!Value.HasValue || Value.Value.TimeOfDay.TotalMinutes + value < 0)
 			{
 				Value = DefaultValue;
 			}
