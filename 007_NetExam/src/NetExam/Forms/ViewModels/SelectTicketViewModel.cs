@@ -15,6 +15,7 @@ using Guid = System.Guid;
 
 namespace NetExam.Forms.ViewModels
 {
+    using ContentCategoryKind = ContentCategories;
     public class SelectTicketViewModel : ViewModelBase
     {
         private ContentCategories _selectedContentKind;
@@ -74,7 +75,7 @@ namespace NetExam.Forms.ViewModels
 
             IEnumerable<Ticket> tickets;
 
-            if (SelectedContentKind == ContentCategories.Standard)
+            if (SelectedContentKind == ContentCategoryKind.Standard)
             {
                 tickets = TicketService.GetActiveStandardTickets();
             }
@@ -144,8 +145,8 @@ namespace NetExam.Forms.ViewModels
             set => UpdateProperty(() => SelectedCategory, ref _selectedTicketCategory, value, InvalidateTestTypesList);
         }
 
-        public bool ShowCategorySelector => SelectedContentKind != ContentCategories.Standard && Categories.Count() > 1;
-        public bool ShowTestTypeSelector => SelectedContentKind != ContentCategories.Standard;
+        public bool ShowCategorySelector => SelectedContentKind != ContentCategoryKind.Standard && Categories.Count() > 1;
+        public bool ShowTestTypeSelector => SelectedContentKind != ContentCategoryKind.Standard;
 
         public IEnumerable<TestType> TestTypes
         {
