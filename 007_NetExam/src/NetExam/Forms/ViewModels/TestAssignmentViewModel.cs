@@ -34,6 +34,12 @@ namespace NetExam.Forms.ViewModels
         {
             foreach (INamedItem item in CategorizedTickets)
             {
+                if (item is TicketGroupingTestTypeItem testTypeGroup)
+                {
+                    INamedItem firstTicketItem = testTypeGroup.Collection?.FirstOrDefault();
+                    if (firstTicketItem != null) return firstTicketItem;
+                    continue;
+                }
                 if (item is not TicketGroupingCategoryItem categoryItem) return item;
                 foreach (INamedItem categoryItemCollection in categoryItem.Collection)
                 {
@@ -124,7 +130,7 @@ namespace NetExam.Forms.ViewModels
                                     TicketId = ticket.Id,
                                     TestTypeId = type.Id
                                 }));
-                            if (tickets.Any())
+                            if (ticketItems.Any())
                             {
                                 testTypes.Add(new TicketGroupingTestTypeItem { Name = type.Name, Collection = ticketItems });
                             }
