@@ -84,7 +84,7 @@ namespace Dorleria.IA_Testing
                 switch (lifetimeMode)
                 {
                     case IoCLifetimeMode.PerResolve:
-                        return new ExternallyControlledLifetimeManager();
+                        return new PerResolveLifetimeManager();
                     case IoCLifetimeMode.Transient:
                         return new TransientLifetimeManager();
                     case IoCLifetimeMode.Singleton:
