@@ -110,6 +110,7 @@ namespace NetExam.Forms
             }
 
             lvStudents.EndInit();
+            lvStudents.Items.Refresh();
         }
 
         private void btn_close_Click(object sender, RoutedEventArgs e)
