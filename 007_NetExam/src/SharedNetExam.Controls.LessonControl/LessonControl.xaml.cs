@@ -138,7 +138,7 @@ namespace NetExam.Controls
             NetExamHelper.callFunctionFromThread(() =>
             {
                 //Если есть ожидаемый респонс
-                var lesson = Lessons.FirstOrDefault(l => l.GetClient().ID == clientInfo.ID);
+                var lesson = Lessons.FirstOrDefault(l => l.GetClient() != null && l.GetClient().ID == clientInfo.ID);
                 if (lesson != null)
                 {
                     lesson.IsWaitingForNewLessonItem = false;
@@ -364,6 +364,7 @@ namespace NetExam.Controls
                 TestProcedure = TestProcedure.PDD_НоваяМетодика;
             else if (ctrlLessonSettings.rbHazardousMaterials.IsChecked.GetValueOrDefault() && ctrlLessonSettings.cbMethodCource.SelectedIndex == 0)
             {
+                TestProcedure = TestProcedure.Speciality_СоветскаяМетодика;
             }
             else if (ctrlLessonSettings.rbHazardousMaterials.IsChecked.GetValueOrDefault() && ctrlLessonSettings.cbMethodCource.SelectedIndex == 1)
                 TestProcedure = TestProcedure.Speciality_НоваяМетодика;
