@@ -118,7 +118,7 @@ namespace NetExam.Reports
                 }
 
                 isEssay = true;
-                questNum = ESs.Select(es => es.ExamQuestion).Count();
+                questNum = ESs.Count(es => es.TestingNum == testingNum && es.IsBonus == false);
 
                 for (int quest = 1; quest <= questNum; quest++)
                 {
