@@ -42,7 +42,7 @@ namespace NetExam.Controls
             adornedElement.Width = Math.Max(adornedElement.Width + args.HorizontalChange, hitThumb.DesiredSize.Width);
             adornedElement.Height = Math.Max(args.VerticalChange + adornedElement.Height, hitThumb.DesiredSize.Height);
 
-            if (adornedElement.Width > adornedElement.Height)
+            if (Math.Abs(args.HorizontalChange) > Math.Abs(args.VerticalChange))
             {
                 var delta = adornedElement.Width / tempWidth;
                 adornedElement.Height = tempHeight * delta;
