@@ -126,7 +126,7 @@ namespace Dorleria.NetExam.ViewModels
 
         public enum EQuestionState { NotAnswered, IsCurrent, Correct, Incorrect }
 
-        public static readonly PropertyData EQuestionStateProperty = RegisterProperty(nameof(EQuestionState), typeof(EQuestionState));
+        public static readonly PropertyData EQuestionStateProperty = RegisterProperty(nameof(QuestionState), typeof(EQuestionState));
         public EQuestionState QuestionState
         {
             get
