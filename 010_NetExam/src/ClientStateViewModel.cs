@@ -12,7 +12,7 @@ namespace Dorleria.NetExam.Controls.Tests
         }
 
         public static readonly PropertyData ClientIsAccessibleProperty = RegisterProperty("ClientIsAccessible", typeof (bool));
-        public bool ClientIsAccessible575401270
+        public bool ClientIsAccessible
         {
             get { return GetValue<bool>(ClientIsAccessibleProperty); }
             set { SetValue(ClientIsAccessibleProperty, value); }
