@@ -98,7 +98,7 @@ namespace NetExam
     {
         public Object Convert(Object value, Type targetType, Object parameter, System.Globalization.CultureInfo culture)
         {
-            var dopog = IsGroupNotSpecialConverter.static_convert((Guid)value);
+            var dopog = (value != null) ? IsGroupNotSpecialConverter.static_convert((Guid)value) : DB.Database.e_ticketcategies.A;
             var sc = (value != null && dopog == DB.Database.e_ticketcategies.DOPOG) ?
                 DB.Database.StudentCategories :
                 DB.Database.StudentCategories_;
