@@ -11,7 +11,7 @@ namespace Dorleria.NetExam {
 
         private static void DialogResultChanged(DependencyObject  d,
                                                 DependencyPropertyChangedEventArgs e) {
-            if (d is Window window && window.IsActive) {
+            if (d is Window window && window.IsVisible) {
                 window.DialogResult = e.NewValue as bool?;
             }
         }
