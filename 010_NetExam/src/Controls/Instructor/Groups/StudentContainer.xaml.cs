@@ -129,7 +129,8 @@ namespace Dorleria.NetExam.Controls.Instructor.Groups
                 return;
             }
 
-            curItem.Code = item.Students.Count == 0 ? 1 : item.Students.Select(s => s.Code).Max() + 1;
+            if (!item.Students.Any(s => s.Id == curItem.Id))
+                curItem.Code = item.Students.Count == 0 ? 1 : item.Students.Select(s => s.Code).Max() + 1;
 
             if (!_studentService.HaveStudent(curItem.Id))
             {

@@ -106,7 +106,8 @@ namespace NetExam.Controls
             var student = DataContext as Student;
 
             bindingGroups.CommitEdit();
-            student.Code = gr.Students.Count == 0 ? 1 : gr.Students.Select(s => s.Code).Max() + 1;
+            if (!gr.Students.Any(s => s.Id == student.Id))
+                student.Code = gr.Students.Count == 0 ? 1 : gr.Students.Select(s => s.Code).Max() + 1;
             student.Name = student.Name.Trim();
 
             if (!StudentService.GetStudents().Any(g => g.Id == student.Id))
