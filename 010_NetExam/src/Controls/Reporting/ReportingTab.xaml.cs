@@ -34,12 +34,12 @@ namespace Dorleria.NetExam.Controls.Reporting
 			GridReport.Children.Clear();
 			Grid totalGrid = null;
 			var allStudents = vm.SelectedExam.ExamStudents
-				.Where(item => item.Question.Ticket.Name == vm.SelectedTicket.Name &&
+				.Where(item => (vm.SelectedTicket == null || item.Question.Ticket.Name == vm.SelectedTicket.Name) &&
 					vm.TestTypeSelector.SelectedTicketCategory.StudentCategories.Select(s => s.Id).Contains(item.Student.CategoryType))
 				.Select(es => es.Student).Distinct();
 			foreach (var student in allStudents)
 			{
-				if (student.ExamStudents.All(es => es.Question.Ticket.Name != vm.SelectedTicket.Name))
+				if (vm.SelectedTicket != null && student.ExamStudents.All(es => es.Question.Ticket.Name != vm.SelectedTicket.Name))
 				{
 					continue;
 				}
