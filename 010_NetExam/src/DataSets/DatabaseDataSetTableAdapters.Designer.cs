@@ -113,7 +113,7 @@ namespace Dorleria.NetExam.DB.DataSet.Dorleria.NetExam.DB {
                         true, 
                         ((byte)(0)),
                         ((byte)(0)),
-                        columnName,
+                        column.Key,
                         global::System.Data.DataRowVersion.Current,
                         null));
                 i += 1;
@@ -159,7 +159,7 @@ namespace Dorleria.NetExam.DB.DataSet.Dorleria.NetExam.DB {
                              true,
                              ((byte)(0)),
                              ((byte)(0)),
-                             columnName,
+                             column.Key,
                              global::System.Data.DataRowVersion.Current,
                              null));
                 i += 1;

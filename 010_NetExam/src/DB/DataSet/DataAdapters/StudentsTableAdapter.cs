@@ -54,7 +54,7 @@ namespace Dorleria.NetExam.DB.DataSet.DataAdapters {
 
                     adapter.InsertCommand.Parameters.Add(new SqlCeParameter("@p" + first,
                         GetDbTypeByClrType(column.Value), 0, ParameterDirection.Input,
-                        true, 0, 0, columnName, DataRowVersion.Current, null));
+                        true, 0, 0, column.Key, DataRowVersion.Current, null));
                     ++first;
                 }
                 sbValues.Append(")");
@@ -90,7 +90,7 @@ namespace Dorleria.NetExam.DB.DataSet.DataAdapters {
 
                     adapter.UpdateCommand.Parameters.Add(new SqlCeParameter("@p" + first,
                             GetDbTypeByClrType(column.Value), 0, ParameterDirection.Input,
-                            true, 0, 0, columnName, DataRowVersion.Current, null));
+                            true, 0, 0, column.Key, DataRowVersion.Current, null));
 
                     ++first;
                 }
