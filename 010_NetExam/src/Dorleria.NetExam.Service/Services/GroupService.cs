@@ -76,7 +76,7 @@ namespace Dorleria.NetExam.Service
 
         public IEnumerable<Group> GetActiveGroups()
         {
-            List<Group> groups = GetGroups().ToList();
+            List<Group> groups = (GetGroups() ?? Enumerable.Empty<Group>()).ToList();
             return groups.Any() ? groups.Where(g => g.Students.Any(s => !s.IsArchive)) : null;
         }
 
