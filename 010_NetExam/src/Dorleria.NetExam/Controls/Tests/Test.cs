@@ -1286,7 +1286,10 @@ namespace Dorleria.NetExam.Controls.Tests
                                          ? ETestingMethod.Question
                                          : ETestingMethod.Ticket;
 
-            var examTime = (GetDefaultTimeOut((e_test_procedures)exam.Metodik) - timeout).RoundTimeSpan();
+            var defaultExamTimeOut = TestControl.Current.LessonControlType == LessonControlType.Inspector
+                ? TimeSpan.FromMinutes((e_test_procedures)exam.Metodik == e_test_procedures.ERandomTicket ? 45 : DefaultTimeOut)
+                : GetDefaultTimeOut((e_test_procedures)exam.Metodik);
+            var examTime = (defaultExamTimeOut - timeout).RoundTimeSpan();
 
             var bonusTimer = TimeSpan.Zero;
 
