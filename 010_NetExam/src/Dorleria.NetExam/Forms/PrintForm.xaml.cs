@@ -222,6 +222,10 @@ namespace Dorleria.NetExam.Forms
             docView.Document = document;
 
             var examArchive = CurrectExam.ArchiveEntries.FirstOrDefault();
+            if (examArchive == null)
+            {
+                return;
+            }
 
 
             var generator = new DocumentExamProtocolCard(examArchive, _examService.GetNotEmptyExams().Where(x => x.InstructorId == examArchive.InstructorId && x.Dt.Day == CurrectExam.Dt.Day && x.Dt.Month == CurrectExam.Dt.Month && x.Dt.Year == CurrectExam.Dt.Year).ToList(), CurrectExam);
