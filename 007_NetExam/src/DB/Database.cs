@@ -171,6 +171,7 @@ namespace NetExam.DB
 			}, null, 50, 100)) {
 				source.CopyTo(tarOutput);
 			}
+			tarOutput.CloseEntry();
 			
 		}
 

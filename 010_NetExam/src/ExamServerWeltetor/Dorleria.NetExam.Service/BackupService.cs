@@ -40,6 +40,7 @@ namespace Dorleria.NetExam.Service
                             tarEntry.Size = serializedStream.Length;
                             tarOutputStream.PutNextEntry(tarEntry);
                             serializedStream.CopyTo(tarOutputStream);
+                            tarOutputStream.CloseEntry();
                         }
                     }
 
