@@ -420,10 +420,10 @@ namespace Dorleria.NetExam.DB.DataSet.Tables {
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         public long? elapsed_bonus {
             get {
-                return ((long?)(this[this._tableExam.ElapsedBonusColumn]));
+                return (this[this._tableExam.ElapsedBonusColumn] as long?);
             }
             set {
-                this[this._tableExam.ElapsedBonusColumn] = value;
+                this[this._tableExam.ElapsedBonusColumn] = ((object)value) ?? global::System.DBNull.Value;
             }
         }
 
