@@ -370,8 +370,9 @@ namespace Dorleria.NetExam
             {
                 foreach (var ex in ae.Flatten().InnerExceptions)
                 {
-                    Console.WriteLine(ex);
+                    Logger.Error(ex);
                 }
+                throw;
             }
             catch (Exception e)
             {
