@@ -91,6 +91,12 @@ public class GroupStudentTests(ServicesFixture app)
         var stored = app.OnFile(c => c.Students.Single(s => s.GroupId == group.Id));
         Assert.Equal(("Кузнецов", 1, "4510"), (stored.LastName, stored.Code, stored.DocSerial));
 
+        // an edited student keeps its number
+        student.FirstName = "Пётр";
+        student.SaveStudentCommand.Execute();
+        var edited = app.OnFile(c => c.Students.Single(s => s.Id == stored.Id));
+        Assert.Equal(("Пётр", 1), (edited.FirstName, edited.Code));
+
         // a student with answers of an exam of an earlier session: the answers go to the archive with the student
         app.OnFile(c =>
         {

@@ -370,7 +370,8 @@ namespace Dorleria.NetExam.ViewModels
 			}
 
 			var _buffList = _studentControlModel.GetActiveStudentsByGroupId(_groupId).ToList();
-			Student.Code = _buffList.Any() ? _buffList.Select(s => s.Code).Max() + 1 : 1;
+			if (!_studentControlModel.HaveStudent(Student.Id))
+				Student.Code = _buffList.Any() ? _buffList.Select(s => s.Code).Max() + 1 : 1;
 
 			if (!_studentControlModel.HaveStudent(Student.Id))
 				_studentControlModel.AddStudent(Student);
