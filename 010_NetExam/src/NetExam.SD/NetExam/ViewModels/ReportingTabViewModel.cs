@@ -817,15 +817,18 @@ public class ReportingTabViewModel: ViewModelBase
     [Obsolete("Obsolete")]
     private Task ResetReport()
     {
-        SelectedGroup = TestResultQuery.SelectedGroup;
-        IsExamFilteredByCandidate = TestResultQuery.IsExamFilteredByCandidate;
-        SelectedCandidate = TestResultQuery.SelectedCandidate;
-        SelectedMode = TestResultQuery.SelectedMode;
-        SelectedTestKind = TestResultQuery.SelectedTestKind;
-        SelectedCategory = TestResultQuery.SelectedCategory;
-        SelectedTestType = TestResultQuery.SelectedTestType;
-        SelectedTicket = TestResultQuery.SelectedTicket;
-        SelectedExam = TestResultQuery.SelectedExam;
+        if (TestResultQuery is not null)
+        {
+            SelectedGroup = TestResultQuery.SelectedGroup;
+            IsExamFilteredByCandidate = TestResultQuery.IsExamFilteredByCandidate;
+            SelectedCandidate = TestResultQuery.SelectedCandidate;
+            SelectedMode = TestResultQuery.SelectedMode;
+            SelectedTestKind = TestResultQuery.SelectedTestKind;
+            SelectedCategory = TestResultQuery.SelectedCategory;
+            SelectedTestType = TestResultQuery.SelectedTestType;
+            SelectedTicket = TestResultQuery.SelectedTicket;
+            SelectedExam = TestResultQuery.SelectedExam;
+        }
 
         IsReportProcessing = false;
 
