@@ -474,8 +474,11 @@ namespace Dorleria.NetExam.ViewModels
 
             CreateTestTreeItems(m_examsList, m_examStudentsGimsList, m_examStudentsList);
 
-            BeginDate = m_examsList.First().Dt;
-            EndDate = m_examsList.Last().Dt;
+            if (m_examsList.Count > 0)
+            {
+                BeginDate = m_examsList.First().Dt;
+                EndDate = m_examsList.Last().Dt;
+            }
             IsTopicChecked = m_examsList.Any(e => e.Metodik == (int)ETestProcedures.TopicTest);
             IsUserTicketsChecked = m_examsList.Any(e => e.Metodik == (int)ETestProcedures.TestByUserTests);
             IsTicketsChecked = m_examsList.Any(e => e.Metodik == (int)ETestProcedures.TestByTickets || e.Metodik == (int)ETestProcedures.TestByTicketsWithoutManualCheck);
