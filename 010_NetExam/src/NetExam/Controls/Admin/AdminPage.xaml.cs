@@ -213,7 +213,8 @@ namespace NetExam.Controls.Admin
 
             if ((sender as TextBox).Name == "tbBackupDays")
             {
-                if (String.IsNullOrEmpty(tbBackupDays.Text) || int.Parse(tbBackupDays.Text) == 0)
+                int days;
+                if (String.IsNullOrEmpty(tbBackupDays.Text) || !int.TryParse(tbBackupDays.Text, out days) || days == 0)
                 {
                     tbBackupDays.Text = "1";
                 }
@@ -259,7 +260,8 @@ namespace NetExam.Controls.Admin
                 ServiceSettings.Current.BackupPath = tbDirBackup.Text;
                 ServiceSettings.Current.BackupActive = chbBackupActive.IsChecked == true;
             }
-            ServiceSettings.Current.BackupDays = string.IsNullOrEmpty(tbBackupDays.Text) ? 1 : int.Parse(tbBackupDays.Text);
+            int backupDays;
+            ServiceSettings.Current.BackupDays = int.TryParse(tbBackupDays.Text, out backupDays) ? backupDays : 1;
             ServiceSettings.Current.SaveSettings();
         }
 
