@@ -23,6 +23,7 @@ namespace Dorleria.NetExam.Controls.Tests
     {
         public TestViewModel(QuestionCategory category)
         {
+            Category = category;
         }
 
         public override string Title => "Test view model.";
@@ -82,9 +83,13 @@ namespace Dorleria.NetExam.Controls.Tests
 
         public bool ClientIsAccessible
         {
-            get => GetValue<bool>(ClientStateViewModel.ClientIsAccessibleProperty);
-            set => SetValue(ClientStateViewModel.ClientIsAccessibleProperty, value);
+            get => GetValue<bool>(ClientIsAccessibleProperty);
+            set => SetValue(ClientIsAccessibleProperty, value);
         }
+
+        public static readonly PropertyData ClientIsAccessibleProperty = RegisterProperty(nameof(ClientIsAccessible),
+                                                                                          typeof(bool),
+                                                                                          propertySpecific: true);
 
         public static readonly PropertyData CategoryProperty =
             RegisterProperty(nameof(Category), typeof(QuestionCategory), null,
