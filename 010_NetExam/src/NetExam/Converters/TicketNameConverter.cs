@@ -28,7 +28,7 @@ namespace Dorleria.NetExam.Converters
             _ticketIdToNameCache = _ticketService.GetOfficialTickets()
                 .ToDictionary(x => x.Id, x => x.Name);
 
-            if (_ticketIdToNameCache.Any())
+            if (_ticketIdToNameCache != null)
             {
                 _ticketService.TicketCollectionChanged += (sender, args) =>
                 {
@@ -64,7 +64,7 @@ namespace Dorleria.NetExam.Converters
             }
             if (value is ObservableCollection<QuestionContract> questions)
             {
-                if (questions.Count <= 1)
+                if (questions.Count == 1)
                 {
                     string result = $" Т{questions[0].ThemeNum,-2:d} Б{questions[0].TicketNum,-2:d} В{questions[0].QuestionNum,-3:d} ";
                     return new List<string> { result };
