@@ -173,9 +173,20 @@ namespace NetExam.DB
         {
             if (ticketId == Guid.Empty) return null;
 
-            return _ticketNames
-                .GetOrAdd(CreateTicketNameCacheKey(ticketId, sourceKey), key => new Lazy<string>(() => FindTicketName(ticketId, sourceKey)))
-                .Value;
+            var cacheKey = CreateTicketNameCacheKey(ticketId, sourceKey);
+            var lazyName = _ticketNames
+                .GetOrAdd(cacheKey, key => new Lazy<string>(() => FindTicketName(ticketId, sourceKey)));
+
+            try
+            {
+                return lazyName.Value;
+            }
+            catch
+            {
+                Lazy<string> removed;
+                _ticketNames.TryRemove(cacheKey, out removed);
+                throw;
+            }
         }
 
         public IReadOnlyList<TicketContract> GetTicketContracts(Guid categoryPackId, string search = null)
@@ -316,9 +327,19 @@ namespace NetExam.DB
 
         private Dictionary<Guid, Question> GetQuestionsBySourceKey(string sourceKey)
         {
-            return _questionsBySourceKey
-                .GetOrAdd(sourceKey, key => new Lazy<Dictionary<Guid, Question>>(() => BuildQuestionsBySourceKey(key)))
-                .Value;
+            var lazyQuestions = _questionsBySourceKey
+                .GetOrAdd(sourceKey, key => new Lazy<Dictionary<Guid, Question>>(() => BuildQuestionsBySourceKey(key)));
+
+            try
+            {
+                return lazyQuestions.Value;
+            }
+            catch
+            {
+                Lazy<Dictionary<Guid, Question>> removed;
+                _questionsBySourceKey.TryRemove(sourceKey, out removed);
+                throw;
+            }
         }
 
         private Dictionary<Guid, Question> BuildQuestionsBySourceKey(string sourceKey)
