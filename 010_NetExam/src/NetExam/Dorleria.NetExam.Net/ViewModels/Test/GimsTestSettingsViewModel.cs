@@ -23,6 +23,7 @@ namespace Dorleria.NetExam.ViewModels
 		private readonly UserTicketControlModel m_userTicketControlModel;
 		private readonly ILocalizationService m_localizationService;
 		private readonly ILogger m_logger = LogManager.GetCurrentClassLogger();
+		private bool m_isResettingSelection;
 
 		public GimsTestSettingsViewModel(
 			GroupControlModel groupControlModel,
@@ -436,12 +437,14 @@ namespace Dorleria.NetExam.ViewModels
 				null,
 				(sender, args) =>
 				{
-					if (!(sender is GimsTestSettingsViewModel vm))
+					if (!(sender is GimsTestSettingsViewModel vm) || vm.m_isResettingSelection)
 					{
 						return;
 					}
 
+					vm.m_isResettingSelection = true;
 					vm.SelectedUserTicket = null;
+					vm.m_isResettingSelection = false;
 				});
 
 		public LeafGroup SelectedShipTypeTest
@@ -467,12 +470,14 @@ namespace Dorleria.NetExam.ViewModels
 				null,
 				(sender, args) =>
 				{
-					if (!(sender is GimsTestSettingsViewModel vm))
+					if (!(sender is GimsTestSettingsViewModel vm) || vm.m_isResettingSelection)
 					{
 						return;
 					}
 
+					vm.m_isResettingSelection = true;
 					vm.SelectedShipRegionTest = vm.SelectedShipTypeTest = null;
+					vm.m_isResettingSelection = false;
 				});
 
 
@@ -512,12 +517,14 @@ namespace Dorleria.NetExam.ViewModels
 				null,
 				(sender, args) =>
 				{
-					if (!(sender is GimsTestSettingsViewModel vm))
+					if (!(sender is GimsTestSettingsViewModel vm) || vm.m_isResettingSelection)
 					{
 						return;
 					}
 
+					vm.m_isResettingSelection = true;
 					vm.SelectedUserTicket = null;
+					vm.m_isResettingSelection = false;
 				});
 
 		public LeafGroup SelectedShipRegionTest
