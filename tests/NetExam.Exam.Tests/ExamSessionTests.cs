@@ -79,6 +79,7 @@ public class ExamSessionTests(ExamFixture app)
         {
             var (_, failedSlot, failedPc, failed) = await StartExam("Архивов");
             failedPc.Answer(wrongCount: 3);
+            failedSlot.TestingTimeout = TimeSpan.FromMinutes(15); // 5 of the 20 minutes spent
             Assert.Equal(ClientTestingStatus.Fail, failedPc.Finish());
             var (_, passedSlot, passedPc, passed) = await StartExam("Сдавалов");
             passedPc.Answer(wrongCount: 0);
@@ -87,7 +88,7 @@ public class ExamSessionTests(ExamFixture app)
 
             // what the inspector's archive page lists
             var entries = app.Locator.ResolveType<IExamService>().GetNotEmptyExams().SelectMany(e => e.ArchiveEntries).ToList();
-            Assert.Equal(("Архивов Иван Иванович", false), entries.Where(e => e.StudentId == failed).Select(e => (e.Student.Name, e.ExamResult)).Single());
+            Assert.Equal(("Архивов Иван Иванович", false, TimeSpan.FromMinutes(5)), entries.Where(e => e.StudentId == failed).Select(e => (e.Student.Name, e.ExamResult, e.ElapsedTime)).Single());
             Assert.Equal(("Сдавалов Иван Иванович", true), entries.Where(e => e.StudentId == passed).Select(e => (e.Student.Name, e.ExamResult)).Single());
             Assert.True(app.Locator.ResolveType<IExamService>().HasExamArchive(passed)); // examined: no longer edited
         }

@@ -1638,7 +1638,7 @@ namespace Dorleria.NetExam.ViewModels
         {
             Logger.Info("TestSave(" + Name + ")");
 
-            if (IsSaved)
+            if (IsSaved || TestProcessControlViewModel == null)
                 return;
 
             Student student;
@@ -1671,7 +1671,7 @@ namespace Dorleria.NetExam.ViewModels
 
             var client = NetExamClientManager.GetClient(Name);
             if (client == null)
-                return null;
+                return Task.FromResult(0);
 
             return client.With(x => Task.Factory.StartNew(x.NotifySessionFinished));
         }
@@ -1729,13 +1729,13 @@ namespace Dorleria.NetExam.ViewModels
             if (e.PropertyName == BonusTimeOutProperty.Name)
             {
                 if (GimsClientTestSettingsViewModel.TestTimeout != null)
-                    BonusSpendTime = BonusTimeOut - GetBonusTicketTimeout();
+                    BonusSpendTime = GetBonusTicketTimeout() - BonusTimeOut;
             }
 
             if (e.PropertyName == TestingTimeoutProperty.Name)
             {
                 if (GimsClientTestSettingsViewModel.TestTimeout != null)
-                    TestSpendTime = _timeOut - TimeSpan.FromMinutes((double)GimsClientTestSettingsViewModel.TestTimeout);
+                    TestSpendTime = TimeSpan.FromMinutes((double)GimsClientTestSettingsViewModel.TestTimeout) - _timeOut;
             }
 
             if (e.PropertyName == BonusSpendTimeProperty.Name || e.PropertyName == IsEndTestProperty.Name)
