@@ -54,7 +54,8 @@ namespace NetExam.Forms
                 MsgWindow.Show(this, MessageText.UserInputNick, "", MsgWindowType.Informaton);
                 return;
             }
-            if (Database.Instructors.Any(i => i.nick == tbNick.Text.Trim() && i.UserType == (int)cbUserType.SelectedValue))
+            var editedId = (DataContext as Instructor).id;
+            if (Database.Instructors.Any(i => i.nick == tbNick.Text.Trim() && i.UserType == (int)cbUserType.SelectedValue && i.id != editedId))
             {
                 tbNick.Focus();
                 MsgWindow.Show(this, MessageText.UserAlredyExist, "", MsgWindowType.Informaton);
