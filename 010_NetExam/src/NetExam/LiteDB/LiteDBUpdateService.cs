@@ -173,6 +173,7 @@ namespace Dorleria.NetExam.DB
                 LocalizableString msgContent = LocalizableString.Create("DBUpdate.ContentFileNotDeleted", "Ошибка при обновлении структуры базы данных официальных билетов.\nПодробнее: {0}.");
                 msgContent.SetFormatArguments(e.Message);
                 MessageBoxDelayedNotificationService.PushMessage(title, msgContent);
+                throw;
             }
 
         }
