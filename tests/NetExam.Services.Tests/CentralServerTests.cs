@@ -106,7 +106,7 @@ public class CentralServerTests(ServicesFixture app)
         var rest = app.Resolve<IRestService>();
         var instructorService = app.Resolve<IInstructorService>();
         var subdivisionName = Language.Instance.Get("Subdivision", "Предприятие");
-        if (db.SelectGroups()?.FirstOrDefault(g => g.Name == subdivisionName) == null)
+        if (db.SelectGroups()?.FirstOrDefault(g => g.Id == Subdivision || g.Name == subdivisionName) == null)
         {
             var group = db.CreateGroup();
             group.Id = Subdivision; group.Created = DateTime.Now; group.FromDate = DateTime.Now; group.ToDate = DateTime.Parse("01.01.2200");

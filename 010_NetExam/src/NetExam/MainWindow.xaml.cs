@@ -173,7 +173,7 @@ namespace Dorleria.NetExam
 				// Это подгруппа для инструкторов предприятия
 				var subdivisionName = Common.Language.Instance.Get("Subdivision", "Предприятие");
 				var enterpriseGroup = _dbUserService.SelectGroups()
-					?.FirstOrDefault(bdg => bdg.Name == subdivisionName);
+					?.FirstOrDefault(bdg => bdg.Id == groupSubdivisionId || bdg.Name == subdivisionName);
 
 				if (enterpriseGroup == null)
 				{
