@@ -82,7 +82,7 @@ namespace Dorleria.NetExam.Models
                     return;
                 }
 
-                var leafGroup = args.NewValue as UserTicket;
+                var leafGroup = args.NewValue as LeafGroup;
                 if (leafGroup == null) return;
 
                 model.UserTicket = null;
