@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
@@ -240,7 +241,8 @@ namespace Dorleria.NetExam.Controls.Admin
 
             if (tb.Name == "tbBackupDays")
             {
-                if (string.IsNullOrEmpty(tbBackupDays.Text) || int.Parse(tbBackupDays.Text) == 0)
+                int days;
+                if (string.IsNullOrEmpty(tbBackupDays.Text) || !int.TryParse(tbBackupDays.Text, out days) || days == 0)
                 {
                     tbBackupDays.Text = "1";
                 }
@@ -287,10 +289,23 @@ namespace Dorleria.NetExam.Controls.Admin
         }
     }
 
-    public class Comp
+    public class Comp : INotifyPropertyChanged
     {
+        private bool _isConnected;
+
         public string Name { get; set; }
 
-        public bool IsConnected { get; set; }
+        public bool IsConnected
+        {
+            get { return _isConnected; }
+            set
+            {
+                if (_isConnected == value) { return; }
+                _isConnected = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsConnected)));
+            }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
     }
 }
