@@ -308,9 +308,10 @@ namespace Dorleria.NetExam.DB
                 {
                     s_logger.Error(ex);
                     LocalizableString title = LocalizableString.Create("DBUpdate.MsgBoxTitle", "Обновление базы данных");
-                    LocalizableString msgContent = LocalizableString.Create("DBUpdate.ContentFileNotDeleted", "Ошибка при обновлении структуры базы данных.\nПодробнее: {0}.");
+                    LocalizableString msgContent = LocalizableString.Create("DBUpdate.ContentMigrationFailed", "Ошибка при обновлении структуры базы данных.\nПодробнее: {0}.");
                     msgContent.SetFormatArguments(ex.Message);
                     MessageBoxDelayedNotificationService.PushMessage(title, msgContent);
+                    throw;
                 }
             };
         }
