@@ -65,7 +65,7 @@ namespace Dorleria.NetExam.Service {
     }
 
     private LiteDatabase OpenDatabase(string strDbName) {
-      LiteDatabase database;
+      LiteDatabase database = null;
       LiteDatabase OpenWithPassword() {
         database = new LiteDatabase(DefaultConfiguration.GetOfficialBaseConnectionString(Path.Combine(m_serviceSettings.FullSettingsDir, strDbName)));
         return database;
@@ -83,6 +83,7 @@ namespace Dorleria.NetExam.Service {
           m_hasPassword = true;
         } catch (Exception e) {
           m_logger.Warn(e);
+          database?.Dispose();
           database = OpenWithoutPassword();
           m_hasPassword = false;
         }
