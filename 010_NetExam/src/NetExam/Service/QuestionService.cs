@@ -126,6 +126,7 @@ public class QuestionService : IQuestionService
             if (ticket == null)
             {
                 s_logger.Info("GetQuestionsByTicketId, ticket == null");
+                return resultList;
             }
 
             resultList.AddRange(GetQuestionsByTicketId(ticket.Id).Select(q => QuestionToQuestionContract(q, context)));
