@@ -601,7 +601,7 @@ namespace NetExam.Template
             Grid.SetColumn(DataPanel2, 1);
             Grid.SetRow(DataPanel2, 7);
 
-            DataPanel2 = GenerateUtils.GetPanelTitle_Content(Language.Instance.Get("PrintForm.ReportBirthdayNew", "Дата рождения:"), examArchive.Birthday.Value.ToShortDateString(), "");
+            DataPanel2 = GenerateUtils.GetPanelTitle_Content(Language.Instance.Get("PrintForm.ReportBirthdayNew", "Дата рождения:"), examArchive.Birthday?.ToShortDateString() ?? "", "");
             Page3.Children.Add(DataPanel2);
             Grid.SetColumn(DataPanel2, 0);
             Grid.SetRow(DataPanel2, 8);
