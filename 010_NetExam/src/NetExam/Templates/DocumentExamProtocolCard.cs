@@ -194,7 +194,7 @@ namespace Dorleria.NetExam.Templates
 				table.Children.Add(border);
 				Grid.SetColumn(border, 6);
 				Grid.SetRow(border, 1);
-			border = GenerateUtils.GetNewBorder(Utils.Instance.Get(Utils.Instance.Get("PrintForm.ReportDoneOr", "сдал,") + "\n" + Utils.Instance.Get("PrintForm.ReportUndone", "не сдал"), null));
+			border = GenerateUtils.GetNewBorder(Utils.Instance.Get("PrintForm.ReportDoneOr", "сдал,") + "\n" + Utils.Instance.Get("PrintForm.ReportUndone", "не сдал"));
 				table.Children.Add(border);
 				Grid.SetColumn(border, 7);
 				Grid.SetRow(border, 1);

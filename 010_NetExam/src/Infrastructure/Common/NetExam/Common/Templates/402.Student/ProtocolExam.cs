@@ -202,7 +202,7 @@ namespace Dorleria.NetExam.Templates
             Grid.SetColumn(border, 6);
             Grid.SetRow(border, 1);
 
-            border = GenerateUtils.GetNewBorder(Language.Instance.Get(Language.Instance.Get("PrintForm.ReportDoneOr", "сдал,") + "\n" + Language.Instance.Get("PrintForm.ReportUndone", "не сдал")));
+            border = GenerateUtils.GetNewBorder(Language.Instance.Get("PrintForm.ReportDoneOr", "сдал,") + "\n" + Language.Instance.Get("PrintForm.ReportUndone", "не сдал"));
             g.Children.Add(border);
             Grid.SetColumn(border, 7);
             Grid.SetRow(border, 1);
