@@ -83,7 +83,7 @@ public class StudentReportViewModel : ViewModelBase
                         {
                             Name = questionToExamStudentGims[question.Id].QuestionName,
                             QuestionId = question.StableId,
-                            QuestionNumber = questionsByExamStudents2.IndexOf(question),
+                            QuestionNumber = questionsByExamStudents3.IndexOf(question),
                             IsAnswerCorrect = g?.IsCorrect ?? false,
                             AnswerNumber = int.TryParse(g?.AnswerNumber, out var answNumber) ? answNumber + 1 : default(int?),
                         };
