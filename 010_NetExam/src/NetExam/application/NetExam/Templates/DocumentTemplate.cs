@@ -96,7 +96,7 @@ namespace Dorleria.NetExam.Templates
             new TableFail {
                 category = 1,
                 number = "2.12",
-                failDescription = Language.Instance.Get("DocumentFailDescriptionBCDE.Description_2.11", "Нарушил правила движения задним ходом "),
+                failDescription = Language.Instance.Get("DocumentFailDescriptionBCDE.Description_2.12", "Нарушил правила движения задним ходом "),
                 regulations = Language.Instance.Get("DocumentFailDescriptionBCDE.Regulations_2.12","8.12 ПДД")
             },
             new TableFail {
