@@ -13,12 +13,12 @@ namespace Dorleria.NetExam
             Catel.Argument.IsNotNull(() => question);
             if (question == null) return null;
             var questionAnswers = question.Answers.ToList();
-            var answers = questionAnswers.Select(a => new AnswerContract
+            var answers = questionAnswers.Select((a, i) => new AnswerContract
             {
                 AnswerText = a,
-                IsCorrect = question.CorrectAnswer == questionAnswers.IndexOf(a) + 1,
+                IsCorrect = question.CorrectAnswer == i + 1,
                 QuestionID = question.StableId,
-                Num = questionAnswers.IndexOf(a) + 1
+                Num = i + 1
             });
 
             return new ObservableCollection<AnswerContract>(answers);
