@@ -405,7 +405,7 @@ namespace NetExam.DB
 
 		public static string[] LicenseToArray()
 		{
-			string license = SchoolService.GetSchoolInfo().Lic;
+			string license = SchoolService.GetSchoolInfo().Lic ?? string.Empty;
 			if (!string.IsNullOrEmpty(license) && license.Contains(LICENSE_SPLITTER))
 				return license.Split(new[] { LICENSE_SPLITTER }, StringSplitOptions.None);
 

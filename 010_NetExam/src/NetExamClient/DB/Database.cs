@@ -1972,7 +1972,7 @@ namespace NetExam.DB
 
         public static string[] LisenceToArray()
         {
-            string lic = SchoolInfo.lic;
+            string lic = SchoolInfo.lic ?? string.Empty;
             string[] result = new string[2];
 
             if (!lic.Any(c => c.Equals(';')))
