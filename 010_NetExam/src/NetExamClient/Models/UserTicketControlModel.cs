@@ -18,7 +18,7 @@ namespace Dorleria.NetExam.Models
     public class UserTicketControlModel : ModelBase
     {
         public static readonly PropertyData UserTicketCollectionProperty = RegisterProperty(nameof(UserTicketCollection),
-            typeof(FastObservableCollection<UserTicket>), () => new FastObservableCollection<GimsUserTicket>());
+            typeof(FastObservableCollection<GimsUserTicket>), () => new FastObservableCollection<GimsUserTicket>());
 
         public FastObservableCollection<GimsUserTicket> UserTicketCollection
         {
