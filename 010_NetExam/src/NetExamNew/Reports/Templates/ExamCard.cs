@@ -402,7 +402,7 @@ namespace Dorleria.NetExam.Templates
                         if (index < 6)
                         {
                             ExamStudent examStudent = null;
-                            if (firstBlockQuestions.Any())
+                            if (firstBlockQuestions.Length >= index)
                                 examStudent = firstBlockQuestions[index - 1];
 
                             if (examStudent == null)
