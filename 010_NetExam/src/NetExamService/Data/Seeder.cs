@@ -126,6 +126,7 @@ namespace Dorleria.NetExam.Service
             }
             catch (Exception)
             {
+                throw;
             }
         }
     }
