@@ -197,7 +197,7 @@ namespace Dorleria.NetExam.Service
 		{
 			s_logger.Trace("OfficialDbService.GetAnswersByQuestionsId({0})", questionsId);
 			var ids = questionsId as IList<Guid> ?? questionsId.ToList();
-			return (from question in _questions.Find(Query.In("StableId", ids.Select(q => new BsonValue(q))))
+			return (from question in _questions.Find(Query.And(Query.In("StableId", ids.Select(q => new BsonValue(q))), Query.EQ("ReplacedById", BsonValue.Null)))
 					let answerList = question.Answers.ToList()
 					let d = question.Answers.Select(s => new DBAnswer
 					{
@@ -393,7 +393,7 @@ namespace Dorleria.NetExam.Service
 			var bsonIds = questionsList.Select(s => new BsonValue(s)).ToArray();
 			var questionsFromDb = _questions.Find(Query.And(Query.In("StableId", bsonIds), Query.EQ("ReplacedById", BsonValue.Null)));
 			var questions = questionsFromDb.ToList();
-			questions.AddRange(_questions.Find(Query.In("_id", bsonIds)));
+			questions.AddRange(_questions.Find(Query.In("_id", bsonIds)).Where(w => questions.All(a => a.Id != w.Id)).ToList());
 			foreach (var q in questions.OrderBy(o => questionsList.IndexOf(o.Id)))
 			{
 				yield return QuestionToQuestionDB(q, GetQuestionCategoryByQuestionId(q.StableId).Id, GetTicketByQuestionId(q.StableId).Id);
