@@ -18,10 +18,10 @@ namespace Dorleria.NetExam.Service
             {
                 webRequest.Credentials = CredentialCache.DefaultCredentials;
                 webRequest.Method = "POST";
-                webRequest.ContentLength = dataJson.Length;
+                webRequest.ContentLength = Encoding.UTF8.GetByteCount(dataJson);
                 webRequest.ContentType = "application/json";
 
-                using (var writer = new StreamWriter(webRequest.GetRequestStream(), Encoding.ASCII))
+                using (var writer = new StreamWriter(webRequest.GetRequestStream(), new UTF8Encoding(false)))
                 {
                     writer.Write(dataJson);
                 }
@@ -45,6 +45,14 @@ namespace Dorleria.NetExam.Service
             catch (WebException e)
             {
                 strRez.StatusException = e.Status;
+                using (var errorResponse = e.Response)
+                {
+                    var httpErrorResponse = errorResponse as HttpWebResponse;
+                    if (httpErrorResponse != null)
+                    {
+                        strRez.StatusCode = httpErrorResponse.StatusCode;
+                    }
+                }
                 s_logger.Error(e);
             }
 
@@ -80,6 +88,14 @@ namespace Dorleria.NetExam.Service
             catch (WebException e)
             {
                 strRez.StatusException = e.Status;
+                using (var errorResponse = e.Response)
+                {
+                    var httpErrorResponse = errorResponse as HttpWebResponse;
+                    if (httpErrorResponse != null)
+                    {
+                        strRez.StatusCode = httpErrorResponse.StatusCode;
+                    }
+                }
                 s_logger.Error(e);
             }
 
