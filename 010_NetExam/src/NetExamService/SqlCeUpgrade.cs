@@ -40,7 +40,7 @@ namespace Dorleria.NetExam.DB
                 throw new ApplicationException("Unable to upgrade from 2.0 to 4.0");
             if (sqlCEVersion < SQLCEVersion.SQLCE40)
             {
-                if (!engine.Verify())
+                if (!engine.Verify() && !RestoreDb(engine))
                 {
                     OnCouldNotRestoreDb();
                     return; // OnCouldNotRestoreDb should terminate Application.
