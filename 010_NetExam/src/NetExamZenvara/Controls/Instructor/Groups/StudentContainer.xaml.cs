@@ -107,7 +107,8 @@ namespace NetExam.Controls.Instructor.Groups
                 studentModel = existentStudent;
             }
 
-            studentModel.code = group.Students.Count == 0 ? 1 : group.Students.Select(s => s.code).Max() + 1;
+            if (addingIsNotNeeded || existentStudent != null)
+                studentModel.code = group.Students.Count == 0 ? 1 : group.Students.Select(s => s.code).Max() + 1;
             
 			if (existentStudent == null && addingIsNotNeeded)
 				group.Students.Add(studentModel);
