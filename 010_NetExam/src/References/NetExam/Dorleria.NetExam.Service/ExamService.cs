@@ -242,7 +242,7 @@ namespace Dorleria.NetExam.Service
 				{
 					attemptDt = tmp.Dt;
 					exam = tmp.Exam;
-					int testingNum = tmp.Student.ExamStudents.Where(x => x.ExamId == tmp.Exam.Id).Select(s => s.TestingNum).First();
+					int testingNum = tmp.Student.ExamStudents.Where(x => x.ExamId == tmp.Exam.Id).Select(s => s.TestingNum).Max();
 					examResult = ExamIsCorrect(exam, tmp.Student, testingNum);
 				}
 			}
