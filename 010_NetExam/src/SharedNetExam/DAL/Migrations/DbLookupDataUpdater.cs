@@ -126,11 +126,12 @@ namespace Dorleria.NetExam.DB.Migrations
                 {
                     sqlUserDb.Rollback();
                     var title = LocalizableString.Create("DBUpdate.MsgBoxTitle", "Обновление базы данных");
-                    var message = LocalizableString.Create("DBUpdate.ContentUpdated", 
+                    var message = LocalizableString.Create("DBUpdate.ContentUpdateFailed", 
                         "При обновлении билетов возникли проблемы. База данных возвращены в исходное состояние.");
                     MessageBoxDelayedNotificationService.PushMessage(title, message);
 
                     s_logger.Error(ex, "Loockup DBUpdate failed:");
+                    throw;
                 }
             }
         }
@@ -206,7 +207,8 @@ namespace Dorleria.NetExam.DB.Migrations
         {
             InitializeImageHashes(sourceConnection);
             var existingImages = GetImagesHash(targetConnection); // Hash ID -> ImageID в пользовательской базе
-            var mapping = CreateImageIdMapping(GetImagesHash(sourceConnection), existingImages); // Mapping old key to existing key
+            var sourceImages = GetImagesHash(sourceConnection);
+            var mapping = CreateImageIdMapping(sourceImages, existingImages); // Mapping old key to existing key
 
             UpdateContentImagesTable(sourceConnection, mapping);
 
@@ -214,7 +216,8 @@ namespace Dorleria.NetExam.DB.Migrations
             CopyImages(sourceConnection, targetConnection);
 
             // архивируем картинки пользовательской базы, которым не нашлось соответствия в контентной базе
-            ArchiveOldImages(targetConnection, existingImages, mapping);
+            ArchiveOldImages(targetConnection,
+                existingImages.Where(x => !sourceImages.Contains(x)).ToDictionary(x => x.Key, x => x.Value), mapping);
         }
 
         // По идее, заменили на новые картинки - значит старые не нужны, устанвливаем признак архивного хранения.
