@@ -425,7 +425,7 @@ namespace Dorleria.NetExam.Controls.Tests
 
             testItem.Ticket = !TestSettingsViewModelViewModel.Instance.IsRandomTicket ? Ticket : null;
 
-            if (this.TestSettings.IsInstructorMode)
+            if (this.TestSettings.IsInstructorMode && Test.Group != null)
             {
                 var testCategories = Database.GetTicketCategoriesForStudentList(Test.Group.Students);
                 var testCatgoriesAry = testCategories.ToArray();
