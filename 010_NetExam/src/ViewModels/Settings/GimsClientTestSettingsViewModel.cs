@@ -248,7 +248,7 @@ namespace Dorleria.NetExam.ViewModels
         public bool CanStart()
         {
             if (SelectedTestingType.Type == ETestTypes.FirstLessone || SelectedTestingType.Type == ETestTypes.Ticket)
-                return SelectedShipTypes?.Count != 0 || SelectedShipRegions?.Count != 0;
+                return (SelectedShipTypes?.Count ?? 0) != 0 || (SelectedShipRegions?.Count ?? 0) != 0;
             if (SelectedTestingType.Type == ETestTypes.CustomTest)
                 return SelectedUserTicket != null && SelectedUserTicket.Id != Guid.Empty;
             return SelectedShipRegionTest != null || SelectedShipTypeTest != null || SelectedUserTicket != null;
