@@ -139,7 +139,7 @@ namespace Dorleria.NetExam.ViewModels
 
         private void NewStudent(StudentViewModel studentViewModel)
         {
-            if (studentViewModel?.Name == null)
+            if (studentViewModel?.Name == null && SelectedGroup != null)
             {
                 Logger.Info("Добавить курсанта");
                 AddingStudentViewModel = CreateAddStudentViewModel();
