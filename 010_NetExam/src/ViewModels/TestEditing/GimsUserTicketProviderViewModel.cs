@@ -155,6 +155,10 @@ namespace Dorleria.NetExam.ViewModels
                     {
                         IsShipType = true;
                     }
+                    else
+                    {
+                        IsShipType = false;
+                    }
 
                     var selectedShipType = ShipTypes.FirstOrDefault(s => s.StableId == userTicket.SubsectionId);
                     if (selectedShipType != null)
