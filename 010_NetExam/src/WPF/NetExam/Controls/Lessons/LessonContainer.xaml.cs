@@ -111,10 +111,11 @@ namespace NetExam.Controls.Lessons
                             }
                         }
                     }                    
+                    var stopStudent = les.Student;
                     les.Stop();
                     Database.Save();
 
-                    ExamArchive curEarch = LessonControl.Current.CurrectExam.ExamArchives.FirstOrDefault(archive => archive.Student.id == les.Student.id);
+                    ExamArchive curEarch = stopStudent == null ? null : LessonControl.Current.CurrectExam.ExamArchives.FirstOrDefault(archive => archive.Student.id == stopStudent.id);
                     if (curEarch != null)
                     {
                         curEarch.Result = ExamService.ExamIsCorrect(curEarch.Exam, curEarch.Student);
