@@ -256,13 +256,17 @@ namespace Dorleria.NetExam.Service
         {
             var ticket = Database.DbEntity.Tickets.First(a => a.Id == ticketId);
             var questions = SelectQuestions().Where(q => q.TicketId == ticket.Id);
+            var hasArchivedQuestions = false;
             foreach (var q in questions)
             {
                 var questionId = q.Id;
                 if (Database.DbEntity.ExamStudents.Any(es => es.QuestionId == questionId))
+                {
                     q.IsArchive = true;
+                    hasArchivedQuestions = true;
+                }
             }
-            if (SelectQuestions().Any(q => q.TicketId == ticket.Id && q.IsArchive))
+            if (hasArchivedQuestions || SelectQuestions().Any(q => q.TicketId == ticket.Id && q.IsArchive))
                 ticket.IsArchive = true;
             else
                 Database.DbEntity.Tickets.Remove(ticket);
