@@ -28,7 +28,7 @@ namespace Dorleria.NetExam.Infrastructure.Shared
 
         private void InitializeContext()
         {
-            _context.Do(x => x.Dispose());
+            _context.Do(x => { lock (x) { x.Dispose(); } });
             _context = new Context(_connectionString);
             _wrappers.RemoveAll(x => !x.IsAlive);
             _wrappers.ForEach(x => x.Target.UpdateEntireSet(_context));
@@ -126,7 +126,7 @@ namespace Dorleria.NetExam.Infrastructure.Shared
             if (!_isDisposed)
                 if (disposing)
                 {
-                    _context.Dispose();
+                    lock (_context) { _context.Dispose(); }
                 }
             _isDisposed = true;
         }
