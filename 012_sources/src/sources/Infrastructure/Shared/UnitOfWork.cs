@@ -30,6 +30,8 @@ namespace Dorleria.NetExam.Infrastructure.Shared
             if (!_disposed)
                 if (disposing)
                 {
+                    _transaction?.Dispose();
+                    _transaction = null;
                     _userDatabase.Dispose();
                     _officialTicketsDatabase.Dispose();
                 }
