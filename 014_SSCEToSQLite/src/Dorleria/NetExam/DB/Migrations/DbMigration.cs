@@ -507,7 +507,8 @@ namespace Dorleria.NetExam.DB.Migrations {
                     }
                 }
             } finally {
-                _context.Database.Connection.Open();
+                if (_context.Database.Connection.State == ConnectionState.Closed)
+                    _context.Database.Connection.Open();
             }
             SetDbVersion(dbVersion); // Т.к. после преобразования версия может откатиться
         }
