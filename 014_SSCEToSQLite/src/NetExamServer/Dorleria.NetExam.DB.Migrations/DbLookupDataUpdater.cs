@@ -45,7 +45,7 @@ namespace Dorleria.NetExam.DB.Migrations
 
 		internal void Update(string connectionString)
 		{
-			using (var userDbConnection = new SqlCeConnection(connectionString))
+			using (var userDbConnection = new SqlCeConnection(new SqlCeConnectionStringBuilder(connectionString) { DataSource = UpdateFileName }.ConnectionString))
 			{
 				userDbConnection.Open();
 				UpdateUserDbFrom(userDbConnection, connectionString);
@@ -96,6 +96,7 @@ namespace Dorleria.NetExam.DB.Migrations
 				catch
 				{
 					userSqlCeContext.Rollback();
+					throw;
 				}
 			}
 		}
@@ -235,6 +236,8 @@ namespace Dorleria.NetExam.DB.Migrations
 			{
 				var oldId = idPair.Key;
 				var newId = idPair.Value;
+				if (oldId == newId)
+					continue;
 
 				var query = $@"INSERT INTO Images (id, hash, categoryId, IsUserOwner)
 SELECT '{newId}' id, hash, categoryId, convert(BIT, 0)
@@ -257,8 +260,7 @@ WHERE id = '{oldId}'";
 				Guid id;
 				if (existingImages.TryGetValue(imageItem.Key, out id))
 				{
-					if (id != imageItem.Value)
-						result[imageItem.Value] = id;
+					result[imageItem.Value] = id;
 				}
 
 			}
