@@ -257,7 +257,7 @@ namespace SSCEToSQLiteMigrator
             if (!deleteSource) return;
 
             Log("Удаляем исходную базу...");
-            File.Delete(Path.Combine(_databaseFolder, SsceDatabaseFile));
+            File.Delete(_sscePath);
             Log("Удаление завершено");
         }
 
