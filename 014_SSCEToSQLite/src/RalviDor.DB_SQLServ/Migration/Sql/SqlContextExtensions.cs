@@ -124,8 +124,9 @@ namespace Dorleria.RalviDor.DB.Migrations {
             }
 
             internal IEnumerable<T> Select<T>() where T:new() {
-                string query = this.ToString();
-                return _ceContext.GetRows<T>(query, Transaction);
+                var args = new NamedObjectCollection();
+                string query = GetQuery(args);
+                return _ceContext.GetRows(() => new T(), query, Transaction, args);
             }
 
             internal IEnumerable<T> Select<T>(Func<T> entityDefinition) where T:new() {
