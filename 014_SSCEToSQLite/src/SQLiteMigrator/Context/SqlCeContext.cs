@@ -163,7 +163,7 @@ namespace Dorleria.RalviDor.DB.Migrations {
                 _entityProcessors[typeof(T)] = setters;
             }
             var dataRecords = GetDataRecords(query, throwOnSqlError, transaction, args );
-            IEnumerator<IDataRecord> enumerator = dataRecords.GetEnumerator();
+            using (IEnumerator<IDataRecord> enumerator = dataRecords.GetEnumerator()) {
 
             if (!enumerator.MoveNext()) {
                 yield break;
@@ -191,6 +191,7 @@ namespace Dorleria.RalviDor.DB.Migrations {
                 }
                 
                 yield return obj;
+            }
             }
         }
 
@@ -360,7 +361,7 @@ namespace Dorleria.RalviDor.DB.Migrations {
         private TResult ExecuteScalarInternal<TResult>(IDbCommand x, object state) {
             EnsureNotDisposed();
             var obj = x.ExecuteScalar();
-            return obj is DBNull ? (TResult)state : (TResult)obj;
+            return obj == null || obj is DBNull ? (TResult)state : (TResult)obj;
         }
 
         private int ExecuteNonQueryInternal(IDbCommand command, object state)
@@ -445,6 +446,8 @@ namespace Dorleria.RalviDor.DB.Migrations {
         protected void Dispose(bool isDisposing) {
             if (isDisposing) {
                 _isDisposed = true;
+                CloseAllReaders();
+                Rollback();
                 if (!_reusableConnection) {
                     _connection.Dispose();
                 }
@@ -474,6 +477,7 @@ namespace Dorleria.RalviDor.DB.Migrations {
                     x.Commit();
                 }
             });
+            Transaction = null;
         }
 
         public IsolationLevel IsolationLevel {
@@ -489,6 +493,7 @@ namespace Dorleria.RalviDor.DB.Migrations {
                     x.Rollback();
                 }
             });
+            Transaction = null;
         }
 
         #endregion
