@@ -73,7 +73,7 @@ public class ExamArchiveRow : DataRow {
     [DebuggerNonUserCode]
     public long? elapsed_bonus {
         get => this[_tableExam.ElapsedBonusColumn] as long?;
-        set => this[_tableExam.ElapsedBonusColumn] = value;
+        set => this[_tableExam.ElapsedBonusColumn] = (object)value ?? DBNull.Value;
     }
     [DebuggerNonUserCode]
     public int attempt {
