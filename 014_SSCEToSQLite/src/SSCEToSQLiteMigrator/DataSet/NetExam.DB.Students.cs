@@ -48,7 +48,7 @@ namespace Dorleria.NetExam.DB.DataSet.Dorleria.NetExam.DB {
                 value2.Append("@p").Append(num);
                 adapter.InsertCommand.Parameters.Add(
                     new SqlCeParameter("@p" + num, GetDbTypeByClrType(column.Value), 0,
-                                       ParameterDirection.Input, isNullable: true, 0, 0, key,
+                                       ParameterDirection.Input, isNullable: true, 0, 0, column.Key,
                                        DataRowVersion.Current, null));
                 num++;
             }
@@ -86,7 +86,7 @@ namespace Dorleria.NetExam.DB.DataSet.Dorleria.NetExam.DB {
                 value.Append("[").Append(key).Append("] = @p").Append(num);
                 adapter.UpdateCommand.Parameters.Add(
                     new SqlCeParameter("@p" + num, GetDbTypeByClrType(column.Value), 0,
-                                       ParameterDirection.Input, isNullable: true, 0, 0, key,
+                                       ParameterDirection.Input, isNullable: true, 0, 0, column.Key,
                                        DataRowVersion.Current, null));
                 num++;
             }
