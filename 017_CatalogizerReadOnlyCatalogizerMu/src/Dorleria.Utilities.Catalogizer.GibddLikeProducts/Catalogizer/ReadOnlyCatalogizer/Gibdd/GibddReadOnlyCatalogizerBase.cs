@@ -220,7 +220,7 @@ namespace Dorleria.Utilities.Catalogizer.GibddLikeProducts.Catalogizer.ReadOnlyC
             }
 
             var stableIdList = theme.QuestionList
-                .Where(stableId => m_questionStableIdListInCategory[category.Id].Contains(stableId))
+                .Where(stableId => m_questionStableIdListInCategory.TryGetValue(category.Id, out var idSet) && idSet.Contains(stableId))
                 .ToList();
             return await m_questionsRepository
                 .GetListByStableIdListAsync(stableIdList)
@@ -299,7 +299,7 @@ namespace Dorleria.Utilities.Catalogizer.GibddLikeProducts.Catalogizer.ReadOnlyC
             var ticketSectionList = (await m_groupReadOnlyRepository
                 .GetListByStableIdListAsync(category.ChildGroups!)
                 .ConfigureAwait(false))
-                .Where(group => group.ChildGroups != null);
+                .Where(group => group.ChildLeafGroups != null);
             var ticketList = ticketSectionList.SelectMany(group => group.ChildLeafGroups!).ToArray();
 
             foreach (var ticketStableId in ticketList)
