@@ -204,6 +204,7 @@ namespace Dorleria.NetExam.Infrastructure.SqlCE.Migrations
                         catch(Exception ex)
                         {
                             System.Diagnostics.Trace.WriteLine(ex);
+                            throw;
                         }
                         finally
                         {
@@ -216,6 +217,7 @@ namespace Dorleria.NetExam.Infrastructure.SqlCE.Migrations
                     targetContext.Rollback();
                     _notificationService.Do(x => x.PushMessage(LocalizableString.Create("DBUpdate.MsgBoxTitle", "Обновление базы данных"),
                         LocalizableString.Create("DBUpdate.ContentUpdated", "При обновлении билетов возникли проблемы. База данных возвращены в исходное состояние.")));
+                    throw;
                 }
             }
         }
@@ -258,7 +260,7 @@ namespace Dorleria.NetExam.Infrastructure.SqlCE.Migrations
                     targetContext.SqlNonQuery("DELETE FROM TicketCategories WHERE id = {0}", mapping.TargetId);
                 }
 
-                var missedRows = contentDbTicketCategories.FindAll(x => userTicketCategories.All(t => t.Id != x.Id));
+                var missedRows = contentDbTicketCategories.FindAll(x => userTicketCategories.All(t => t.Id != x.Id) && categoryMappings.All(m => m.SourceId != x.Id));
                 foreach (var categoryMissed in missedRows)
                 {
                     System.Diagnostics.Trace.WriteLine("Category " + categoryMissed.Name + " was added");
@@ -268,6 +270,7 @@ namespace Dorleria.NetExam.Infrastructure.SqlCE.Migrations
             catch (Exception ex)
             {
                 System.Diagnostics.Trace.WriteLine(ex);
+                throw;
             }
             finally
             {
