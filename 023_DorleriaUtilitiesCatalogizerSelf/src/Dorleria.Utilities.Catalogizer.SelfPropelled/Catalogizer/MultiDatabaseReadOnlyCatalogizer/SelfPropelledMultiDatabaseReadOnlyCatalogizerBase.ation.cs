@@ -86,7 +86,7 @@ public abstract partial class SelfPropelledMultiDatabaseReadOnlyCatalogizerBase 
     )
     {
         var pack = await m_groupRepository.GetRepositoryByCategoryPackStableId(categoryPackId)
-                                          .GetByIdAsync(categoryPackId)
+                                          .GetByStableIdAsync(categoryPackId)
                                           .ConfigureAwait(false) ?? throw new InvalidOperationException($"Не найден пакет категорий: {categoryPackId}");
 
         if (pack.ChildGroups == null || pack.ChildGroups.Count == 0)
