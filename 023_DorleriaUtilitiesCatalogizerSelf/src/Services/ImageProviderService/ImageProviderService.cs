@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Dorleria.Utilities.Catalogizer.SelfPropelled.Repository;
@@ -26,15 +27,27 @@ namespace Dorleria.Utilities.Catalogizer.SelfPropelled.Services.ImageProviderSer
         /// </summary>
         public async Task<byte[]> GetImageAsync(Guid sectionId, string imagePath)
         {
-            return await m_byteArrayCache.GetOrAdd(imagePath, key =>
+            var cacheKey = $"{sectionId}|{imagePath}";
+            var lazy = m_byteArrayCache.GetOrAdd(cacheKey, key =>
             {
                 m_cacheOrder.Enqueue(key);
                 TrimCache();
 
                 return new Lazy<Task<byte[]>>(
-                    () => LoadImageInternalAsync(sectionId, key),
+                    () => LoadImageInternalAsync(sectionId, imagePath),
                     LazyThreadSafetyMode.ExecutionAndPublication);
-            }).Value.ConfigureAwait(false);
+            });
+
+            try
+            {
+                return await lazy.Value.ConfigureAwait(false);
+            }
+            catch
+            {
+                ((ICollection<KeyValuePair<string, Lazy<Task<byte[]>>>>)m_byteArrayCache).Remove(
+                    new KeyValuePair<string, Lazy<Task<byte[]>>>(cacheKey, lazy));
+                throw;
+            }
         }
 
         private void TrimCache()
