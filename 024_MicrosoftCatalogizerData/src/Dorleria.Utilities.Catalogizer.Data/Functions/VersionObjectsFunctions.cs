@@ -37,6 +37,21 @@ public static class VersionObjectsFunctions
                 elementsOrder.AddBefore(elementsOrder.Find(followingElement)!, catalogGroup);
             }
 
+            for (var node = elementsOrder.First; node != null; node = node.Next)
+            {
+                var olderNode = node.Next;
+                while (olderNode != null && olderNode.Value.ReplacedById != node.Value.Id)
+                {
+                    olderNode = olderNode.Next;
+                }
+
+                if (olderNode != null && olderNode != node.Next)
+                {
+                    elementsOrder.Remove(olderNode);
+                    elementsOrder.AddAfter(node, olderNode);
+                }
+            }
+
             var lastVersion = converter(elementsOrder.First!.Value);
             lastVersion.PreviousVersionsList = elementsOrder.AsValueEnumerable()
                 .Skip(1)
