@@ -23,7 +23,7 @@ namespace Dorleria.NetExam.Infrastructure.Services.Impl
 
         public bool IsReexamination(Exam exam, Student student)
         {
-            return Get(exam.Id).Return(x => x.ExamStudents.Any(es => es.Exam.Id != exam.Id && es.Exam.Dt < exam.Dt && es.Student.Id == student.Id && es.Exam.Instructor.UserType == (int)UserType.Instructor), false);
+            return Get(exam.Id).Return(x => SelectAll().SelectMany(s => s.ExamStudents).Any(es => es.Exam.Id != exam.Id && es.Exam.Dt < exam.Dt && es.Student.Id == student.Id && es.Exam.Instructor.UserType == (int)UserType.Instructor), false);
         }
 
         public IQueryable<Exam> SelectByStudentAndId(Student student, Exam exam)
