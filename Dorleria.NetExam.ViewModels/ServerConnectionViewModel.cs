@@ -22,9 +22,8 @@ namespace Dorleria.NetExam.ViewModels
             _connectionCheckService = connectionCheckService;
             Port = 80;
             var address = ServiceSettings.Current.NetServerAddress;
-            if (!string.IsNullOrEmpty(address))
+            if (!string.IsNullOrEmpty(address) && Uri.TryCreate(address, UriKind.Absolute, out var uri))
             {
-                var uri = new Uri(address);
                 ServerName = uri.Host;
                 Port = uri.Port;
             }

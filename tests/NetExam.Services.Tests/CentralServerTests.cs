@@ -66,6 +66,11 @@ public class CentralServerTests(ServicesFixture app)
         Assert.Equal(EStatusConnection.OK, app.Resolve<IConnectionCheckService>().TryConnect(uri.Host, uri.Port).Status);
         var reopened = app.Create<ServerConnectionViewModel>();
         Assert.Equal(("127.0.0.1", port), (reopened.ServerName, reopened.Port));
+
+        // a name saved empty leaves an address without a host: the form still opens to set it
+        reopened.ServerName = "";
+        reopened.SaveCommand.Execute();
+        Assert.Null(app.Create<ServerConnectionViewModel>().ServerName);
     }
 
     [Fact]

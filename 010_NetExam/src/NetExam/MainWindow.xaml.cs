@@ -137,12 +137,11 @@ namespace Dorleria.NetExam
 
 		private bool CheckConnection()
 		{
-			if (string.IsNullOrEmpty(ServiceSettings.Current.NetServerAddress))
+			if (string.IsNullOrEmpty(ServiceSettings.Current.NetServerAddress) || !Uri.TryCreate(ServiceSettings.Current.NetServerAddress, UriKind.Absolute, out var uri))
 			{
 				return false;
 			}
 			
-			var uri = new Uri(ServiceSettings.Current.NetServerAddress);
 			var result = _connectionCheckService.TryConnect(uri.Host, uri.Port);
 
 			return result.Status == NetExamCommonUI.Enums.EStatusConnection.OK;
