@@ -32,7 +32,7 @@ namespace NetExamCommonUI.Windows
         private Task OnViewModelClosedAsync(object sender, ViewModelClosedEventArgs e)
         {
             if (!IsVisible) return Task.FromResult(0);
-            if (ComponentDispatcher.IsThreadModal)
+            if (ComponentDispatcher.IsThreadModal && e.Result != null)
                 DialogResult = e.Result;
             else
                 Close();
