@@ -198,8 +198,7 @@ namespace Dorleria.NetExam.Service
                            _questions.Find(Query.EQ("_id", questionId)).FirstOrDefault();
             if (question == null)
                 return new List<Answer>();
-            var answers = question.Answers.ToList();
-            return question.Answers.Select(s => new Answer { Text = s, IsCorrect = answers.IndexOf(s) == question.CorrectAnswer - 1, QuestionId = questionId, OrdinalNumber = answers.IndexOf(s) } );
+            return question.Answers.Select((s, i) => new Answer { Text = s, IsCorrect = i == question.CorrectAnswer - 1, QuestionId = questionId, OrdinalNumber = i } );
         }
 
         public IDictionary<Guid, IEnumerable<Answer>> GetAnswersByQuestionsId(IEnumerable<Guid> questionsId)
@@ -210,14 +209,13 @@ namespace Dorleria.NetExam.Service
             return _questions.Find(Query.In("StableId", ids.Select(q => new BsonValue(q))))
                              .Select(question =>
                                      {
-                                         var answerList = question.Answers.ToList();
-                                         var answers = question.Answers.Select(s => new Answer
+                                         var answers = question.Answers.Select((s, i) => new Answer
                                                                                     {
                                                                                         Text          = s,
-                                                                                        IsCorrect     = answerList.IndexOf(s) == question.CorrectAnswer - 1,
+                                                                                        IsCorrect     = i == question.CorrectAnswer - 1,
                                                                                         QuestionId    = question.StableId,
                                                                                         //Исключительно для интерфейса
-                                                                                        OrdinalNumber = answerList.IndexOf(s)
+                                                                                        OrdinalNumber = i
                                                                                     });
                                          return new {id = question.StableId, answers};
                                      })

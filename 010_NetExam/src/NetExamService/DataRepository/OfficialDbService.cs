@@ -178,13 +178,12 @@ namespace Dorleria.NetExam.Service
 					Query.EQ("ReplacedById", BsonValue.Null))).FirstOrDefault() ??
 							_questions.Find(Query.EQ("_id", new BsonValue(questionId))).FirstOrDefault();
 			if (question == null) return new List<DBAnswer>();
-			var answers = question.Answers.ToList();
-			return question.Answers.Select(s => new DBAnswer
+			return question.Answers.Select((s, i) => new DBAnswer
 			{
 				Text = s,
-				IsCorrect = (answers.IndexOf(s) == question.CorrectAnswer - 1),
+				IsCorrect = (i == question.CorrectAnswer - 1),
 				QuestionId = questionId,
-				OrdinalNumber = answers.IndexOf(s)
+				OrdinalNumber = i
 			});
 		}
 
@@ -198,13 +197,12 @@ namespace Dorleria.NetExam.Service
 			s_logger.Trace("OfficialDbService.GetAnswersByQuestionsId({0})", questionsId);
 			var ids = questionsId as IList<Guid> ?? questionsId.ToList();
 			return (from question in _questions.Find(Query.And(Query.In("StableId", ids.Select(q => new BsonValue(q))), Query.EQ("ReplacedById", BsonValue.Null)))
-					let answerList = question.Answers.ToList()
-					let d = question.Answers.Select(s => new DBAnswer
+					let d = question.Answers.Select((s, i) => new DBAnswer
 					{
 						Text = s,
-						IsCorrect = (answerList.IndexOf(s) == question.CorrectAnswer - 1),
+						IsCorrect = (i == question.CorrectAnswer - 1),
 						QuestionId = question.StableId,
-						OrdinalNumber = answerList.IndexOf(s)
+						OrdinalNumber = i
 					})
 					select new
 					{
