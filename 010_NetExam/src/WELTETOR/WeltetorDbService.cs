@@ -206,7 +206,7 @@ namespace Dorleria.NetExam.Service
             var ids = questionsId as IList<Guid> ?? questionsId.ToList();
             Logger.Trace("WeltetorDbService.GetAnswersByQuestionsId({0})", ids);
             //Получаем список вопросов
-            return _questions.Find(Query.In("StableId", ids.Select(q => new BsonValue(q))))
+            return _questions.Find(Query.And(Query.In("StableId", ids.Select(q => new BsonValue(q))), Query.EQ("ReplacedById", null)))
                              .Select(question =>
                                      {
                                          var answers = question.Answers.Select((s, i) => new Answer
