@@ -388,7 +388,7 @@ namespace Dorleria.NetExam.Templates
                         if (index < 6)
                         {
                             ExamStudent ss = null;
-                            if (answersBlock1.Any())
+                            if (answersBlock1.Length >= index)
                                 ss = answersBlock1[index - 1];
 
                             if (ss == null)

@@ -214,7 +214,7 @@ namespace NetExam.Template
                                 {
                                     ExamStudent currentStudentAnswer1 = null;
                                     
-                                    if (block1.Any())
+                                    if (block1.Length >= index)
                                     {
                                         currentStudentAnswer1 = block1[index - 1];
                                     }

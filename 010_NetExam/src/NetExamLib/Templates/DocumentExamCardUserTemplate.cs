@@ -256,7 +256,7 @@ namespace Dorleria.NetExam.Templates {
                         if (index < 6)
                         {
                             Dorleria.NetExam.DB.Entities.ExamStudent examStudenArchive = null;
-                            if (examArchives.Any())
+                            if (examArchives.Length >= index)
                                 examStudenArchive = examArchives[index - 1];
 
                             if (examStudenArchive != null)

@@ -187,7 +187,7 @@ namespace Dorleria.NetExam.Templates
                     {
                         if (questionNumInBlock < 6)// answer
                         {
-                            ExamStudent examStudent = block1.Any() ? block1[questionNumInBlock - 1] : null;
+                            ExamStudent examStudent = block1.Length >= questionNumInBlock ? block1[questionNumInBlock - 1] : null;
                             if (examStudent == null)
                             {
                                 sampleBorder = GenerateUtils.GetNewBorder("");
