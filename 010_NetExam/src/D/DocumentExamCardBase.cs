@@ -115,7 +115,7 @@ namespace NetExam.Template
             Grid.SetRow(panel, 2);
 
             // Дата рождения
-            panel = GenerateUtils.GetPanelTitle_Content(Language.Instance.Get("PrintForm.ReportBirthday", "Дата рождения"), examArchive.Birthday.Value.ToShortDateString(), "");
+            panel = GenerateUtils.GetPanelTitle_Content(Language.Instance.Get("PrintForm.ReportBirthday", "Дата рождения"), examArchive.Birthday?.ToShortDateString() ?? "", "");
             result.Children.Add(panel);
             Grid.SetColumn(panel, 1);
             Grid.SetRow(panel, 2);

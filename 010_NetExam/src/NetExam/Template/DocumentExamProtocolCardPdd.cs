@@ -647,7 +647,7 @@ namespace NetExam.Template
                 grid.ColumnDefinitions[i].Width = new GridLength(m_collumnWidth[i]);
             }
 
-            border = GenerateUtils.GetNewBorder(examArchive.StudentDisplayName + " " + examArchive.Birthday.Value.ToShortDateString());
+            border = GenerateUtils.GetNewBorder(examArchive.StudentDisplayName + " " + (examArchive.Birthday?.ToShortDateString() ?? ""));
             ((TextBlock)border.Child).TextAlignment = TextAlignment.Left;
             ((TextBlock)border.Child).Margin = new Thickness(5);
             grid.Children.Add(border);
