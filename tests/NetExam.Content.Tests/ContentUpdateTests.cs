@@ -6,7 +6,7 @@ using Xunit;
 
 namespace NetExam.Content.Tests;
 
-/// <summary>Job 21: the content update from officialDb.inc (MigrationLiteDBService over the two migration sources).</summary>
+/// <summary>The content update from officialDb.inc (MigrationLiteDBService over the two migration sources).</summary>
 public sealed class ContentUpdateTests : IDisposable
 {
     private readonly ContentFolder m_folder = new();

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace NetExam.Content.Tests;
 
-/// <summary>Job 20: the official content as the server reads it (OfficialDbService; GimsCatalogizer over GimsDbService).</summary>
+/// <summary>The official content as the server reads it (OfficialDbService; GimsCatalogizer over GimsDbService).</summary>
 public sealed class OfficialContentTests : IDisposable
 {
     private readonly ContentFolder m_folder = new();

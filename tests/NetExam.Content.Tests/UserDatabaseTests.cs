@@ -7,7 +7,7 @@ using Xunit;
 
 namespace NetExam.Content.Tests;
 
-/// <summary>Job 22: the user DB check (DatabaseCheckService) and update (DBUpdateService); job 8 for both databases.</summary>
+/// <summary>The user DB check (DatabaseCheckService) and update (DBUpdateService) and the backup of both databases.</summary>
 public sealed class UserDatabaseTests : IDisposable, IMsgWindowService, ILocalizationService
 {
     private readonly ContentFolder m_folder = new();

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace NetExam.Content.Tests;
 
-/// <summary>Job 16: the user tests in usertickets.db (UserTicketDbService).</summary>
+/// <summary>The user tests in usertickets.db (UserTicketDbService).</summary>
 public sealed class UserTicketTests : IDisposable
 {
     private readonly ContentFolder m_folder = new();

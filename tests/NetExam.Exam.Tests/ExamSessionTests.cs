@@ -10,7 +10,7 @@ using Xunit;
 
 namespace NetExam.Exam.Tests;
 
-/// <summary>Jobs 12 to 15: the instructor's session (settings, start, distribution, start of a PC) with a client PC stand-in answering.</summary>
+/// <summary>The instructor's session (settings, start, distribution, start of a PC) with a client PC stand-in answering.</summary>
 [Collection(nameof(ExamFixture)), Trait("Category", "NativeSqlite")]
 public class ExamSessionTests(ExamFixture app)
 {

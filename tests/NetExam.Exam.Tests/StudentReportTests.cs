@@ -10,7 +10,7 @@ using Xunit;
 namespace NetExam.Exam.Tests;
 
 /// <summary>
-/// Job 17: a student's results report (the Students list's «Отчет»: PrintStudentFormViewModel with its filter and
+/// A student's results report (the Students list's «Отчет»: PrintStudentFormViewModel with its filter and
 /// StudentReportViewModel) in each product, over the ticket a PC answered in the instructor's session, and its export.
 /// </summary>
 [Collection(nameof(ExamFixture)), Trait("Category", "NativeSqlite")]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace NetExam.Services.Tests;
 
-/// <summary>Jobs 18 and 19: the inspector's exam archive (ArchivePage) and the print form's protocol, over exams saved
+/// <summary>The inspector's exam archive (ArchivePage) and the print form's protocol, over exams saved
 /// as a session saves them (ExamService.SaveTest with the answers of a ticket from the official content).</summary>
 [Collection(nameof(ServicesFixture)), Trait("Category", "NativeSqlite")]
 public class ArchiveTests(ServicesFixture app)

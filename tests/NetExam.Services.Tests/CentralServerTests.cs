@@ -13,7 +13,7 @@ using Xunit;
 
 namespace NetExam.Services.Tests;
 
-/// <summary>Jobs 23 and 24: the central server's address set and checked, its users downloaded (net mode).</summary>
+/// <summary>The central server's address set and checked, its users downloaded (net mode).</summary>
 [Collection(nameof(ServicesFixture)), Trait("Category", "NativeSqlite")]
 public class CentralServerTests(ServicesFixture app)
 {

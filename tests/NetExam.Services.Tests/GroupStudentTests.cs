@@ -7,7 +7,7 @@ using Xunit;
 
 namespace NetExam.Services.Tests;
 
-/// <summary>Jobs 10 and 11: an instructor's groups and students through the instructor page's view models.</summary>
+/// <summary>An instructor's groups and students through the instructor page's view models.</summary>
 [Collection(nameof(ServicesFixture)), Trait("Category", "NativeSqlite")]
 public class GroupStudentTests(ServicesFixture app)
 {

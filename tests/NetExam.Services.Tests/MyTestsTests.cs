@@ -13,7 +13,7 @@ using Xunit;
 namespace NetExam.Services.Tests;
 
 /// <summary>
-/// Job 16: the instructor's own tests through the list and editor view models as the instructor page creates them, the
+/// The instructor's own tests through the list and editor view models as the instructor page creates them, the
 /// container filled as ApplicationBootstrapper fills it for the product, on its content and a user-test file of their own.
 /// </summary>
 [Collection(nameof(ServicesFixture)), Trait("Category", "NativeSqlite")]

@@ -7,7 +7,7 @@ using AuthState = Dorleria.NetExam.ViewModels.LoginFormViewModel.AuthState;
 
 namespace NetExam.Services.Tests;
 
-/// <summary>Jobs 2, 3, 5 and 6: log in, add and edit users, school data.</summary>
+/// <summary>Log in, add and edit users, school data.</summary>
 [Collection(nameof(ServicesFixture)), Trait("Category", "NativeSqlite")]
 public class UserTests(ServicesFixture app)
 {

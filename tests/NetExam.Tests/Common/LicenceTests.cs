@@ -7,7 +7,7 @@ using Xunit;
 
 namespace NetExam.Tests.Common;
 
-/// <summary>The licence check at start (job 1): no protection key, no licence.</summary>
+/// <summary>The licence check at start: no protection key, no licence.</summary>
 public sealed class LicenceTests
 {
     [Fact]

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace NetExam.Tests.Common;
 
-/// <summary>The automatic backup (job 8) rests on its settings and the last backup's date surviving a restart.</summary>
+/// <summary>The automatic backup rests on its settings and the last backup's date surviving a restart.</summary>
 /// <remarks>Tests that make settings (and so change ServiceSettings.Current) share this collection: they run one at a time.</remarks>
 [Collection(nameof(ServiceSettings))]
 public sealed class ServiceSettingsTests : IDisposable
