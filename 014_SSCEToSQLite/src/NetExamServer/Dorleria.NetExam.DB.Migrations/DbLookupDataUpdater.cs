@@ -45,10 +45,10 @@ namespace Dorleria.NetExam.DB.Migrations
 
 		internal void Update(string connectionString)
 		{
-			using (var userDbConnection = new SqlCeConnection(new SqlCeConnectionStringBuilder(connectionString) { DataSource = UpdateFileName }.ConnectionString))
+			using (var updateDbConnection = new SqlCeConnection(new SqlCeConnectionStringBuilder(connectionString) { DataSource = UpdateFileName }.ConnectionString))
 			{
-				userDbConnection.Open();
-				UpdateUserDbFrom(userDbConnection, connectionString);
+				updateDbConnection.Open();
+				UpdateUserDbFrom(updateDbConnection, connectionString);
 			}
 
 			RemoveUpdateSourceDb();
