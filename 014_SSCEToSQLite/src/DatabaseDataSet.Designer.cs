@@ -100,11 +100,23 @@ namespace Dorleria.RalviDor.DB.DataSet {
                     if ((ds.Tables["InstructorsToGroupsLinks"] != null)) {
                         this.Tables.Add(new InstructorsToGroupsLinksDataTable(ds.Tables["InstructorsToGroupsLinks"]));
                     }
+                    if ((ds.Tables["ExamArchive"] != null)) {
+                        this.Tables.Add(new global::Dorleria.RalviDor.DB.DataSet.Tables.ExamArchiveDataTable(ds.Tables["ExamArchive"]));
+                    }
                     if ((ds.Tables["School"] != null)) {
                         this.Tables.Add(new SchoolDataTable(ds.Tables["School"]));
                     }
                     if ((ds.Tables["Students"] != null)) {
                         this.Tables.Add(new StudentsDataTable(ds.Tables["Students"]));
+                    }
+                    if ((ds.Tables["Questions"] != null)) {
+                        this.Tables.Add(new QuestionsDataTable(ds.Tables["Questions"]));
+                    }
+                    if ((ds.Tables["Tickets"] != null)) {
+                        this.Tables.Add(new TicketsDataTable(ds.Tables["Tickets"]));
+                    }
+                    if ((ds.Tables["Answers"] != null)) {
+                        this.Tables.Add(new AnswersDataTable(ds.Tables["Answers"]));
                     }
                     this.DataSetName = ds.DataSetName;
                     this.Prefix = ds.Prefix;
@@ -296,11 +308,23 @@ namespace Dorleria.RalviDor.DB.DataSet {
                     if ((ds.Tables["InstructorsToGroupsLinks"] != null)) {
                         this.Tables.Add(new InstructorsToGroupsLinksDataTable(ds.Tables["InstructorsToGroupsLinks"]));
                     }
+                    if ((ds.Tables["ExamArchive"] != null)) {
+                        this.Tables.Add(new global::Dorleria.RalviDor.DB.DataSet.Tables.ExamArchiveDataTable(ds.Tables["ExamArchive"]));
+                    }
                     if ((ds.Tables["School"] != null)) {
                         this.Tables.Add(new SchoolDataTable(ds.Tables["School"]));
                     }
                     if ((ds.Tables["Students"] != null)) {
                         this.Tables.Add(new StudentsDataTable(ds.Tables["Students"]));
+                    }
+                    if ((ds.Tables["Questions"] != null)) {
+                        this.Tables.Add(new QuestionsDataTable(ds.Tables["Questions"]));
+                    }
+                    if ((ds.Tables["Tickets"] != null)) {
+                        this.Tables.Add(new TicketsDataTable(ds.Tables["Tickets"]));
+                    }
+                    if ((ds.Tables["Answers"] != null)) {
+                        this.Tables.Add(new AnswersDataTable(ds.Tables["Answers"]));
                     }
                     this.DataSetName = ds.DataSetName;
                     this.Prefix = ds.Prefix;
