@@ -112,10 +112,10 @@ namespace Dorleria.NetExam.DB.Backup
                             AddChangesToDbContext(backupContext.TestResults, backupData.TestResults);
                             AddChangesToDbContext(backupContext.InstructorsToGroupsLinks, backupData.InstructorsToGroupsLinks);
 
-                            transaction.Commit();
-
                             backupContext.SaveChanges();
                             backupContext.Dispose();
+
+                            transaction.Commit();
                         }
                         catch
                         {
