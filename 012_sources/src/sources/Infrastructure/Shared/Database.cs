@@ -58,6 +58,7 @@ namespace Dorleria.NetExam.Infrastructure.Shared
                 catch (Exception ex)
                 {
                     SharedNetExam.NLoggerWrapper.Exception(ex);
+                    throw;
                 }
             }
         }
