@@ -167,7 +167,11 @@ namespace NetExam.Forms
 
         private void CreatePdfReport()
         {
-            var builder = new MultiTablePdfBuilderService(OfficialTicketsService, ShadowAnswersService);
+            var builder = new MultiTablePdfBuilderService(OfficialTicketsService, ShadowAnswersService)
+            {
+                Exam = curExam,
+                Student = curStudent
+            };
 
             var document = builder.CreateDocument();
             builder.CreateReportTitle(document);
