@@ -194,14 +194,14 @@ namespace Dorleria.NetExam.DB.Migrations {
             var inspData = inspectors.GetValueOrDefault(lastEntry.ins_id);
             var examResult = lastEntry.Procedure == (int)ExamProcedures.OldProcedure ? _6_GetExamResultOld(entries) : _6_GetExamResultNew(entries);
             ctx.SqlNonQuery(@"INSERT INTO ExamArchive 
-(Id, exam_id, result, elapsed, elapsed_bonus, attempt, category, student_id, birthday, lastName, firstName, midName, code, inspector_id, inspLastName, inspFirstName, inspMidName, jobTitle, jobStatus, workplace, schoolName, schoolInn, schoolLic) VALUES
-({0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}, {8}, {9}, {10}, {11}, {12}, {13}, {14}, {15}, {16}, {17}, {18}, {19}, {20}, {21}, {22})",
+(Id, exam_id, result, elapsed, elapsed_bonus, attempt, category, student_id, birthday, lastName, firstName, midName, code, inspector_id, inspLastName, inspFirstName, inspMidName, jobTitle, jobStatus, workplace, schoolName, schoolInn, schoolLic, testType_id) VALUES
+({0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}, {8}, {9}, {10}, {11}, {12}, {13}, {14}, {15}, {16}, {17}, {18}, {19}, {20}, {21}, {22}, {23})",
                 transaction,
                 Guid.NewGuid(), lastEntry.exam_id, examResult, 0, DBNull.Value, lastEntry.attempt, lastEntry.Category, lastEntry.id, lastEntry.birthday, l, f, m,
                 lastEntry.code.ToString(), inspData.Return(x => x.Id, default(Guid)), inspData.Return(x => x.FirstName, null) ?? "",
                 inspData.Return(x => x.MidName, null) ?? "", inspData.Return(x => x.LastName, null) ?? "",
                 inspData.Return(x => x.JobTitle, null) ?? "", inspData.Return(x => x.JobStatus, null) ?? "",
-                inspData.Return(x => x.WorkPlace, null) ?? "", schoolName, schoolInn, schoolLic);
+                inspData.Return(x => x.WorkPlace, null) ?? "", schoolName, schoolInn, schoolLic, Guid.Empty);
             entries.Clear();
             return new _6_ArchiveData { ExamId = lastEntry.exam_id, StudentId = lastEntry.id, Dt = lastEntry.dt };
         }
